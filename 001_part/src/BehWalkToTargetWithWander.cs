@@ -1,0 +1,13 @@
+using UnityEngine;
+using MathUtil;
+
+/// <summary>
+/// This is the base walk, but it wanders when it gets stuck.
+/// </summary>
+public class BehWalkToTargetWithWander : BehWalkToTarget
+{
+	void Awake()
+	{
+		wanderWhenStuck = true;
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CreditScript : PickupBaseScript
+{
+	public override void OnPickedUp() {
+		Profile.SoftCurrency += (int) tunableData.value;
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Component with no members and no behaviour of its own.
+/// </summary>
+public class HudGoalPointer : MonoBehaviour
+{
+}

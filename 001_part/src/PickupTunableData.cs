@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class PickupTunableData : TunableDataBase
+{
+	public float spawnPercent;
+	public Color color;
+	public PrimitiveType shape;
+	public float value;
+}
