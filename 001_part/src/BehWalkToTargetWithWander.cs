@@ -1,5 +1,5 @@
 using UnityEngine;
-using MathUtil;
+using static MathUtil;
 
 /// <summary>
 /// This is the base walk, but it wanders when it gets stuck.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MathUtil;
+using static MathUtil;
 
 /// <summary>
 /// Chooses between walking, melee and throwing. With no living target it wanders.

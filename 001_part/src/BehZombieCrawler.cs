@@ -1,5 +1,5 @@
 using UnityEngine;
-using MathUtil;
+using static MathUtil;
 
 /// <summary>
 /// Walks toward the target and leaps when in range. With no living target it wanders.

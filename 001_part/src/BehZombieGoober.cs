@@ -1,5 +1,5 @@
 using UnityEngine;
-using MathUtil;
+using static MathUtil;
 
 /// <summary>
 /// Walks toward the target, spits goo at range and melees up close. With no living target it

@@ -1,5 +1,5 @@
 using UnityEngine;
-using MathUtil;
+using static MathUtil;
 
 /// <summary>
 /// Wanders, chases once the target is within detectRadius, then either jumps onto the car or leaps

@@ -1302,7 +1302,7 @@ public class CarControl : MonoBehaviour
 	/// </summary>
 	public void TakeDamage(float damage, GameObject other, Vector3 momentum, Vector3 angularMomentum, DamageInfo damageInfo)
 	{
-		if (this.GetCurrentPowerUp() == PowerUpData.Type.Shield)
+		if (this.GetCurrentPowerUp() == PowerUpData.Type.Invulnerability)
 		{
 			return;
 		}
@@ -1393,7 +1393,7 @@ public class CarControl : MonoBehaviour
 			}
 			// Hit sounds need 0.15 s since the last damaging hit. Every positive hit restarts that
 			// window, so steady damage stays silent until there is a gap.
-			if (damageInfo != null && Time.time - this.lastTakeDamageTime > 0.15f && damageInfo.hitSoundType != DamageInfo.EHitSoundType.INVALID)
+			if (damageInfo != null && Time.time - this.lastTakeDamageTime > 0.15f && damageInfo.hitSoundType != DamageInfo.EHitSoundType.NONE)
 			{
 				this.soundThemePlayer.PlaySoundEvent((damageInfo.hitSoundType != DamageInfo.EHitSoundType.LOW) ? ((damageInfo.hitSoundType != DamageInfo.EHitSoundType.MED) ? "HitBig" : "HitMed") : "HitLow");
 			}
@@ -4204,6 +4204,12 @@ public class CarControl : MonoBehaviour
 		CORNERING,
 		EBRAKE_SLIDING,
 		SIMPLY_MOVING_FAST_ENOUGH
+	}
+
+	public enum CollisionLayer
+	{
+		CHARACTERS = (int)LayerEnum.ELayer.Zombies,
+		__ZOMBIES = 1 << CHARACTERS
 	}
 
 	public class ZombieAttachToCarInfo

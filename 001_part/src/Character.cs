@@ -15,6 +15,7 @@ public class Character : MonoBehaviour
 	{
 		None=0,
 		Any=1000,
+		Random=1001,
 		
 		Walker=1,
 		Crawler,

@@ -699,7 +699,7 @@ public class EnemyTrickleScript : MonoBehaviour {
     // With no level params, f stays 0.
     float f = 0;
     if (GameManagerScript.get().levelParams != null) {
-      int enemyLevel = GameManagerScript.get().levelParams.missionData.GetMissionGearScoreAsLevel();
+      float enemyLevel = GameManagerScript.get().levelParams.missionData.GetMissionGearScoreAsLevel();
       f = MathUtil.ClampScale(enemyLevel,
                               GameData.GenericGameData.enemyLevelMin,
                               GameData.GenericGameData.enemyLevelMax,

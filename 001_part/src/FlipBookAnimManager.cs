@@ -640,7 +640,7 @@ anims.LoadFramePrefabs();
 			this.currentAnim = anim;
 			this.rate = 1;
 			this.time = 0;
-			if( loop.value == MathUtil.TriBool.Bool.Unknown )
+			if( loop.value == MathUtil.TriBool.EValue.Undetermined )
 				this.loop = this.currentAnim.loop;
 			else
 				this.loop = (bool)loop;

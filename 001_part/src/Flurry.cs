@@ -134,7 +134,7 @@ public class Flurry
         {
             GetMainBlockManager().SetExtraBlockData(stringParam);
 
-            if (MissionManagerScript.ifExists)
+            if (MissionManagerScript.get_ifExists())
             {
                 UpdateBlockItem(EMainBlockItem.MissionTime, (int)MissionManagerScript.get().GetMissionTime());
                 UpdateBlockItem(EMainBlockItem.PlayerHealth, CarControl.get() ? (int)CarControl.get().GetHealth() : 0);

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using AJavaTools;
-using AAds;
+using static AAds;
 
 /// <summary>
 /// Inspector data for top bar (aka 'bars')
@@ -405,7 +405,7 @@ public class FrontEndBars_V2 : FrontEndScreen
 			
 			// Counts only a free (price 0) item that is available now, unlocked and on a regular
 			// recurrence. One such item is enough.
-			if (item.IsAvailable(System.DateTime.Now) && !item.IsLocked && item.schedule.recurrence != ScheduleData.Recurrence.Never && item.schedule.recurrence != ScheduleData.Recurrence.Special && item.Price == 0)
+			if (item.IsAvailable(System.DateTime.Now) && !item.IsLocked && item.schedule.recurrence != ScheduleData.Recurrence.None && item.schedule.recurrence != ScheduleData.Recurrence.Special && item.Price == 0)
 				return true;
 		}
 		

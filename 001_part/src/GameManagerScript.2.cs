@@ -347,7 +347,7 @@ public class LevelList
 	public LevelList()
 	{
 		// The FOURTH performance tier and above use baseLevel; lower tiers use baseLevelLow.
-		if (GenUtil.GetPerformanceType() >= PerformanceType.FOURTH)
+		if (GenUtil.GetPerformanceType() >= GenUtil.EPerformanceType.NORMAL)
 		{
 			foreach (MissionData md in GameData.Missions)
 			{

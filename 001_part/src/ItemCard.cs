@@ -40,7 +40,7 @@ public class ItemCard : MonoBehaviour
 	
 	// Flip
 	private float flipTimer;
-	private Interpolate.Function easeFunction;
+	private BriteviaInterpolate.Function easeFunction;
 	
 	private bool showingFront;
 	
@@ -406,7 +406,7 @@ public class ItemCard : MonoBehaviour
 		}
 		else
 		{
-			Interpolate.Function easeFunction = Interpolate.Ease(Interpolate.EaseType.EaseInOutSine);
+			BriteviaInterpolate.Function easeFunction = BriteviaInterpolate.Ease(BriteviaInterpolate.EaseType.EaseInOutSine);
 			
 			// Example: with flipTime 0.1 and 0.05 s elapsed, the sine ease is at its midpoint, so
 			// the face width is about 0.5.
@@ -432,7 +432,7 @@ public class ItemCard : MonoBehaviour
 		}
 		
 		
-        Interpolate.Function easeFunction = Interpolate.Ease(Interpolate.EaseType.EaseInOutSine);
+        BriteviaInterpolate.Function easeFunction = BriteviaInterpolate.Ease(BriteviaInterpolate.EaseType.EaseInOutSine);
         float scale = 1.0f;
         // Guards the division inside the ease. With a zero flipTime the face appears at full width
         // at once.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Tween = Interpolate;
+using Tween = BriteviaInterpolate;
  
 /// <summary>
 /// Loot cards meta-data script
@@ -101,7 +101,7 @@ public class LootCards : MonoBehaviour
 	/// Tween object
 	/// </summary>
     
-	Interpolate.Function easeFunc;
+	BriteviaInterpolate.Function easeFunc;
 	
 	void Awake()
 	{

@@ -214,7 +214,7 @@ public class MissionFailScreen : MonoBehaviour
 		menu.AddState(new Menu.State("Idle", string.Empty, null, null));
 		menu.AddState(new Menu.State("Retry", string.Empty, State_Init_Retry, State_Update_Retry));
 		menu.AddState(new Menu.State("Revive", string.Empty, State_Init_Revive));
-		menu.AddState(new Menu.State("Reload Revive", State_Init_ReloadRevive));
+		menu.AddState(new Menu.State("Reload Revive", string.Empty, State_Init_ReloadRevive));
 		// "Wait" has no callbacks. It only keeps the menu out of "Idle" while a prompt or dialog
 		// is open.
 		menu.AddState(new Menu.State("Wait"));

@@ -112,7 +112,7 @@ public class MissionManagerScript : MonoBehaviour
 		carData = GameData.Find<CarData>( carName );
 		if( carData )
 		{
-			playerCarObj = carData.prefab as GameObject;
+			playerCarObj = carData.prefab.As<GameObject>();
 		}
 		else
 		{
@@ -127,7 +127,7 @@ public class MissionManagerScript : MonoBehaviour
 					break;
 				}
 			}
-			playerCarObj = carData.prefab as GameObject;
+			playerCarObj = carData.prefab.As<GameObject>();
 		}
 		
 		// Every weapon slot is reported as 0 first. EquipWeaponForMission then overwrites only the
@@ -810,8 +810,8 @@ public class MissionManagerScript : MonoBehaviour
 
         foreach (MissionData.ExtraMissionItem emmi in levelParams.missionData.extraMissionItems)
         {
-            // Entries of type Zombie are not bosses and are skipped.
-            if (emmi.bossToSpawn != Character.ECharacterType.Zombie)
+            // Entries of type None name no boss and are skipped.
+            if (emmi.bossToSpawn != Character.ECharacterType.None)
             {
                 bool missionRequirementMet = true;
                 int bossPctToSpawn = emmi.bossPctToSpawn;

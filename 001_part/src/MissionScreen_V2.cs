@@ -117,7 +117,7 @@ public class MissionScreen_V2 : FrontEndScreen
 
         // Medium or better performance loads the full base level; anything lower loads the low
         // variant.
-        if (GenUtil.GetPerformanceType() >= GenUtil.PerformanceType.Medium)
+        if (GenUtil.GetPerformanceType() >= GenUtil.EPerformanceType.NORMAL)
             levelParams.baseLevelName = missionData.baseLevel;
         else
             levelParams.baseLevelName = missionData.baseLevelLow;
@@ -188,14 +188,14 @@ public class MissionScreen_V2 : FrontEndScreen
             int cardCount = Profile.Inventory.Count;
             string warningMessage = string.Empty;
 
-            // The launch dialog shows one message. A gear-score Warning or worse comes first, then
+            // The launch dialog shows one message. A gear score rated Hard or worse comes first, then
             // 64+ cards, then 60+ cards, else the plain gear-score comparison.
             GenericGameData.Difficulty difficulty =  GameData.GenericGameData.GetDifficulty(missionData.MissionGearScore);
 
             launchDialogComp.cardWarningCycler.Enabled = true;
             bool done = false;
 
-            if (difficulty >= GenericGameData.Difficulty.Warning)
+            if (difficulty >= GenericGameData.Difficulty.Hard)
             {
                 warningMessage = string.Format(BriteviaCore.FindString(launchDialogComp.gearScoreWarningMessage), missionData.MissionGearScore);
             }
@@ -226,7 +226,7 @@ public class MissionScreen_V2 : FrontEndScreen
 
                 if (!done)
                 {
-                    // Colour tag named after the difficulty, e.g. "<C=Warning>text<C/>".
+                    // Colour tag named after the difficulty, e.g. "<C=Hard>text<C/>".
                     warningMessage = string.Format("<C={0}>{1}<C/>", difficulty.ToString(), warningMessage);
                 }
 

@@ -59,7 +59,7 @@ public class MissionWinScreen : MonoBehaviour
 
 	public BriteviaWidget victoryAltText;
 
-	public Interpolate.EaseType tickerEaseType;
+	public BriteviaInterpolate.EaseType tickerEaseType;
 
 	public BriteviaTweener continueTweener;
 

@@ -19,7 +19,7 @@ public class NumberTicker : MonoBehaviour
 
 	public Action<float> numberChanged;
 
-	public Interpolate.EaseType easeType;
+	public BriteviaInterpolate.EaseType easeType;
 
 	public float easeSeconds = 1f;
 
@@ -31,7 +31,7 @@ public class NumberTicker : MonoBehaviour
 
 	public float currentNumber;
 
-	public Interpolate.EaseType EaseType
+	public BriteviaInterpolate.EaseType EaseType
 	{
 		get
 		{
@@ -121,7 +121,7 @@ public class NumberTicker : MonoBehaviour
 		}
 		else
 		{
-			Value = Interpolate.Ease(EaseType)(easeData.startValue, easeData.goalValue, easeData.elapsedTime, EaseSeconds);
+			Value = BriteviaInterpolate.Ease(EaseType)(easeData.startValue, easeData.goalValue, easeData.elapsedTime, EaseSeconds);
 			// Advanced after evaluating, so the first eased frame reports the start value.
 			easeData.elapsedTime += Time.deltaTime;
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using AStats;
+using static AStats;
 using AJavaTools;
 
 public class OnboardingData : MonoBehaviour

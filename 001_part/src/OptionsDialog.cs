@@ -217,7 +217,7 @@ public class OptionsDialog : Dialog
 	{
 		if(aboutPrefab != null)
 		{
-			GameObject subDialog = Dialog.Show(aboutPrefab);
+			GameObject subDialog = Dialog.Show(aboutPrefab, (Action)null);
 			// Parented to the anchor at zero offset so the sub-dialog sits at the anchor point.
 			subDialog.transform.parent = subDialogAnchor.transform;
 			subDialog.transform.localPosition = Vector3.zero;
@@ -228,7 +228,7 @@ public class OptionsDialog : Dialog
 	{
 		if(creditsPrefab != null)
 		{
-			GameObject subDialog = Dialog.Show(creditsPrefab);
+			GameObject subDialog = Dialog.Show(creditsPrefab, (Action)null);
 			subDialog.transform.parent = subDialogAnchor.transform;
 			subDialog.transform.localPosition = Vector3.zero;
 		}
@@ -243,7 +243,7 @@ public class OptionsDialog : Dialog
 	{
 		if(resetPrefab != null)
 		{
-			Dialog.Show(resetPrefab, delegate {
+			Dialog.Show(resetPrefab, delegate() {
 				Profile.Reset();
 				GarageEnvironment env = FindObjectOfType(typeof(GarageEnvironment)) as GarageEnvironment;
 				if(env != null)

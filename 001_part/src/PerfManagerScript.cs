@@ -719,7 +719,7 @@ public class PerfManagerScript : MonoBehaviour
 	/// stay null, and the readers skip them. A second difference therefore compares against only
 	/// the objects that were new in the first one.
 	/// </summary>
-	public static void OnProfileSnapDifference<T>(bool b, DebugOptionBool o) where T : Object
+	public static void OnProfileSnapDifference<T>(bool b, DebugOptionBool debugOption) where T : Object
 	{
 		if( s_profileWeakSnapshot == null ) return;
 		

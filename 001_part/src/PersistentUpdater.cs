@@ -214,14 +214,14 @@ public class PersistentUpdater : MonoBehaviour {
 
 			// The user canceled the purchase
 			Debug.Log("HANDLE REQUEST CANCELED BY USER");
-			PurchaseDialog.OnIapCancelled();
+			PurchaseDialog.OnIapCancelled(null);
 		} else {
 			// PlayHaven resolve.
 			AAds.PlayHaven.ReportResolution("error");
 
 			// The purchase failed
 			Debug.Log("HANDLE REQUEST ERRORED OUT");
-			PurchaseDialog.OnIapFailed();
+			PurchaseDialog.OnIapFailed(null);
 		}
 	}
 

@@ -52,7 +52,7 @@ public class PickupBaseScript : MonoBehaviour {
 		const int kTriggerScale = 2;
 		trigger.transform.localScale *= kTriggerScale;
 
-		trigger.layer = (int) Layer.Goal;
+		trigger.layer = (int) LayerEnum.ELayer.PlayerTriggerable;
 
 		SphereCollider sphereCollider = trigger.GetComponent<SphereCollider>();
 

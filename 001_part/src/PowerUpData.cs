@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameData;
 
 [AddComponentMenu("Game Data/Power Up")]
 public class PowerUpData : CollectibleData

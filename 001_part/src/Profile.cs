@@ -1075,7 +1075,7 @@ public class Profile
         if (challengeInfoLoaded) return;
 
         challengeInfoLoaded = true;
-        for (int n = 0; n < (int)Challenges.Type.NUM_CHALLENGES; ++n)
+        for (int n = 0; n < (int)Challenges.Type.NUM_ENTRIES; ++n)
         {
             string key = "Challenge:";
             key += Enum.GetName(typeof(Challenges.Type), (Challenges.Type)n);

@@ -302,7 +302,7 @@ public class SaleCard : MonoBehaviour
 		else
 		{
 			SetVisible(stickerParent, true);
-			if (sticker == null && sticker != data.stickerPrefab)
+			if (sticker == null && sticker != data.stickerPrefab.As<GameObject>())
 			{
 				sticker = Instantiate(data.stickerPrefab) as GameObject;
 				sticker.transform.parent = stickerParent.transform;

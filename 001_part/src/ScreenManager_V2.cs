@@ -528,7 +528,7 @@ public class ScreenManager_V2 : MonoBehaviour
 		{
 			ScreenInfo info = screenInfo[screen];
 			AsyncOperation loadOperation = null;
-			if (GenUtil.GetPerformanceType() >= GenUtil.PerformanceType.Medium)
+			if (GenUtil.GetPerformanceType() >= GenUtil.EPerformanceType.NORMAL)
 			{
 				loadOperation = UnityEngine.Application.LoadLevelAdditiveAsync(info.ScreenData.sceneName);
 			}
@@ -830,7 +830,7 @@ public class ScreenManager_V2 : MonoBehaviour
 		IapDelegate.Actions actions = default(IapDelegate.Actions);
 		actions.onComplete = delegate(StoreData storeData)
 		{
-			if (storeData.category != StoreData.Category.HardCurrency)
+			if (storeData.category != StoreData.Category.Hard_Currency)
 			{
 				Debug.LogError("ERROR: Attempted to sync an IAP transaction for an item other than hard currency (" + storeData.name + ")");
 				return;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameData;
 
 /// <summary>
 /// Under autoFire a weapon cycles through trigger delay, active window and cooldown.
@@ -94,7 +93,7 @@ public class WeaponBaseScript : MonoBehaviour
 		float damage = Damage;
 		// Adjust the damage by the variance stat first
 		{
-			if (GenericGameData.Game_allowDamageVariance)
+			if (GameData.GenericGameData.Game_allowDamageVariance)
 			{
 				float varianceMax = Damage * (data.DamageVariance * 0.01f);
 				damage += Random.Range(-varianceMax, varianceMax);
@@ -105,7 +104,7 @@ public class WeaponBaseScript : MonoBehaviour
 		{
 			// The integer Random.Range excludes its upper bound, so rolls are 1 to 99. A
 			// CriticalChance of 5 is a 5-in-99 chance, and 99 or more always crits.
-			if (GenericGameData.Game_allowCriticalDamage && Random.Range(1, 100) <= data.CriticalChance)
+			if (GameData.GenericGameData.Game_allowCriticalDamage && Random.Range(1, 100) <= data.CriticalChance)
 			{
 				damage *= 2f;
 				if (info != null)

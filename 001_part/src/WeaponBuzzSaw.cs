@@ -36,10 +36,10 @@ public class WeaponBuzzSaw : WeaponSideMounted {
 		useLeftyAnims = (whichSide == -1) && (anims.GetClip(AnimationPrefix + "_Idle_Left") != null);
 		
 		anims.Play(AnimationPrefix + "_Idle" + (useLeftyAnims ? "_Left" : string.Empty));
-		if (gameObject.layer != (int)GameHelper.Layer.PlayerTrigger)
+		if (gameObject.layer != (int)LayerEnum.ELayer.PlayerTrigger)
 		{
 			Debug.LogWarning("Weapon " + gameObject.name + " should have layer set to PlayerTrigger!");
-			gameObject.layer = (int)GameHelper.Layer.PlayerTrigger;
+			gameObject.layer = (int)LayerEnum.ELayer.PlayerTrigger;
 		}
 	}
 

@@ -41,7 +41,7 @@ public class WeaponLaser : TunableWeaponScript<WeaponLaser> {
 
 			RaycastHit hit;
 			// The beam stops at whichever comes first, scenery or a zombie.
-			int PlayerWeaponRayCastLayerMask = (1 << (int)GameHelper.Layer.Default) | (1 << (int)GameHelper.Layer.NPC_Zombie);
+			int PlayerWeaponRayCastLayerMask = (1 << (int)LayerEnum.ELayer.Default) | (1 << (int)LayerEnum.ELayer.Zombies);
 			if(Physics.Raycast(fireEffect.transform.position, fireEffect.transform.forward, out hit, data.ShootRange, PlayerWeaponRayCastLayerMask))
 			{
 				// The second line point sits on local z, so a hit 12 units away draws a 12-unit

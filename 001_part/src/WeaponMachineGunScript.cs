@@ -178,12 +178,12 @@ public class WeaponMachineGunScript : TunableWeaponScript<WeaponMachineGunScript
 		float shootRange = data.ShootRange;
 		// Scenery on the Default layer cuts the range, so zombies behind it aren't hit and the
 		// bullet dies there: range 30 at speed 60 lives 0.5 s.
-		if (Physics.Raycast(offsetPosition, projectileDirection, out hit, shootRange, (1 << (int)GameHelper.Layer.Default )) == true)
+		if (Physics.Raycast(offsetPosition, projectileDirection, out hit, shootRange, (1 << (int)LayerEnum.ELayer.Default )) == true)
 		{
 			shootRange = hit.distance;
 		}
 		mover.LifeSpan =  shootRange / data.ShootSpeed;
-		RaycastHit[] hits = Physics.RaycastAll(offsetPosition, projectileDirection, shootRange, (1 << (int)GameHelper.Layer.NPC_Zombie ));
+		RaycastHit[] hits = Physics.RaycastAll(offsetPosition, projectileDirection, shootRange, (1 << (int)LayerEnum.ELayer.Zombies ));
 		if (hits != null)
 		{
 			DamageInfo damageInfo = new DamageInfo(gameObject, null, mover.WorldVelocity.normalized * 10.0f);

@@ -50,7 +50,7 @@ public class ZombieFatty : ZombieWalker
             num = Damage * 0.1f;
         }
         DamageInfo damage = new DamageInfo();
-        damage.hitSoundType = (!goingFast) ? DamageInfo.EHitSoundType.Subtle : DamageInfo.EHitSoundType.Heavy;
+        damage.hitSoundType = (!goingFast) ? DamageInfo.EHitSoundType.LOW : DamageInfo.EHitSoundType.HIGH;
         damage.source = DamageInfo.ESource.Fatty_Melee;
         // A slow hit plays the subtle sound and deals 0 damage, but it still limits input when num
         // is above 0.

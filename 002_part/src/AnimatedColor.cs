@@ -2,6 +2,9 @@ using UnityEngine;
 
 [System.Serializable()]
 public partial class AnimatedColor : MonoBehaviour {
+	public Color colorStart;
+	public Color colorEnd;
+	public float duration;
 	public AnimatedColor( )  {
 		colorStart = new Color(1, 0.86f, 0, 1);
 		colorEnd = new Color(0, 0, 0, 1);

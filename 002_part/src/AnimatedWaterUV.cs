@@ -2,6 +2,7 @@ using UnityEngine;
 
 [System.Serializable()]
 public partial class AnimatedWaterUV : MonoBehaviour {
+	public float scrollSpeed;
 	public AnimatedWaterUV( )  {
 		this.scrollSpeed = 0.5f;
 	}

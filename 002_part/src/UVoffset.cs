@@ -2,6 +2,8 @@ using UnityEngine;
 
 [System.Serializable()]
 public partial class UVoffset : MonoBehaviour {
+	public float offsetU;
+	public float offsetV;
 	public UVoffset( )  {
 	}
 	

@@ -2,6 +2,9 @@ using UnityEngine;
 
 [System.Serializable()]
 public partial class scrollSpeed : MonoBehaviour {
+	public float a;
+	public float scrollSpeedBump;
+	public float scrollSpeedReflect;
 	public scrollSpeed( )  {
 		a = 0.005f;
 		scrollSpeedBump = 0.01f;

@@ -1,0 +1,8 @@
+/// <summary>
+/// What a BuffData pickup restores.
+/// </summary>
+public enum Buff
+{
+	Health,
+	Energy
+}

@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine (UnityEngine): Gizmos (editor drawing) and GUI.Box. They keep
+// their settings and draw nothing.
+namespace UnityEngine
+{
+	public static class Gizmos
+	{
+		public static Color color = Color.white;
+		public static Matrix4x4 matrix = Matrix4x4.identity;
+
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+		public static void DrawCube(Vector3 center, Vector3 size) { }
+		public static void DrawWireCube(Vector3 center, Vector3 size) { }
+		public static void DrawSphere(Vector3 center, float radius) { }
+		public static void DrawWireSphere(Vector3 center, float radius) { }
+	}
+
+	public static class GUI
+	{
+		public static void Box(Rect position, string text) { }
+	}
+}

@@ -1,0 +1,68 @@
+// Stand-in for the Unity engine (UnityEngine): Social, UnityEngine.SocialPlatforms and its Game
+// Center platform. There is no game service here: the local user is signed out, reports fail and
+// no achievements load.
+using System;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine.SocialPlatforms
+{
+	public interface ILocalUser
+	{
+		string id { get; }
+	}
+
+	public interface IAchievement
+	{
+		string id { get; }
+		double percentCompleted { get; }
+	}
+
+	class SignedOutUser : ILocalUser
+	{
+		public string id { get { return "0"; } }
+	}
+}
+
+namespace UnityEngine.SocialPlatforms.GameCenter
+{
+	public class GameCenterPlatform
+	{
+		static bool s_ShowBanner;
+
+		public static void ShowDefaultAchievementCompletionBanner(bool value)
+		{
+			s_ShowBanner = value;
+		}
+	}
+}
+
+namespace UnityEngine
+{
+	public static class Social
+	{
+		static readonly ILocalUser s_LocalUser = new SignedOutUser();
+
+		public static ILocalUser localUser
+		{
+			get { return s_LocalUser; }
+		}
+
+		// Signed out: nothing is sent and the callback hears false.
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
+		{
+			if (callback != null)
+			{
+				callback(false);
+			}
+		}
+
+		// Signed out: the callback gets no achievements.
+		public static void LoadAchievements(Action<IAchievement[]> callback)
+		{
+			if (callback != null)
+			{
+				callback(new IAchievement[0]);
+			}
+		}
+	}
+}
