@@ -72,6 +72,7 @@ public static class BriteviaCore
 
 	private static Dictionary<string, string> strings = null;
 	private static string stringsLocale = null;
+	private static string stringsRoot = null;
 
 	#region Input locking
 	/// <summary>
@@ -541,9 +542,10 @@ public static class BriteviaCore
 		get
 		{
 			string locale = BriteviaSettings.CurrentLocale;
-			if (strings == null || stringsLocale != locale)
+			if (strings == null || stringsLocale != locale || stringsRoot != Host.ResourcesRoot)
 			{
 				stringsLocale = locale;
+				stringsRoot = Host.ResourcesRoot;
 				strings = LoadStrings(locale);
 				if (strings == null && locale != DefaultLocale)
 				{

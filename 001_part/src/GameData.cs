@@ -18,10 +18,10 @@ public class GameData
 
 	public static bool isThisVersionOrLess( int major, int minor )
 	{
-        // Each part is checked on its own, so (1, 2) and (0, 1) pass while (0, 3) fails because 3
-        // > Minor.
-        return major <= (int)BinaryVersion.Major &&
-               minor <= (int)BinaryVersion.Minor;
+        // Major decides first and Minor only within the same Major, so (1, 2), (0, 1) and (0, 3)
+        // pass while (1, 3) and (2, 0) fail.
+        return major < (int)BinaryVersion.Major ||
+               ( major == (int)BinaryVersion.Major && minor <= (int)BinaryVersion.Minor );
 	}
 
 	public const string BundlePath = "GameData.unity3d";

@@ -76,7 +76,7 @@ public class LoadoutSale
 	/// fails.
 	/// </summary>
 	public bool IsValid { get {
-			if((int)ItemSlot < 0 || (int)ItemSlot >= 5 || Tier < 0 || Tier > Tiers || CollectibleData == null)
+			if((int)ItemSlot < 0 || (int)ItemSlot >= 5 || Tier < 0 || Tier >= Tiers || CollectibleData == null)
 				return false;
 			if(Currency == StoreData.Currency.Hard || Currency == StoreData.Currency.Soft)
 				return true;

@@ -45,7 +45,7 @@ public class MissionEarnings
         GenerateProfileEarnings();
 
         // Sort the cards by rarity from most rare to least rare
-        Cards.Sort((lhs, rhs) => { return (int)lhs.rarity - (int)rhs.rarity; });
+        Cards.Sort((lhs, rhs) => { return (int)rhs.rarity - (int)lhs.rarity; });
     }
 
     //Private methods

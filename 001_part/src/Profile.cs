@@ -466,7 +466,7 @@ public class Profile
             // Surplus XP carries across levels. At level 1 with 1200 XP: 500 is spent reaching
             // level 2, and 700 is stored because level 2 needs 1100.
             int levelsGained = 0;
-            while (value >= XPForNextLevel)
+            while (PlayerLevel < MaxPlayerLevel && value >= XPForNextLevel)
             {
                 value -= XPForNextLevel;
                 PlayerLevel++;
@@ -579,7 +579,7 @@ public class Profile
 		int diff = newValue - HardCurrency;
 		if(diff > 0)
 		{
-			int newTotalHardCurrency = HardCurrency + diff;
+			int newTotalHardCurrency = TotalHardCurrency + diff;
 			PlayerPrefs.SetInt("TotalHardCurrency", newTotalHardCurrency);
 			Debug.Log(" $$$$$$$$$$$$ TOTAL HARD CURRENCY CHANGED: " + newTotalHardCurrency + " $$$$$$$$$$$$ ");
 		}
