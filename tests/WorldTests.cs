@@ -65,7 +65,7 @@ public class WorldTests : GameTest
 	}
 
 	[Fact]
-	public void EvaluateTakesTheShorterWayRoundAndKnowsOnlyBuiltNodes()
+	public void EvaluateTakesTheCheapestWayRoundAndKnowsOnlyBuiltNodes()
 	{
 		// Eight nodes on a ring, each linked to its two neighbours only.
 		NavNode[] ring = new NavNode[8];
@@ -78,6 +78,13 @@ public class WorldTests : GameTest
 		NavNode late = Node(0, 0);
 
 		Assert.Equal(new[] { ring[0], ring[7], ring[6], ring[5] }, navigator.Evaluate(ring[0], ring[5]));
+		// MovingSmashable's cost: a node closed to cars is taken only when every way has one.
+		Navigator.CostFunction carCost = (from, to) => from.allowSmashableCars && to.allowSmashableCars
+			? (int)(to.transform.position - from.transform.position).magnitude : int.MaxValue;
+		ring[7].allowSmashableCars = false;
+		Assert.Equal(new[] { ring[0], ring[1], ring[2], ring[3], ring[4], ring[5] }, navigator.Evaluate(ring[0], ring[5], carCost));
+		ring[1].allowSmashableCars = false;
+		Assert.Equal(new[] { ring[0], ring[7], ring[6], ring[5] }, navigator.Evaluate(ring[0], ring[5], carCost));
 		Assert.Equal(new[] { ring[2] }, navigator.Evaluate(ring[2], ring[2]));
 		Assert.Null(navigator.Evaluate(ring[0], late));
 		Assert.NotSame(late, navigator.NearestNode(Vector3.zero));

@@ -287,15 +287,15 @@ public class GameData
 					// zombies don't match
 					continue;
 				}
-				// A table applies only when its base mission's level and mission IDs are both no
-				// greater than the current ones; level 2, mission 3 excludes a table based at (1,
-				// 5).
+				// A table applies only when its base mission is no later than the current one: the
+				// level decides first and the mission only within the same level, so level 2,
+				// mission 3 includes a table based at (1, 5).
 				if(	lootTable.baseMission.levelID > mission.levelID )
 				{
 					// in a level too far
 					continue;
 				}
-				if(	lootTable.baseMission.missionID > mission.missionID )
+				if(	lootTable.baseMission.levelID == mission.levelID && lootTable.baseMission.missionID > mission.missionID )
 				{
 					// in a mission too far
 					continue;
@@ -310,7 +310,7 @@ public class GameData
 						continue;
 					}
 					// ignore missions that are lower that our current choice (but in the same level)
-					if( rightTable.baseMission.missionID > lootTable.baseMission.missionID )
+					if( rightTable.baseMission.levelID == lootTable.baseMission.levelID && rightTable.baseMission.missionID > lootTable.baseMission.missionID )
 					{
 						continue;
 					}

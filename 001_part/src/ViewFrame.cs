@@ -409,11 +409,11 @@ public class ViewFrame : MonoBehaviour
         float halfWidth = 0.5f;
         float halfHeight = 0.5f;
 
-        float tx = screenPos.x;
-        float ty = screenPos.y;
-        // A point in front of the camera with both centred coordinates under 0.5 stays as it is.
-        // Any other point is scaled about the centre so that the larger coordinate becomes 0.5.
-        // Example: (1.0, 0.2) becomes (0.5, 0.1).
+        float tx = Mathf.Abs(screenPos.x);
+        float ty = Mathf.Abs(screenPos.y);
+        // A point in front of the camera with both centred coordinates under 0.5 in size stays as
+        // it is. Any other point is scaled about the centre so that the larger size becomes 0.5,
+        // signs kept. Example: (-1.0, 0.2) becomes (-0.5, 0.1).
         if (screenPos.z > 0.0f && tx < halfWidth && ty < halfHeight)
         {
             // Object within the box, do nothing
