@@ -45,7 +45,9 @@ public class UiKitTests : GameTest
 	MissionScreen_V2 ShowMissionScreen()
 	{
 		GameData.LoadDefaultData();
-		Profile.GuaranteeCar();
+		// A new profile, as the front end makes one with the common prefabs in place.
+		Object.Instantiate(Resources.Load("CommonObjectsAndPrefabs"));
+		Profile.Reset();
 		GameObject screen = (GameObject)Object.Instantiate(Resources.Load("Scenes/GUI_MissionScreen"));
 		MissionScreen_V2 missionScreen = screen.GetComponent<MissionScreen_V2>();
 		missionScreen.OnShow();

@@ -25,9 +25,9 @@ public class BoxSpawner : GroupSpawnerBase
 		me.y = 0.0f;
 
 		float halfX = transform.localScale.x / 2f;
-		float halfY = transform.localScale.y / 2f;
-		return pos.x > me.x + halfX || pos.x < me.x - halfX 
-			|| pos.y > me.y + halfY || pos.y < me.y - halfY;
+		float halfZ = transform.localScale.z / 2f;
+		return !(pos.x > me.x + halfX || pos.x < me.x - halfX 
+			|| pos.z > me.z + halfZ || pos.z < me.z - halfZ);
 	}
 
 

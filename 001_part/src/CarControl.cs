@@ -4139,7 +4139,7 @@ public class CarControl : MonoBehaviour
 					Material[] array = new Material[meshRenderer.materials.Length - 1];
 					for (int k = 0; k != meshRenderer.materials.Length - 1; k++)
 					{
-						array[k] = meshRenderer.materials[(k < j) ? k : (k - 1)];
+						array[k] = meshRenderer.materials[(k < j) ? k : (k + 1)];
 					}
 					meshRenderer.materials = array;
 					break;

@@ -771,7 +771,7 @@ anims.LoadFramePrefabs();
 					int	keyFrameIdx = 1;
 					for( ; keyFrameIdx<numKeyFrames; ++keyFrameIdx )
 					{
-						if( drawFrame < this.currentAnim.frames[keyFrameIdx].frame )
+						if( drawFrame < doingBlend.blendAnim.frames[keyFrameIdx].frame )
 							break;
 					}
 

@@ -121,7 +121,7 @@ public class NumberTicker : MonoBehaviour
 		}
 		else
 		{
-			Value = BriteviaInterpolate.Ease(EaseType)(easeData.startValue, easeData.goalValue, easeData.elapsedTime, EaseSeconds);
+			Value = BriteviaInterpolate.Ease(EaseType)(easeData.startValue, easeData.goalValue - easeData.startValue, easeData.elapsedTime, EaseSeconds);
 			// Advanced after evaluating, so the first eased frame reports the start value.
 			easeData.elapsedTime += Time.deltaTime;
 		}

@@ -58,9 +58,10 @@ public class ObjectiveDelivery : Objective
 	
 	public override float GetPercentDone()
 	{
-		// Example: 30 left to a goal 100 from playerLocSave gives 1 - 30/100 = 0.7.
+		// Example: 30 left to the goal after moving 70 from playerLocSave gives 1 - 30/70, about
+		// 0.57.
 		if( goal )
-			return Mathf.Clamp01( 1.0f - lastDistFromGoal / (goal.transform.position - playerLocSave).magnitude );
+			return Mathf.Clamp01( 1.0f - lastDistFromGoal / (GameManagerScript.get().player.transform.position - playerLocSave).magnitude );
 		else
 			return 0.5f;
 	}

@@ -109,7 +109,7 @@ public class PickupBaseScript : MonoBehaviour {
 			float minPositionSqrMag = tunables.isStationaryDistance * tunables.isStationaryDistance;
 			float minRotationDot = 1.0f - tunables.isStationaryRotation;
 			float newRotationDot = Quaternion.Dot(rigidbody.rotation, lastMoveRotation);
-			bool moved = (newPositionSqrMag >= minPositionSqrMag) && (newRotationDot < minRotationDot);
+			bool moved = (newPositionSqrMag >= minPositionSqrMag) || (newRotationDot < minRotationDot);
 
 			if (moved) {
 				lastMoveTime = Time.time;

@@ -643,7 +643,7 @@ public class ZombieBase : Character
         Vector3 offset = new Vector3(Random.Range(-.75f, .75f), 0, Random.Range(-.75f, .75f));
         Vector3 position = transform.position;
         position.y = 0;
-        ObjectRecycler.Instantiate_OneShot(splats[Random.Range(1, splats.Length) - 1], position + offset, Quaternion.identity);
+        ObjectRecycler.Instantiate_OneShot(splats[Random.Range(0, splats.Length)], position + offset, Quaternion.identity);
 		}
     }
 

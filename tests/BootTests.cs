@@ -1,0 +1,47 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The start as Player does it: the FrontEnd level from Resources, then a player's taps.
+/// </summary>
+public class BootTests : GameTest
+{
+	[Fact]
+	public void BootReachesTheTitleThenTheMissionScreenAfterStartAndAControlChoice()
+	{
+		Application.LoadLevel("FrontEnd");
+		Host.RunFrames(90);
+		// Offline, the update dialog says so and waits for its button.
+		Assert.Equal("Could not check for updates. Please check your connection.", Shown<BriteviaText>("message_text").Text);
+		Tap("yes_button");
+		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+
+		Tap("start_button");
+		// The first run asks for the controls before it goes on.
+		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+		Tap("touch_button");
+		Assert.Equal("Mission", ScreenManager_V2.Instance.CurrentScreen);
+		Assert.False(Profile.TiltControls);
+		Assert.Equal("Chapter 1", BriteviaCore.FindString(Shown<BriteviaText>("chapter_label").Text));
+		Assert.Empty(Host.Exceptions);
+	}
+
+	static T Shown<T>(string name) where T : BriteviaWidget
+	{
+		foreach (T widget in (T[])Object.FindObjectsOfType(typeof(T)))
+		{
+			if (widget.name == name && widget.Visible) return widget;
+		}
+		Assert.Fail("no " + name + " is shown");
+		return null;
+	}
+
+	static void Tap(string button)
+	{
+		Vector3 pos = BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position);
+		Input.SetMouse(pos, true);
+		Host.RunFrames(1);
+		Input.SetMouse(pos, false);
+		Host.RunFrames(45);
+	}
+}
