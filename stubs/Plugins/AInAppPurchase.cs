@@ -10,7 +10,6 @@ public static class AInAppPurchase
 	public class Request
 	{
 		public string ProductId;
-		public string Type;
 	}
 
 	// Set by the game from the listener callbacks (onBillingSupported and the like).
@@ -34,7 +33,7 @@ public static class AInAppPurchase
 
 	public static void RequestPurchase(string productId, string type)
 	{
-		Requests.Add(new Request { ProductId = productId, Type = type });
+		Requests.Add(new Request { ProductId = productId });
 		RequestedIAP = true;
 	}
 

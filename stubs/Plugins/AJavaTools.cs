@@ -11,12 +11,9 @@ namespace AJavaTools
 {
 	public static class Backup
 	{
-		// How many times the game asked for its data to be backed up.
-		public static int ChangeCount { get; private set; }
-
+		// There is no backup service to tell.
 		public static void DataChanged()
 		{
-			ChangeCount++;
 		}
 	}
 
@@ -86,32 +83,18 @@ namespace AJavaTools
 		public const int GRAVITY_CENTER_HORIZONTAL = 0x01;
 		public const int GRAVITY_CENTER_VERTICAL = 0x10;
 
-		// An alert waits for the user; the chosen button's text goes back by
-		// SendMessage(callbackMethod, buttonText) to the GameObject named objectName.
-		public class Alert
-		{
-			public string ObjectName, CallbackMethod, Title, Message, PositiveButton, NegativeButton;
-		}
-
-		public static readonly List<Alert> Alerts = new List<Alert>();
-
-		// Gravity of the native spinner while it shows, null while it is stopped.
-		public static int? Progress { get; private set; }
-
+		// No one answers an alert here, so no button's text goes back to objectName.
 		public static void ShowAlert(string objectName, string callbackMethod, string title, string message, string positiveButton, string negativeButton)
 		{
-			Alerts.Add(new Alert { ObjectName = objectName, CallbackMethod = callbackMethod, Title = title, Message = message, PositiveButton = positiveButton, NegativeButton = negativeButton });
 			Debug.Log("AJavaTools alert: " + title + ": " + message + " [" + positiveButton + "] [" + negativeButton + "]");
 		}
 
 		public static void StartIndeterminateProgress(int gravity)
 		{
-			Progress = gravity;
 		}
 
 		public static void StopIndeterminateProgress()
 		{
-			Progress = null;
 		}
 	}
 

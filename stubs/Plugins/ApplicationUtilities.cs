@@ -4,10 +4,7 @@ public class ApplicationUtilities
 {
 	public static readonly ApplicationUtilities Instance = new ApplicationUtilities();
 
-	public bool Initialized { get; private set; }
-
 	public void Init()
 	{
-		Initialized = true;
 	}
 }

@@ -1,9 +1,7 @@
 // Stand-in for the iOS in-app purchase plugin, a StoreKit binding (CInAppPurchase, its delegate
 // base class ICInAppPurchaseDelegate, products, transactions and the IAPListenerScript component
 // that receives the native answers). It always answers unpaid: there are no transactions to sync,
-// and product-data requests are recorded in CInAppPurchase.ProductRequests but never answered,
-// since no store can be reached. A test may call the delegate itself with its own transactions.
-using System.Collections.Generic;
+// and product-data requests are never answered, since no store can be reached.
 using UnityEngine;
 
 public abstract class ICInAppPurchaseDelegate
@@ -65,12 +63,8 @@ public class IAPListenerScript : MonoBehaviour
 
 public static class CInAppPurchase
 {
-	public static ICInAppPurchaseDelegate Delegate { get; private set; }
-	public static readonly List<string[]> ProductRequests = new List<string[]>();
-
 	public static void Init(ICInAppPurchaseDelegate purchaseDelegate, string listenerObject, string callbackObject)
 	{
-		Delegate = purchaseDelegate;
 	}
 
 	public static bool IsTransactionActive()
@@ -85,6 +79,5 @@ public static class CInAppPurchase
 
 	public static void RequestProductData(string[] productIds, int timeoutMs)
 	{
-		ProductRequests.Add(productIds);
 	}
 }

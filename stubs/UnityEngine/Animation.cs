@@ -64,7 +64,6 @@ namespace UnityEngine
 
 		public WrapMode wrapMode
 		{
-			get { return m_WrapMode; }
 			set
 			{
 				Advance();
@@ -109,11 +108,6 @@ namespace UnityEngine
 
 		public float normalizedSpeed
 		{
-			get
-			{
-				float len = length;
-				return len > 0f ? m_Speed / len : m_Speed;
-			}
 			set
 			{
 				float len = length;
@@ -221,7 +215,6 @@ namespace UnityEngine
 		public AnimationClip clip
 		{
 			get { return m_Animation; }
-			set { m_Animation = value; }
 		}
 
 		public bool isPlaying

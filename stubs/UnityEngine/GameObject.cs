@@ -216,16 +216,10 @@ namespace UnityEngine
 			Send(methodName, true, value);
 		}
 
-		// For the engine's own senders (physics): DontRequireReceiver stays quiet without one.
-		internal void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			Send(methodName, true, value, options == SendMessageOptions.RequireReceiver);
-		}
-
-		void Send(string methodName, bool hasArg, object value, bool requireReceiver = true)
+		void Send(string methodName, bool hasArg, object value)
 		{
 			if (m_destroyed || !activeInHierarchy) return;
-			if (!Engine.SendToScripts(this, methodName, hasArg, value) && requireReceiver)
+			if (!Engine.SendToScripts(this, methodName, hasArg, value))
 			{
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
@@ -325,11 +319,5 @@ namespace UnityEngine
 			go.AddComponent<BoxCollider>();
 			return go;
 		}
-	}
-
-	internal enum SendMessageOptions
-	{
-		RequireReceiver,
-		DontRequireReceiver,
 	}
 }

@@ -25,36 +25,12 @@ namespace UnityEngine
 
 		public float this[int row, int column]
 		{
-			get { return this[row + column * 4]; }
 			set { this[row + column * 4] = value; }
 		}
 
 		// Column-major index: row + column * 4.
 		public float this[int index]
 		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return m00;
-					case 1: return m10;
-					case 2: return m20;
-					case 3: return m30;
-					case 4: return m01;
-					case 5: return m11;
-					case 6: return m21;
-					case 7: return m31;
-					case 8: return m02;
-					case 9: return m12;
-					case 10: return m22;
-					case 11: return m32;
-					case 12: return m03;
-					case 13: return m13;
-					case 14: return m23;
-					case 15: return m33;
-					default: throw new IndexOutOfRangeException("Invalid matrix index");
-				}
-			}
 			set
 			{
 				switch (index)
@@ -105,46 +81,6 @@ namespace UnityEngine
 				m00 * p.x + m01 * p.y + m02 * p.z + m03,
 				m10 * p.x + m11 * p.y + m12 * p.z + m13,
 				m20 * p.x + m21 * p.y + m22 * p.z + m23);
-		}
-
-		// Used by the stand-in (transform maths): the product a * b.
-		internal static Matrix4x4 Multiply(Matrix4x4 a, Matrix4x4 b)
-		{
-			Matrix4x4 m = new Matrix4x4();
-			for (int r = 0; r < 4; r++)
-			{
-				for (int c = 0; c < 4; c++)
-				{
-					m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
-				}
-			}
-			return m;
-		}
-
-		// Used by the stand-in (transform maths): the inverse of an affine matrix (last row 0 0 0 1).
-		internal Matrix4x4 InverseAffine()
-		{
-			float det = m00 * (m11 * m22 - m12 * m21) - m01 * (m10 * m22 - m12 * m20) + m02 * (m10 * m21 - m11 * m20);
-			Matrix4x4 m = new Matrix4x4();
-			if (System.Math.Abs(det) < 1E-20f)
-			{
-				return m;
-			}
-			float inv = 1f / det;
-			m.m00 = (m11 * m22 - m12 * m21) * inv;
-			m.m01 = (m02 * m21 - m01 * m22) * inv;
-			m.m02 = (m01 * m12 - m02 * m11) * inv;
-			m.m10 = (m12 * m20 - m10 * m22) * inv;
-			m.m11 = (m00 * m22 - m02 * m20) * inv;
-			m.m12 = (m02 * m10 - m00 * m12) * inv;
-			m.m20 = (m10 * m21 - m11 * m20) * inv;
-			m.m21 = (m01 * m20 - m00 * m21) * inv;
-			m.m22 = (m00 * m11 - m01 * m10) * inv;
-			m.m03 = -(m.m00 * m03 + m.m01 * m13 + m.m02 * m23);
-			m.m13 = -(m.m10 * m03 + m.m11 * m13 + m.m12 * m23);
-			m.m23 = -(m.m20 * m03 + m.m21 * m13 + m.m22 * m23);
-			m.m33 = 1f;
-			return m;
 		}
 
 		public Vector3 MultiplyVector(Vector3 v)

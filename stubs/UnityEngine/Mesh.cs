@@ -26,21 +26,6 @@ namespace UnityEngine
 		{
 		}
 
-		internal Mesh(Mesh source)
-		{
-			name = source.name + " Instance";
-			m_Vertices = (Vector3[])source.m_Vertices.Clone();
-			m_Normals = (Vector3[])source.m_Normals.Clone();
-			m_Colors = (Color[])source.m_Colors.Clone();
-			m_UV = (Vector2[])source.m_UV.Clone();
-			m_UV2 = (Vector2[])source.m_UV2.Clone();
-			m_SubMeshes = new List<int[]>();
-			foreach (int[] tris in source.m_SubMeshes)
-			{
-				m_SubMeshes.Add((int[])tris.Clone());
-			}
-		}
-
 		static T[] Copy<T>(T[] a)
 		{
 			return a != null ? (T[])a.Clone() : new T[0];
@@ -57,9 +42,9 @@ namespace UnityEngine
 		}
 
 		public Vector3[] normals { get { return Copy(m_Normals); } set { m_Normals = Copy(value); } }
-		public Color[] colors { get { return Copy(m_Colors); } set { m_Colors = Copy(value); } }
+		public Color[] colors { set { m_Colors = Copy(value); } }
 		public Vector2[] uv { get { return Copy(m_UV); } set { m_UV = Copy(value); } }
-		public Vector2[] uv2 { get { return Copy(m_UV2); } set { m_UV2 = Copy(value); } }
+		public Vector2[] uv2 { set { m_UV2 = Copy(value); } }
 
 		public int vertexCount
 		{
@@ -86,7 +71,6 @@ namespace UnityEngine
 
 		public int subMeshCount
 		{
-			get { return m_SubMeshes.Count; }
 			set
 			{
 				while (m_SubMeshes.Count < value)
@@ -155,27 +139,9 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh;
 
-		// The filter whose own copy `sharedMesh` is (a copied filter makes its own again).
-		[System.NonSerialized]
-		MeshFilter m_InstancedBy;
-
-		// Reading gives this filter its own copy of the mesh (a new empty one if it has none).
 		public Mesh mesh
 		{
-			get
-			{
-				if (m_InstancedBy != this || sharedMesh == null)
-				{
-					sharedMesh = sharedMesh != null ? new Mesh(sharedMesh) : new Mesh();
-					m_InstancedBy = this;
-				}
-				return sharedMesh;
-			}
-			set
-			{
-				sharedMesh = value;
-				m_InstancedBy = null;
-			}
+			set { sharedMesh = value; }
 		}
 	}
 }

@@ -46,7 +46,7 @@ namespace UnityEngine
 		internal virtual string GetName() { return m_name; }
 		internal virtual void SetName(string value) { m_name = value; }
 
-		public HideFlags hideFlags { get; set; }
+		public HideFlags hideFlags { get; }
 
 		// Loaded from Resources (or part of a loaded prefab), not in the scene.
 		internal bool IsAsset

@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): QualitySettings, the engine's default quality
-// levels; choosing one only records it.
+// levels; choosing one changes nothing, as nothing is drawn.
 namespace UnityEngine
 {
 	public static class QualitySettings
 	{
 		static readonly string[] s_Names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		static int s_Level = 3;
 
 		public static string[] names
 		{
@@ -16,7 +15,6 @@ namespace UnityEngine
 
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
 		{
-			s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
 		}
 	}
 }

@@ -3,15 +3,12 @@ namespace UnityEngine
 {
 	public sealed class Random
 	{
-		static int s_Seed = System.Environment.TickCount;
-		static System.Random s_Rng = new System.Random(s_Seed);
+		static System.Random s_Rng = new System.Random(System.Environment.TickCount);
 
 		public static int seed
 		{
-			get { return s_Seed; }
 			set
 			{
-				s_Seed = value;
 				s_Rng = new System.Random(value);
 			}
 		}

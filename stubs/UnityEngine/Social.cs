@@ -27,11 +27,8 @@ namespace UnityEngine.SocialPlatforms.GameCenter
 {
 	public class GameCenterPlatform
 	{
-		static bool s_ShowBanner;
-
 		public static void ShowDefaultAchievementCompletionBanner(bool value)
 		{
-			s_ShowBanner = value;
 		}
 	}
 }

@@ -38,7 +38,6 @@ namespace UnityEngine
 
 		public static float maximumDeltaTime
 		{
-			get { return s_maximumDeltaTime; }
 			set { s_maximumDeltaTime = value; }
 		}
 

@@ -25,15 +25,6 @@ namespace UnityEngine
 					default: throw new IndexOutOfRangeException("Invalid Vector2 index");
 				}
 			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector2 index");
-				}
-			}
 		}
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
