@@ -596,9 +596,9 @@ public class LoadoutSale
 			// for a better GS, as long as it's not our current card
 			if(tier > 0)
 			{
-				// The baseline becomes the gear score of the last non-null offer among tiers 1 to
-				// tier - 1; tier 0 is never read here.
-				for(int i = 1; i < tier; ++i)
+				// The baseline becomes the gear score of the last non-null offer among tiers 0 to
+				// tier - 1.
+				for(int i = 0; i < tier; ++i)
 				{
 					if(s_saleData[index] != null && s_saleData[index].Length > i && s_saleData[index][i] != null)
 					{

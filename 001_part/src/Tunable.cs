@@ -22,9 +22,8 @@ public class Tunable {
 		if (useCurve) {
 			float upg = maxLevel - minLevel;
 			if (upg != 0f) {
-				// Levels 0 to 4 at level 2 give 0.5. Note that minLevel is not subtracted. A zero
-				// range uses the start of the curve.
-				return Evaluate(currentLevel / upg);
+				// Levels 1 to 5 at level 3 give 0.5. A zero range uses the start of the curve.
+				return Evaluate((currentLevel - minLevel) / upg);
 			}
 			return Evaluate(0f);
 		}
