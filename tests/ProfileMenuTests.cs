@@ -105,6 +105,21 @@ public class ProfileMenuTests : GameTest
 	}
 
 	[Fact]
+	public void OnboardingSparesOnlyTheFirstMissionFromDeathAndTheFailScreen()
+	{
+		OnboardingData onboarding = (OnboardingData)Object.FindObjectOfType(typeof(OnboardingData));
+		onboarding.steps = new OnboardingData.Step[] { new OnboardingData.Step() };
+		Assert.True(OnboardingData.Active);
+		Assert.False(OnboardingData.AllowDeath);
+		Assert.False(OnboardingData.AllowFailScreen);
+
+		// The first mission is done.
+		PlayerPrefs.SetInt("Onboarding_Mission_Count", 1);
+		Assert.True(OnboardingData.AllowDeath);
+		Assert.True(OnboardingData.AllowFailScreen);
+	}
+
+	[Fact]
 	public void MenuEntersItsFirstStateOnUpdateAndFollowsNextStates()
 	{
 		List<string> log = new List<string>();

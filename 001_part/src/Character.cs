@@ -1325,8 +1325,8 @@ public class Character : MonoBehaviour
 		if (pos >= 1.0f) return colors[colors.Length-1];
 		if (pos <= 0.0f) return colors[0];
 		
-		int msbIndex = (int)(pos * colors.Length);
-		float lsbMag = pos * colors.Length - msbIndex;
+		int msbIndex = (int)(pos * (colors.Length - 1));
+		float lsbMag = pos * (colors.Length - 1) - msbIndex;
 		
 		return colors[msbIndex] + (colors[msbIndex+1] - colors[msbIndex]) * lsbMag;
 	}
@@ -1384,7 +1384,7 @@ public class Character : MonoBehaviour
 			
 			int coloridx = (int)MathUtil.ClampScale(levelDiff, RimShaderLevelDiffMin, RimShaderLevelDiffMax, 0, RimColors.Length - 1);
 			// coloridx is truncated to a whole number, so colorf is only 0, 0.5 or 1. A value of
-			// 0.5 blends FillColors[1] and [2] halfway, giving a 0.575 grey.
+			// 0.5 gives FillColors[1], a 0.65 grey.
 			float colorf = (float)coloridx / (float)(RimColors.Length - 1);
 						
 			rendererWithProperties.material.SetColor("_Color", TweenColor(FillColors, colorf));

@@ -212,8 +212,8 @@ public class DailyRewardData : MonoBehaviour
         DateTime now = DateTime.Now;
         TimeSpan timeSinceLastCollected = now - collectedTime.Value;
         // Lateness needs both conditions: now is not the calendar day after the last collection,
-        // and at least 48 hours have passed. TimeSpan.Days counts whole days only.
-        if(!FallsWithinSameDay(now, tomorrow) && timeSinceLastCollected.Days > 1)
+        // and at least 24 hours have passed, so a whole calendar day was skipped.
+        if(!FallsWithinSameDay(now, tomorrow) && timeSinceLastCollected.Days >= 1)
             return true;
 
         return false;

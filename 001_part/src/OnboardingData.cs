@@ -368,9 +368,9 @@ public class OnboardingData : MonoBehaviour
 
             // if in first race mission, block fail screen
             int missionCount = PlayerPrefs.GetInt(missionSaveKey, 0);
-            // Count 1 still blocks, so the fail screen stays hidden through the first two
-            // missions, until the count reaches 2.
-            if (missionCount <= 1)
+            // Mission count is 0 during the first mission, so the fail screen can show from the
+            // second mission on, as death can.
+            if (missionCount <= 0)
                 return false;
 
             return true;
