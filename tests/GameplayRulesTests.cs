@@ -4,7 +4,7 @@ using Xunit;
 
 /// <summary>
 /// The in-mission rules: view framing, blood materials and splatters, spawn boxes, flip-book
-/// blends, pickups and the enemy rim fill.
+/// blends, pickups, the enemy rim fill and damage numbers.
 /// </summary>
 public class GameplayRulesTests : GameTest
 {
@@ -158,5 +158,30 @@ public class GameplayRulesTests : GameTest
 		zombie.gearScore = (int)(2 * GameData.GenericGameData.gearScorePlayerEnemyDivisor.Evaluate(0));
 		zombie.OnPostInstantiate();
 		Assert.Equal(0.65f, go.GetComponent<SkinnedMeshRenderer>().material.color.r, 3);
+	}
+
+	[Fact]
+	public void DamageNumberPopShrinksSmoothlyOntoItsBaseScale()
+	{
+		new GameObject("CommonPrefabs").AddComponent<CommonPrefabsScript>();
+		GameObject cam = new GameObject("GameCamera");
+		cam.AddComponent<Camera>();
+		cam.AddComponent<FollowCamera>().enabled = false;
+		DamageText text = new GameObject("DamageText").AddComponent<DamageText>();
+		text.Show(5.0f, Vector3.zero);
+
+		// A Normal number lives 0.75 s; at 30 fps the pop (first 20% of life) spans 4 frames,
+		// easing from 1.5x toward the 1.35 base with no jump when it ends.
+		float last = 1.5f * 1.35f;
+		for (int frame = 0; frame < 6; frame++)
+		{
+			Host.RunFrames(1);
+			float scale = text.transform.localScale.x;
+			Assert.InRange(scale, 1.35f - 0.001f, last + 0.001f);
+			Assert.True(last - scale < 0.2f, "frame " + frame + ": " + last + " -> " + scale);
+			last = scale;
+		}
+		Assert.Equal(1.35f, last, 3);
+		Assert.Empty(Host.Exceptions);
 	}
 }

@@ -187,10 +187,10 @@ public class DamageText : MonoBehaviour
 		{
 			const float PopRange = 1.0f - PopThreshold;
 			// pop runs from popScale at timer 1 down to 1 at PopThreshold, then is multiplied by
-			// popScale and MasterScale. For Normal, timer 1 gives 1.5*1.5*1.35 ≈ 3.04 and timer
-			// 0.8 gives 2.03. After that the scale is baseScale*1.35 = 1.35.
+			// baseScale and MasterScale. For Normal, timer 1 gives 1.5*1*1.35 ≈ 2.03, easing down
+			// to baseScale*1.35 = 1.35 at PopThreshold, where the scale then stays.
 			float pop = 1.0f + (timer - PopThreshold) * (1.0f / PopRange) * (popScale - 1.0f);
-			pop *= popScale * MasterScale;
+			pop *= baseScale * MasterScale;
 			transform.localScale = new Vector3(pop, pop, pop);
 		}
 		else
