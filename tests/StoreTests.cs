@@ -59,4 +59,16 @@ public class StoreTests : GameTest
 		Host.RunFrames(2);
 		Assert.Equal(requests + 1, AInAppPurchase.Requests.Count);
 	}
+
+	[Fact]
+	public void OfferWallPointsArriveOnlyThroughTheGamesCallback()
+	{
+		store.OnBuy(System.Array.Find(GameData.Products, p => p.name == "TapJoy_Free"));
+		Host.RunFrames(30);
+		Assert.Equal(0, Profile.HardCurrency);
+
+		// As the offer wall answers: points sent to the screen manager, which the wallet can't take here.
+		new GameObject("ScreenManager").AddComponent<ScreenManager_V2>().gameObject.SendMessage("onTapjoyPointsReceived", "25");
+		Assert.Equal(25, Profile.HardCurrency);
+	}
 }
