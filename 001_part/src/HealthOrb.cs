@@ -9,15 +9,7 @@ public class HealthOrb : Orb
 
 	public static void Spawn(Vector3 position, int health)
 	{
-		// Kept at least 1 unit up, like the XP orb.
-		position.y = Mathf.Max(position.y, 1.0f);
-
-		GameObject gob = new GameObject("HealthOrb");
-		gob.transform.position = position;
-
-		HealthOrb o = gob.AddComponent<HealthOrb>();
-		o.healthToGivePlayer = health;
-		o.RecycledObjStart();
+		Spawn<HealthOrb>(position).healthToGivePlayer = health;
 	}
 
 	public override void OnArrival()

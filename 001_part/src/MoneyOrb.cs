@@ -10,15 +10,7 @@ public class MoneyOrb : Orb
 
 	public static void Spawn(Vector3 position, TrinketData trinketData)
 	{
-		// Kept at least 1 unit up, like the XP orb.
-		position.y = Mathf.Max(position.y, 1.0f);
-
-		GameObject gob = new GameObject("MoneyOrb");
-		gob.transform.position = position;
-
-		MoneyOrb o = gob.AddComponent<MoneyOrb>();
-		o.trinketData = trinketData;
-		o.RecycledObjStart();
+		Spawn<MoneyOrb>(position).trinketData = trinketData;
 	}
 
 	public override void OnArrival()

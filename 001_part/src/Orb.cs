@@ -30,6 +30,21 @@ public class Orb : MonoBehaviour
 		enabled = true;
 	}
 
+	/// <summary>
+	/// A new orb of type T at the position, kept at least 1 unit up like the XP orb, and started.
+	/// </summary>
+	protected static T Spawn<T>(Vector3 position) where T : Orb
+	{
+		position.y = Mathf.Max(position.y, 1.0f);
+
+		GameObject gob = new GameObject(typeof(T).Name);
+		gob.transform.position = position;
+
+		T orb = gob.AddComponent<T>();
+		orb.RecycledObjStart();
+		return orb;
+	}
+
 	void Start()
 	{
 		if (!m_recycledObjStartCalled)
