@@ -5,7 +5,8 @@
 //   scene, and every script gets OnLevelWasLoaded(index).
 // - LoadLevelAdditiveAsync(name) returns an AsyncOperation; at the start of the next frame the
 //   level's prefab is added to the scene, OnLevelWasLoaded(index) is sent, and it is done. The
-//   loaded level's name stays.
+//   loaded level's name stays. A level found neither in Resources/Scenes nor in Host.LevelsRoot
+//   is not in the build: it returns null.
 // - A level's index is its place in the order the levels were first loaded.
 // - Quit sends OnApplicationQuit, saves PlayerPrefs and sets Host.QuitRequested; frames go on.
 // - The device is offline; OpenURL only prints the address.
@@ -64,6 +65,7 @@ namespace UnityEngine
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
 		{
+			if (Resources.SceneFile(levelName) == null) return null;
 			return new AsyncOperation(() => Load(levelName, true));
 		}
 

@@ -41,10 +41,12 @@ namespace UnityEngine
 			}
 		}
 
-		// The camera rendering now; nothing renders here, so none.
+		// The camera rendering now: the main camera while visibility messages are sent, else none.
+		internal static Camera s_current;
+
 		public static Camera current
 		{
-			get { return null; }
+			get { return s_current; }
 		}
 
 		public int pixelWidth { get { return Screen.width; } }

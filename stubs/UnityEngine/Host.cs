@@ -6,6 +6,8 @@
 //                                PlayerPrefs in memory (reread from the file), Quit and Exceptions
 //   Host.ResourcesRoot           the folder Resources.Load reads: env UNITY_RESOURCES, else the
 //                                nearest "Resources" folder walking up from the current directory
+//   Host.LevelsRoot              a folder of levels given as input (<level>.json), searched when
+//                                Resources/Scenes has no such level: env UNITY_LEVELS, else none
 //   Host.PlayerPrefsPath         the PlayerPrefs file: env UNITY_PLAYERPREFS, else
 //                                <Application.persistentDataPath>/PlayerPrefs.json
 //   Host.SetLoadedLevel(name)    names the level whose objects the host built itself
@@ -17,8 +19,8 @@
 // AddComponent and set the fields, then active = true (Awake and OnEnable run then).
 // One frame: time advances; the host's input applies; async operations from the frame before
 // complete; Start; fixed steps (FixedUpdate, physics, coroutines waiting for the fixed step);
-// Start for scripts made meanwhile; Update; coroutines; LateUpdate; deferred destroys; a
-// pending LoadLevel.
+// Start for scripts made meanwhile; Update; coroutines; LateUpdate; OnBecameVisible/Invisible
+// (see Renderer.cs); OnGUI; deferred destroys; a pending LoadLevel.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +33,7 @@ namespace UnityEngine
 
 		static string s_resourcesRoot;
 		static string s_playerPrefsPath;
+		static string s_levelsRoot;
 
 		public static List<Exception> Exceptions { get; } = new List<Exception>();
 		public static bool QuitRequested { get; internal set; }
@@ -47,6 +50,12 @@ namespace UnityEngine
 				s_resourcesRoot = value;
 				Resources.Reset();
 			}
+		}
+
+		public static string LevelsRoot
+		{
+			get { return s_levelsRoot ?? Environment.GetEnvironmentVariable("UNITY_LEVELS"); }
+			set { s_levelsRoot = value; }
 		}
 
 		public static string PlayerPrefsPath
@@ -107,6 +116,8 @@ namespace UnityEngine
 			Engine.Each("Update");
 			Coroutine.ResumeAll(false);
 			Engine.Each("LateUpdate");
+			Renderer.SendVisibility();
+			Engine.Each("OnGUI");
 			Object.DestroyPending();
 			Application.LoadPendingLevel();
 			Engine.Compact();
@@ -131,6 +142,7 @@ namespace UnityEngine
 			Application.Reset();
 			Time.Reset();
 			Input.Reset();
+			Renderer.Reset();
 			Resources.Reset();
 			PlayerPrefs.Reset();
 			QuitRequested = false;

@@ -3,7 +3,9 @@
 // box does not hit it. Simulate, called by the frame loop each fixed step, moves the rigidbodies
 // and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay/Exit as boxes start, keep and stop
 // overlapping (a pair needs a Rigidbody on one side; a collision needs a non-kinematic one).
-// Bodies are not pushed apart.
+// Then each non-kinematic body is pushed out of the static colliders (no Rigidbody, no trigger)
+// it overlaps, along the axis of least overlap, and loses its speed into them: it rests on the
+// ground and is stopped by walls. Bodies are not pushed apart from each other.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -198,6 +200,42 @@ namespace UnityEngine
 					Notify(a, b, pair.Value, "Exit");
 				}
 			}
+
+			foreach (Collider c in LiveColliders(~0))
+			{
+				Rigidbody body = c.attachedRigidbody;
+				if (body == null || body.isKinematic || c.isTrigger)
+				{
+					continue;
+				}
+				foreach (Collider wall in colliders)
+				{
+					if (wall.attachedRigidbody == null && !wall.isTrigger && wall.IsLive())
+					{
+						PushOut(body, c.bounds, wall.bounds);
+					}
+				}
+			}
+		}
+
+		// Moves the body so that its box leaves the wall's box, and drops its speed into the wall.
+		static void PushOut(Rigidbody body, Bounds a, Bounds wall)
+		{
+			if (!a.Intersects(wall))
+			{
+				return;
+			}
+			Collision touch = MakeCollision(a, wall, Vector3.zero, Vector3.zero);
+			Vector3 normal = touch.contacts[0].normal;
+			int axis = normal.x != 0f ? 0 : (normal.y != 0f ? 1 : 2);
+			Vector3 push = Vector3.zero;
+			push[axis] = normal[axis] > 0f ? wall.max[axis] - a.min[axis] : wall.min[axis] - a.max[axis];
+			body.transform.position += push;
+			float into = Vector3.Dot(body.velocity, normal);
+			if (into < 0f)
+			{
+				body.velocity -= normal * into;
+			}
 		}
 
 		static (Collider, Collider) Key(Collider a, Collider b)
@@ -240,11 +278,15 @@ namespace UnityEngine
 
 		static Collision MakeCollision(Collider self, Collider other)
 		{
-			Bounds a = self.bounds, b = other.bounds;
 			Rigidbody selfBody = self.attachedRigidbody, otherBody = other.attachedRigidbody;
-			Vector3 selfVel = selfBody != null ? selfBody.velocity : Vector3.zero;
-			Vector3 otherVel = otherBody != null ? otherBody.velocity : Vector3.zero;
+			Collision collision = MakeCollision(self.bounds, other.bounds, selfBody != null ? selfBody.velocity : Vector3.zero, otherBody != null ? otherBody.velocity : Vector3.zero);
+			collision.m_GameObject = other.gameObject;
+			collision.m_Rigidbody = otherBody;
+			return collision;
+		}
 
+		static Collision MakeCollision(Bounds a, Bounds b, Vector3 selfVel, Vector3 otherVel)
+		{
 			// contact: the middle of the overlap; normal: along the axis of least overlap, from other to self
 			Vector3 lo = Vector3.zero, hi = Vector3.zero;
 			Vector3 normal = Vector3.up;
@@ -266,8 +308,6 @@ namespace UnityEngine
 			contact.m_Normal = normal;
 
 			Collision collision = new Collision();
-			collision.m_GameObject = other.gameObject;
-			collision.m_Rigidbody = otherBody;
 			collision.m_RelativeVelocity = selfVel - otherVel;
 			collision.m_Contacts = new ContactPoint[] { contact };
 			return collision;

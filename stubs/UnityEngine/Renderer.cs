@@ -1,10 +1,18 @@
 // Stand-in for the Unity engine (UnityEngine): Renderer and its kinds. They hold their values and
 // draw nothing; bounds come from the object's MeshFilter, and isVisible tests them against the
-// enabled cameras' frustums.
+// enabled cameras' frustums. At each frame's end (where the engine renders) the scripts on a
+// renderer's object get OnBecameVisible when its bounds come into the main camera's view and
+// OnBecameInvisible when they leave it (or the renderer is disabled); Camera.current is the main
+// camera during those calls.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Renderer : Component
 	{
+		// The renderers the main camera saw at the last frame's end, in the order they came into view.
+		static HashSet<Renderer> s_seen = new HashSet<Renderer>();
+
 		public bool enabled = true;
 		public bool castShadows = true;
 		public bool receiveShadows = true;
@@ -118,6 +126,66 @@ namespace UnityEngine
 				}
 				return false;
 			}
+		}
+
+
+		// Run by the frame loop after LateUpdate.
+		internal static void SendVisibility()
+		{
+			Camera cam = Camera.main;
+			HashSet<Renderer> seen = new HashSet<Renderer>();
+			if (cam != null)
+			{
+				Plane[] planes = GeometryUtility.CalculateFrustumPlanes(cam);
+				foreach (Object o in Object.FindObjectsOfType(typeof(Renderer)))
+				{
+					Renderer r = (Renderer)o;
+					if (r.enabled && (cam.cullingMask & (1 << r.gameObject.layer)) != 0 && GeometryUtility.TestPlanesAABB(planes, r.bounds))
+					{
+						seen.Add(r);
+					}
+				}
+			}
+			HashSet<Renderer> before = s_seen;
+			s_seen = seen;
+			Camera.s_current = cam;
+			try
+			{
+				foreach (Renderer r in before)
+				{
+					if (!seen.Contains(r) && r != null && r.gameObject.activeInHierarchy)
+					{
+						Engine.SendToScripts(r.gameObject, "OnBecameInvisible", false, null);
+					}
+				}
+				foreach (Renderer r in seen)
+				{
+					if (!before.Contains(r) && r != null && r.gameObject.activeInHierarchy)
+					{
+						Engine.SendToScripts(r.gameObject, "OnBecameVisible", false, null);
+					}
+				}
+			}
+			finally
+			{
+				Camera.s_current = null;
+			}
+		}
+
+		// The renderers in view of the main camera, as of the last frame's end.
+		internal static List<Renderer> Seen()
+		{
+			List<Renderer> seen = new List<Renderer>();
+			foreach (Renderer r in s_seen)
+			{
+				if (r != null) seen.Add(r);
+			}
+			return seen;
+		}
+
+		internal static void Reset()
+		{
+			s_seen.Clear();
 		}
 	}
 
