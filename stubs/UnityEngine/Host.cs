@@ -10,6 +10,7 @@
 //                                Resources/Scenes has no such level: env UNITY_LEVELS, else none
 //   Host.PlayerPrefsPath         the PlayerPrefs file: env UNITY_PLAYERPREFS, else
 //                                <Application.persistentDataPath>/PlayerPrefs.json
+//   Host.MainCameraSees()        the renderers in the main camera's view at the last frame's end
 //   Host.SetLoadedLevel(name)    names the level whose objects the host built itself
 //   Host.ApplicationPause(bool)  sends OnApplicationPause(paused) to the scripts, as the OS would
 //   Host.QuitRequested           true once a script has called Application.Quit
@@ -147,6 +148,11 @@ namespace UnityEngine
 			PlayerPrefs.Reset();
 			QuitRequested = false;
 			Exceptions.Clear();
+		}
+
+		public static List<Renderer> MainCameraSees()
+		{
+			return Renderer.Seen();
 		}
 
 		public static void SetLoadedLevel(string name)
