@@ -7,7 +7,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from an empty scene, the shipped Resources and a fresh PlayerPrefs file.
+/// Each test starts from an empty scene, the shipped Resources, the test levels (tests/Levels) and
+/// a fresh PlayerPrefs file.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
@@ -18,6 +19,7 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(tempDir);
 		Host.PlayerPrefsPath = Path.Combine(tempDir, "PlayerPrefs.json");
 		Host.ResourcesRoot = ShippedResources;
+		Host.LevelsRoot = Path.Combine(Path.GetDirectoryName(ShippedResources), "tests", "Levels");
 		Host.Reset();
 	}
 
