@@ -166,6 +166,11 @@ public class WorldTests : GameTest
 		bullet.AddComponent<RecycledObject>();
 		GameObject flash = new GameObject("Flash");
 		WeaponMachineGunScript weapon = MachineGun(bullet, flash);
+		// Still bullets live on, so the count of movers is the count of shots.
+		ItemData still = (ItemData)Object.Instantiate(weapon.itemData);
+		still.ShootSpeed = new Tunable(0, 0);
+		weapon.itemData = still;
+		weapon.OnPostInstantiate();
 		Zombie(0, 10);
 
 		Host.RunFrames(15);

@@ -496,6 +496,8 @@ public class GarageEnvironment : FrontEndScreen {
 		if (card != null && GameData.Find<ItemData>(card.Name) != null) {
 			wm.RemoveWeaponAtSlot(card.ItemSlot);
 			wm.switchToWeapon(card, true);
+			// As the preview's CarControl: shown, not targeting (there are no characters here).
+			DisableComponent<WeaponBaseScript>(wm.gameObject);
 		}
 	}
 
