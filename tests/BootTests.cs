@@ -7,7 +7,7 @@ using Xunit;
 public class BootTests : GameTest
 {
 	[Fact]
-	public void BootReachesTheTitleThenTheMissionScreenAfterStartAndAControlChoice()
+	public void BootReachesTheTitleThenTheGarageAfterStartAndAControlChoiceThenTheMissions()
 	{
 		Application.LoadLevel("FrontEnd");
 		Host.RunFrames(90);
@@ -20,28 +20,11 @@ public class BootTests : GameTest
 		// The first run asks for the controls before it goes on.
 		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
 		Tap("touch_button");
+		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
+		Tap("missions_button");
 		Assert.Equal("Mission", ScreenManager_V2.Instance.CurrentScreen);
 		Assert.False(Profile.TiltControls);
 		Assert.Equal("Chapter 1", BriteviaCore.FindString(Shown<BriteviaText>("chapter_label").Text));
 		Assert.Empty(Host.Exceptions);
-	}
-
-	static T Shown<T>(string name) where T : BriteviaWidget
-	{
-		foreach (T widget in (T[])Object.FindObjectsOfType(typeof(T)))
-		{
-			if (widget.name == name && widget.Visible) return widget;
-		}
-		Assert.Fail("no " + name + " is shown");
-		return null;
-	}
-
-	static void Tap(string button)
-	{
-		Vector3 pos = BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position);
-		Input.SetMouse(pos, true);
-		Host.RunFrames(1);
-		Input.SetMouse(pos, false);
-		Host.RunFrames(45);
 	}
 }

@@ -34,6 +34,25 @@ public abstract class GameTest : IDisposable
 		}
 	}
 
+	protected static T Shown<T>(string name) where T : BriteviaWidget
+	{
+		foreach (T widget in (T[])UnityEngine.Object.FindObjectsOfType(typeof(T)))
+		{
+			if (widget.name == name && widget.Visible) return widget;
+		}
+		Assert.Fail("no " + name + " is shown");
+		return null;
+	}
+
+	protected static void Tap(string button)
+	{
+		Vector3 pos = BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position);
+		Input.SetMouse(pos, true);
+		Host.RunFrames(1);
+		Input.SetMouse(pos, false);
+		Host.RunFrames(45);
+	}
+
 	public void Dispose()
 	{
 		Host.Reset();

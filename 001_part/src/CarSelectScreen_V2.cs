@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The car select screen. The wallet's GGN overlay is up while it shows, except during onboarding;
+/// The car select screen, the front end's first: its buttons push the missions and the loadout. The wallet's GGN overlay is up while it shows, except during onboarding;
 /// OptionsDialog looks for this screen to bring the overlay back after the options close.
 /// </summary>
 public class CarSelectScreen_V2 : FrontEndScreen
@@ -33,5 +33,15 @@ public class CarSelectScreen_V2 : FrontEndScreen
 
 	public override void OnUpdate()
 	{
+	}
+
+	public void OnMissions()
+	{
+		ScreenManager_V2.Instance.PushScreen("Mission");
+	}
+
+	public void OnLoadout()
+	{
+		ScreenManager_V2.Instance.PushScreen("Loadout");
 	}
 }

@@ -8,7 +8,9 @@ using UnityEngine;
 /// Choosing a line opens a folder, flips an on/off option or steps a number up (by 1 for whole
 /// numbers, else a tenth of the range), wrapping from Max back to Min. Options can also be chosen
 /// by short code. The page is written to the log when it changes. Callbacks close the menu when
-/// their effect should be seen at once.
+/// their effect should be seen at once. Keys: BackQuote opens and closes it; while it is open,
+/// UpArrow and DownArrow move the cursor ("> ") over the page's lines, Return chooses the line and
+/// Backspace goes back up a page.
 /// </summary>
 public class DebugMenuScript : MonoBehaviour
 {
@@ -16,6 +18,7 @@ public class DebugMenuScript : MonoBehaviour
 
 	private bool m_isOpen = false;
 	private string m_page = string.Empty;
+	private int m_line = 0;
 
 	/// <summary>
 	/// Creates the persistent menu object on first use.
@@ -47,6 +50,44 @@ public class DebugMenuScript : MonoBehaviour
 		}
 	}
 
+	void Update()
+	{
+		if( Input.GetKeyUp( KeyCode.BackQuote ) )
+		{
+			if( m_isOpen )
+			{
+				CloseMenu();
+			}
+			else
+			{
+				OpenMenu();
+			}
+			return;
+		}
+		if( !m_isOpen )
+		{
+			return;
+		}
+		List<string> lines = GetPage( m_page );
+		if( Input.GetKeyUp( KeyCode.DownArrow ) || Input.GetKeyUp( KeyCode.UpArrow ) )
+		{
+			m_line = ( m_line + ( Input.GetKeyUp( KeyCode.DownArrow ) ? 1 : lines.Count - 1 ) ) % Mathf.Max( 1, lines.Count );
+			LogPage();
+		}
+		else if( Input.GetKeyUp( KeyCode.Return ) && m_line < lines.Count )
+		{
+			// An option's line reads "path = value".
+			string line = lines[m_line];
+			int equals = line.LastIndexOf( " = " );
+			Choose( equals >= 0 ? line.Substring( 0, equals ) : line );
+		}
+		else if( Input.GetKeyUp( KeyCode.Backspace ) && m_page.Length > 0 )
+		{
+			int slash = m_page.LastIndexOf( '/' );
+			Choose( slash >= 0 ? m_page.Substring( 0, slash + 1 ) : "/" );
+		}
+	}
+
 	public bool IsOpen
 	{
 		get { return m_isOpen; }
@@ -56,6 +97,7 @@ public class DebugMenuScript : MonoBehaviour
 	{
 		m_isOpen = true;
 		m_page = string.Empty;
+		m_line = 0;
 		LogPage();
 	}
 
@@ -114,6 +156,7 @@ public class DebugMenuScript : MonoBehaviour
 		if( name.EndsWith( "/" ) )
 		{
 			m_page = name.Substring( 0, name.Length - 1 );
+			m_line = 0;
 			LogPage();
 			return true;
 		}
@@ -148,6 +191,11 @@ public class DebugMenuScript : MonoBehaviour
 
 	private void LogPage()
 	{
-		L.Log( "DebugMenu [" + m_page + "]\n  " + string.Join( "\n  ", GetPage( m_page ).ToArray() ) );
+		List<string> lines = GetPage( m_page );
+		for( int i = 0; i < lines.Count; ++i )
+		{
+			lines[i] = ( m_isOpen && i == m_line ? "> " : "  " ) + lines[i];
+		}
+		L.Log( "DebugMenu [" + m_page + "]\n" + string.Join( "\n", lines.ToArray() ) );
 	}
 }

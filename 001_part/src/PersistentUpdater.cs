@@ -19,6 +19,8 @@ public class PersistentUpdater : MonoBehaviour {
             instance = this;
         }
 		DontDestroyOnLoad(gameObject);
+		if (BuildConfig.EnableDebug)
+			DebugMenuScript.Get();
 
 		// Setup gwallet prestitial.
 		GWalletHelper.SetupPrestitial("prestitial", "prestitial_prizes", "vipbronze", "vipsilver", "vipgold", "vipplat");

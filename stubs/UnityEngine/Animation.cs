@@ -3,6 +3,17 @@
 // here) stops the other states and plays the named one from the start unless it is already
 // playing; its time runs with Time.time at its speed. A state that does not loop or clamp stops
 // (and rewinds) when its time reaches the clip's length.
+//
+// Animation events and automatic play, declared in the data (Resources):
+//   {"asset": "AnimationClip", "m_Length": 1.5,
+//    "m_Events": [{"time": 1.5, "functionName": "OnDone", "stringParameter": "optional"}]}
+//   {"type": "Animation", "m_Animation": "Resources:Path/To/Clip", "m_PlayAutomatically": true}
+// Once a frame, after the scripts' Update and coroutines (Host.RunFrames), every enabled
+// Animation on an active object first plays its default clip if m_PlayAutomatically is set and
+// this copy has not played it yet (off by default), then fires the events of its playing states
+// whose time was reached since the last frame (a looping state fires them again each loop; one
+// that ended fires those up to its length): each is SendMessage(functionName[, stringParameter])
+// to the object that holds the Animation.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -20,11 +31,22 @@ namespace UnityEngine
 	{
 	}
 
+	// One event of a clip: functionName is sent at time (seconds), with stringParameter if set.
+	[System.Serializable]
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+		public string stringParameter;
+	}
+
 	public class AnimationClip : Motion
 	{
 		// Seconds.
 		[SerializeField]
 		float m_Length;
+		[SerializeField]
+		internal AnimationEvent[] m_Events = new AnimationEvent[0];
 
 		public float length
 		{
@@ -42,6 +64,9 @@ namespace UnityEngine
 		float m_Time;
 		float m_Clock;
 		WrapMode m_WrapMode = WrapMode.Default;
+		// The events are fired up to m_Fired; this play has reached m_Reached.
+		float m_Fired = -1f;
+		float m_Reached;
 
 		internal AnimationState(AnimationClip clip, string name)
 		{
@@ -122,8 +147,10 @@ namespace UnityEngine
 			if (m_Enabled)
 			{
 				m_Time += (now - m_Clock) * m_Speed;
+				m_Reached = Mathf.Max(m_Reached, m_Time);
 				if ((m_WrapMode == WrapMode.Default || m_WrapMode == WrapMode.Once) && (m_Time >= length || m_Time < 0f))
 				{
+					m_Reached = Mathf.Min(m_Reached, length);
 					m_Enabled = false;
 					m_Time = 0f;
 				}
@@ -138,6 +165,29 @@ namespace UnityEngine
 			{
 				m_Time = 0f;
 				m_Enabled = true;
+				m_Fired = -1f;
+				m_Reached = 0f;
+			}
+		}
+
+		internal void FireEvents(GameObject go)
+		{
+			Advance();
+			if (m_Clip == null || m_Reached <= m_Fired) return;
+			float from = m_Fired;
+			float to = m_Reached;
+			m_Fired = to;
+			foreach (AnimationEvent e in m_Clip.m_Events)
+			{
+				for (float t = e.time; t <= to; t += length)
+				{
+					if (t > from)
+					{
+						if (string.IsNullOrEmpty(e.stringParameter)) go.SendMessage(e.functionName);
+						else go.SendMessage(e.functionName, e.stringParameter);
+					}
+					if (m_WrapMode != WrapMode.Loop || length <= 0f) break;
+				}
 			}
 		}
 
@@ -156,6 +206,11 @@ namespace UnityEngine
 		AnimationClip m_Animation;
 		[SerializeField]
 		AnimationClip[] m_Animations = new AnimationClip[0];
+		[SerializeField]
+		bool m_PlayAutomatically;
+		// The copy that has played automatically (a copy plays its own).
+		[System.NonSerialized]
+		Animation m_AutoPlayed;
 
 		[System.NonSerialized]
 		List<AnimationState> m_States;
@@ -269,6 +324,24 @@ namespace UnityEngine
 		public void CrossFade(string animation, float fadeLength)
 		{
 			Play(animation);
+		}
+
+		// Once a frame (Host): automatic play, then the events reached (see the top of this file).
+		internal static void UpdateAll()
+		{
+			foreach (Animation a in (Animation[])FindObjectsOfType(typeof(Animation)))
+			{
+				if (!a.enabled || !a.gameObject.activeInHierarchy) continue;
+				if (a.m_PlayAutomatically && a.m_AutoPlayed != a)
+				{
+					a.m_AutoPlayed = a;
+					a.Play();
+				}
+				foreach (AnimationState s in a.States.ToArray())
+				{
+					if (a.gameObject.activeInHierarchy) s.FireEvents(a.gameObject);
+				}
+			}
 		}
 	}
 }

@@ -106,6 +106,7 @@ namespace UnityEngine
 			Engine.StartPass();
 			Engine.Each("Update");
 			Coroutine.ResumeAll(false);
+			Animation.UpdateAll();
 			Engine.Each("LateUpdate");
 			Object.DestroyPending();
 			Application.LoadPendingLevel();

@@ -151,7 +151,12 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
+		Backspace = 8,
+		Return = 13,
 		Escape = 27,
+		BackQuote = 96,
+		UpArrow = 273,
+		DownArrow = 274,
 		Menu = 319,
 	}
 
