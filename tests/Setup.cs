@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +20,9 @@ public abstract class GameTest : IDisposable
 		Host.PlayerPrefsPath = Path.Combine(tempDir, "PlayerPrefs.json");
 		Host.ResourcesRoot = ShippedResources;
 		Host.Reset();
+		// The boot's once-a-process flags: each test boots as a fresh start does.
+		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
+			typeof(ScreenManager_V2).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	public static string ShippedResources
@@ -46,7 +50,11 @@ public abstract class GameTest : IDisposable
 
 	protected static void Tap(string button)
 	{
-		Vector3 pos = BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position);
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position));
+	}
+
+	protected static void TapAt(Vector3 pos)
+	{
 		Input.SetMouse(pos, true);
 		Host.RunFrames(1);
 		Input.SetMouse(pos, false);
