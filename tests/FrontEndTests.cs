@@ -53,6 +53,75 @@ public class FrontEndTests : GameTest
 		Assert.Empty(Host.Exceptions);
 	}
 
+	[Fact]
+	public void AfterTheOptionsResetTheTitlesStartWorksAgain()
+	{
+		ToGarage();
+		Tap("options_button");
+		Tap("reset_button");
+		Tap("yes_button");
+		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+		Tap("start_button");
+		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void TheDebugMenuOpensByKeyAndItsPlayerPageGivesBolts()
+	{
+		ToGarage();
+		Key(KeyCode.BackQuote);
+		Assert.True(DebugMenuScript.Get().IsOpen);
+		// Down to the line of the Player page, into it, down to the option's line, choose it.
+		ChooseLine(DebugMenuScript.Get().GetPage("").IndexOf("Player/"));
+		ChooseLine(DebugMenuScript.Get().GetPage("Player").IndexOf("Player/Give Lots of Soft Currency (10000) = False"));
+		Assert.Equal(10000, Profile.SoftCurrency);
+		Key(KeyCode.Backspace);
+		Key(KeyCode.BackQuote);
+		Assert.False(DebugMenuScript.Get().IsOpen);
+	}
+
+	[Fact]
+	public void APermanentUpgradeFromTheStoreChargesItsPriceInTokens()
+	{
+		ToGarage();
+		Profile.HardCurrency = 100;
+		Tap("store_button");
+		StoreScreen store = (StoreScreen)Object.FindObjectOfType(typeof(StoreScreen));
+		StoreData doubler = System.Array.Find(GameData.Products, p => p.name == "Upgrade_Doubler");
+		// The list shows three of its products: two drags bring the doubler on screen.
+		for (int drag = 0; drag < 2; drag++)
+		{
+			for (int i = 0; i <= 10; i++)
+			{
+				Input.SetMouse(new Vector3(800 - 70 * i, 300, 0), true);
+				Host.RunFrames(1);
+			}
+			Input.SetMouse(new Vector3(100, 300, 0), false);
+			Host.RunFrames(45);
+		}
+		BriteviaButton buy = System.Array.Find(store.productList.Items[8].gameObject.GetComponentsInChildren<BriteviaButton>(), b => b.name == "buy_button");
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(buy.transform.position));
+		Tap("ok_button");
+		Assert.True(Profile.HasPermanentUpgrade(doubler.permanentUpgrade));
+		Assert.Equal(100 - doubler.Price, Profile.HardCurrency);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	static void ChooseLine(int line)
+	{
+		Assert.True(line >= 0);
+		for (int i = 0; i < line; i++)
+			Key(KeyCode.DownArrow);
+		Key(KeyCode.Return);
+	}
+
+	static void Key(KeyCode key)
+	{
+		Input.PressKey(key);
+		Host.RunFrames(2);
+	}
+
 	// Boot, the update notice, Start and the control choice lead to the garage.
 	static void ToGarage()
 	{

@@ -1,9 +1,11 @@
 // Stand-in for the Android local-notification plugin (ANotificationManager). Nothing is posted to a
 // notification tray: each scheduled local notification is kept in ANotificationManager.Scheduled,
-// which the game can empty (NUF.CancelAllLocalNotification) and a test can read back. The remote
-// notification feed named at Init is not fetched (no network).
+// which the game can empty (NUF.CancelAllLocalNotification) and a test can read back, and goes to
+// the console through Debug.Log. The remote notification feed named at Init is not fetched (no
+// network).
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class ANotificationManager
 {
@@ -33,5 +35,6 @@ public static class ANotificationManager
 	public static void ScheduleNotificationSecFromNow(int seconds, string message, string sound)
 	{
 		Scheduled.Add(new Notification { Due = DateTime.Now.AddSeconds(seconds), Message = message, Sound = sound });
+		Debug.Log("ANotificationManager: scheduled in " + seconds + " s: " + message);
 	}
 }

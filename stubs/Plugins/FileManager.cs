@@ -1,7 +1,7 @@
-// Stand-in for the iCloud file-manager plugin (FileManager, FileData). There is no iCloud here:
-// CloudStorageAvailable is false and, while it is, no local path has a cloud path. The "cloud" is a
-// local folder, Cloud/ under Application.persistentDataPath: SaveFile writes the bytes there and
-// then calls its completion callback with them.
+// Stand-in for the iCloud file-manager plugin (FileManager, FileData). There is no iCloud here: the
+// "cloud" is a local folder, Cloud/ under Application.persistentDataPath, always available. A local
+// path's cloud path is the file of the same name there; SaveFile writes the bytes there and then
+// calls its completion callback with them.
 using System;
 using System.IO;
 using UnityEngine;
@@ -13,7 +13,7 @@ public class FileData
 
 public static class FileManager
 {
-	public static bool CloudStorageAvailable = false;
+	public static bool CloudStorageAvailable = true;
 
 	public static string ConvertLocalPathToCloudPath(string localPath)
 	{

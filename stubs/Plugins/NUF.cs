@@ -1,6 +1,9 @@
 // Stand-in for the iOS native-utility plugin (NUF: local notifications, iPod music state). No
 // other app plays music here, and cancelling empties the same list of scheduled local
-// notifications that ANotificationManager keeps (one device, one notification tray).
+// notifications that ANotificationManager keeps (one device, one notification tray), saying so
+// through Debug.Log.
+using UnityEngine;
+
 public static class NUF
 {
 	public static bool IsIpodMusicPlaying()
@@ -10,6 +13,7 @@ public static class NUF
 
 	public static void CancelAllLocalNotification()
 	{
+		Debug.Log("NUF: cancelled all local notifications (" + ANotificationManager.Scheduled.Count + ")");
 		ANotificationManager.Scheduled.Clear();
 	}
 }
