@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +22,9 @@ public abstract class GameTest : IDisposable
 		Host.ResourcesRoot = ShippedResources;
 		Host.LevelsRoot = Path.Combine(Path.GetDirectoryName(ShippedResources), "tests", "Levels");
 		Host.Reset();
+		// The boot's once-a-process flags: each test boots as a fresh start does.
+		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
+			typeof(ScreenManager_V2).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	public static string ShippedResources
@@ -34,6 +38,29 @@ public abstract class GameTest : IDisposable
 			}
 			return Path.Combine(dir, "Resources");
 		}
+	}
+
+	protected static T Shown<T>(string name) where T : BriteviaWidget
+	{
+		foreach (T widget in (T[])UnityEngine.Object.FindObjectsOfType(typeof(T)))
+		{
+			if (widget.name == name && widget.Visible) return widget;
+		}
+		Assert.Fail("no " + name + " is shown");
+		return null;
+	}
+
+	protected static void Tap(string button)
+	{
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position));
+	}
+
+	protected static void TapAt(Vector3 pos)
+	{
+		Input.SetMouse(pos, true);
+		Host.RunFrames(1);
+		Input.SetMouse(pos, false);
+		Host.RunFrames(45);
 	}
 
 	public void Dispose()

@@ -116,6 +116,7 @@ namespace UnityEngine
 			Engine.StartPass();
 			Engine.Each("Update");
 			Coroutine.ResumeAll(false);
+			Animation.UpdateAll();
 			Engine.Each("LateUpdate");
 			Renderer.SendVisibility();
 			Engine.Each("OnGUI");
