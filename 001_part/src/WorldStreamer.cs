@@ -72,7 +72,10 @@ public class WorldStreamer : MonoBehaviour {
     /// Indexed like toc, one flag per entry.
     /// </summary>
     private bool[] wantedMeshes;
-    private StreamObject[] toc;
+    /// <summary>
+    /// Empty until OpenStream reads the stream, so a streamer that never started unloads nothing.
+    /// </summary>
+    private StreamObject[] toc = new StreamObject[0];
     private Plane[] cameraPlanes;
     private bool firstLoad = true;
     private int numObjectsLoaded = 0;
