@@ -24,6 +24,7 @@ public abstract class MissionTest : GameTest
 		Tap("yes_button");
 		Tap("start_button");
 		Tap("touch_button");
+		Tap("missions_button");
 		foreach (MissionIcon icon in (MissionIcon[])UnityEngine.Object.FindObjectsOfType(typeof(MissionIcon)))
 		{
 			if (icon.MissionData != null && icon.MissionData.name == "Mission_1_1_data") TapAt(ScreenPos(icon.cardBackground));
@@ -54,32 +55,26 @@ public abstract class MissionTest : GameTest
 		return done();
 	}
 
-	protected static T Shown<T>(string name) where T : BriteviaWidget
-	{
-		foreach (T widget in (T[])UnityEngine.Object.FindObjectsOfType(typeof(T)))
-		{
-			if (widget.name == name && widget.Visible && widget.gameObject.active) return widget;
-		}
-		Assert.Fail("no " + name + " is shown");
-		return null;
-	}
-
+	/// <summary>
+	/// Through the GUI camera the game's hit test takes: BriteviaCore.Camera, or once the HUD's is
+	/// gone, the end screen's own.
+	/// </summary>
 	static Vector3 ScreenPos(BriteviaWidget widget)
 	{
-		return BriteviaCore.Camera.WorldToScreenPoint(widget.transform.position);
+		Camera gui = BriteviaCore.Camera;
+		foreach (BriteviaCamera c in (BriteviaCamera[])UnityEngine.Object.FindObjectsOfType(typeof(BriteviaCamera)))
+		{
+			if (gui == null && !c.reference) gui = c.GetComponent<Camera>();
+		}
+		return gui.WorldToScreenPoint(widget.transform.position);
 	}
 
-	protected static void Tap(string button)
+	/// <summary>
+	/// A tap on a button of the mission's HUD, dialogs or end screens.
+	/// </summary>
+	protected static void Press(string button)
 	{
-		TapAt(ScreenPos(Shown<BriteviaWidget>(button)));
-	}
-
-	static void TapAt(Vector3 pos)
-	{
-		Input.SetMouse(pos, true);
-		Host.RunFrames(1);
-		Input.SetMouse(pos, false);
-		Host.RunFrames(45);
+		TapAt(ScreenPos(Shown<BriteviaButton>(button)));
 	}
 
 	/// <summary>
@@ -95,6 +90,19 @@ public abstract class MissionTest : GameTest
 		Input.SetTouches(touches);
 		Host.RunFrames(1);
 	}
+
+	/// <summary>
+	/// Drives into the wall ahead and back, ramming the zombies that come, until the goal is met.
+	/// </summary>
+	protected static void RamUntilWon()
+	{
+		for (int i = 0; i < 40 && !MissionManagerScript.get().HaveWonTheGame(); i++)
+		{
+			Hold(i % 2 == 0 ? "forward_touch" : "reverse_touch");
+			Host.RunFrames(45);
+		}
+		Hold();
+	}
 }
 
 public class MissionTests : MissionTest
@@ -103,15 +111,30 @@ public class MissionTests : MissionTest
 	public void DriveKillAndWin()
 	{
 		LaunchFirstMission();
-		Vector3 start = Car.transform.position;
-		Assert.Equal(-20f, start.z, 1);
+		Assert.Equal(-20f, Car.transform.position.z, 1);
+		Assert.Equal("0/10", Shown<BriteviaText>("value_text").Text);
 
 		Hold("forward_touch");
-		Host.RunFrames(150);
-		Hold();
-		// Driven ahead, resting on the ground, stopped by the wall ahead.
-		Assert.InRange(Car.transform.position.z, -10f, 20f);
-		Assert.InRange(Car.transform.position.y, -0.5f, 2f);
+		Host.RunFrames(90);
+		// On the ground, stopped by the wall ahead, and hurt by it.
+		Assert.Equal(0f, Car.transform.position.y, 1);
+		Assert.InRange(Car.transform.position.z, 15f, 19.5f);
+		Assert.True(Car.GetHealth() < 100f);
+
+		RamUntilWon();
+		Assert.True(MissionManagerScript.get().HaveWonTheGame());
+		Assert.Equal(1f, ObjectiveManager.get().Objectives[0].GetPercentDone());
+		Assert.True(RunUntil(() => GameObject.Find("LevelWin_splash(Clone)") != null, 150));
+		Assert.Equal("Mission Complete!", BriteviaCore.FindString(Shown<BriteviaText>("Text_String").Text));
+		Host.RunFrames(200);
+		Assert.Equal("Victory!", BriteviaCore.FindString(Shown<BriteviaText>("victory_text").Text));
+		Press("continue_button");
+		Host.RunFrames(30);
+
+		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
+		Assert.Equal(1, Profile.GetMissionBeatenCount("Mission_1_1_data"));
+		Assert.True(Profile.IsMissionUnlocked(1, 2));
+		Assert.True(Profile.SoftCurrency > 0);
 		Assert.Empty(Host.Exceptions);
 	}
 }

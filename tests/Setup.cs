@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable
 		// The boot's once-a-process flags: each test boots as a fresh start does.
 		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
 			typeof(ScreenManager_V2).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		GameManagerScript.areWeChangingLevel = GameManagerScript.areWeQuitting = false;
 	}
 
 	public static string ShippedResources
