@@ -1306,7 +1306,7 @@ public class CarControl : MonoBehaviour
 		{
 			return;
 		}
-		if (this.m_invincible)
+		if (this.Invincible)
 		{
 			return;
 		}
@@ -3987,10 +3987,13 @@ public class CarControl : MonoBehaviour
 
 	public void MakeInvincible(float time)
 	{
+		this.m_invincibleTime = time;
 	}
 
 	private void UpdateInvincible()
 	{
+		// Timed invincibility (a revive gives 10 s) runs down with game time.
+		this.m_invincibleTime = Mathf.Max(this.m_invincibleTime - Time.deltaTime, 0f);
 	}
 
 	private void EnableInvincibleEffect(bool enable)

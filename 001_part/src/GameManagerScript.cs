@@ -653,6 +653,8 @@ public class GameManagerScript : MonoBehaviour
 		m_carControl = null;
 		countdownInst = null;
 		pauseDialog = null;
+		// A pause dialog left by Restart or Quit never runs its callback, so its press ends here.
+		m_pauseButtonDown = false;
 		navigator = null;		
 
 		GameData.ClearCachedReferences();
