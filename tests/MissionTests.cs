@@ -137,4 +137,71 @@ public class MissionTests : MissionTest
 		Assert.True(Profile.SoftCurrency > 0);
 		Assert.Empty(Host.Exceptions);
 	}
+
+	[Fact]
+	public void FailThenRevive()
+	{
+		// Past its first mission, the profile's car can be destroyed.
+		PlayerPrefs.SetInt("Onboarding_Mission_Count", 1);
+		Play("Mission_1_1_data");
+		Hold("forward_touch");
+		Assert.True(RunUntil(() => Car.HasFailed(), 3000));
+		Hold();
+		Assert.Equal(0f, Car.GetHealth());
+		Assert.True(MissionManagerScript.get().HaveLostTheGame());
+		Assert.True(RunUntil(() => GameObject.Find("LevelFail_splash(Clone)") != null, 150));
+		Assert.Equal("Your car was destroyed!", Shown<BriteviaText>("Text_String").Text);
+		Assert.True(RunUntil(() => GameObject.Find("GUI_MissionFailScreen(Clone)") != null, 150));
+		Host.RunFrames(30);
+		Assert.Equal("1", Shown<BriteviaText>("revives_text").Text);
+
+		Press("revive_button");
+		Press("ok_button");
+		Assert.Equal(0, Profile.Revives);
+		Assert.Null(GameObject.Find("GUI_MissionFailScreen(Clone)"));
+		// The car restarts once the revive's effect has played, whole and for a while untouchable.
+		Assert.True(Car.HasFailed());
+		Assert.True(RunUntil(() => !Car.HasFailed(), 120));
+		Assert.Equal(1, MissionManagerScript.get().GetNumRevivesUsed());
+		Assert.Equal("Objective_01_KillZombies", ObjectiveManager.get().GetCurrent().name);
+		Host.RunFrames(150);
+		Assert.Equal(100f, Car.GetHealth());
+		Assert.NotNull(HUD.Instance);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void PauseThenRestartAndQuit()
+	{
+		PlayerPrefs.SetInt("Onboarding_Mission_Count", 1);
+		Play("Mission_1_1_data");
+		Hold("forward_touch");
+		Host.RunFrames(30);
+		Hold();
+		Input.PressKey(KeyCode.Escape);
+		Host.RunFrames(45);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal("Paused", BriteviaCore.FindString(Shown<BriteviaText>("title_text").Text));
+		Press("resume_button");
+		Assert.Equal(1f, Time.timeScale);
+
+		Input.PressKey(KeyCode.Escape);
+		Host.RunFrames(45);
+		Press("restart_button");
+		Assert.True(RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300));
+		Assert.Equal(-20f, Car.transform.position.z, 1);
+		Assert.Equal(1f, Time.timeScale);
+
+		// The restarted mission pauses again, and its Quit asks first, then leaves for the front end
+		// (its title, since this run went to the mission without passing it).
+		Input.PressKey(KeyCode.Escape);
+		Host.RunFrames(45);
+		Press("quit_button");
+		Press("ok_button");
+		Host.RunFrames(30);
+		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(0, Profile.GetMissionBeatenCount("Mission_1_1_data"));
+		Assert.Empty(Host.Exceptions);
+	}
 }
