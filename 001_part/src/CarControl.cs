@@ -1795,7 +1795,6 @@ public class CarControl : MonoBehaviour
 		{
 			this.m_deviceOrientation = deviceOrientation;
 		}
-		this.m_redLightningButtonDown = false;
 		if (!this.m_redLightningAttack && this.m_redLightningButtonDown)
 		{
 			this.m_redLightningAttack = RedLightningAttack.TryRedLightningAttack(base.gameObject);
@@ -1806,6 +1805,8 @@ public class CarControl : MonoBehaviour
 				EnemyTrickleScript.get().SetNoSpawnZone(base.transform.position, 40f, 5f);
 			}
 		}
+		// The press is taken once it has been checked.
+		this.m_redLightningButtonDown = false;
 		// The timer decrements inside the condition. This restores only the one disable the attack
 		// took, leaving any other holder of the counter in place.
 		if (this.m_redLightningInputDisabledTimer > 0f && (this.m_redLightningInputDisabledTimer -= Time.deltaTime) <= 0f)

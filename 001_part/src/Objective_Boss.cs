@@ -43,7 +43,9 @@ public class Objective_Boss : Objective
 
     if (foundBoss)
     {
-      if (!boss || boss.IsDead ())
+      // A boss splattered (by the special attack) goes back to the pool alive, so a destroyed one
+      // counts as beaten too.
+      if (!boss || boss.IsDead () || boss.IsDestroyed ())
       {
         // Add a brief pause before going to the next objective
         if ((bossDeadTimer += Time.deltaTime) > 2.0f)
