@@ -15,8 +15,6 @@ public class MissionPrefabsTests : GameTest
 	static readonly string[] s_paths =
 	{
 		"Vehicles/Light_00",
-		"Dynamic/Zombies/ZombieWalker", "Dynamic/Zombies/ZombieCrawler", "Dynamic/Zombies/ZombieGoober", "Dynamic/Zombies/ZombieFatty",
-		"Dynamic/Zombies/ZombieBehemoth", "Dynamic/Zombies/Soldier", "Dynamic/Zombies/ZombieTaratula",
 		"GUI/LevelWin_splash", "GUI/LevelFail_splash", "GUI/BossIncoming", "GUI/GUI_Countdown",
 		"GUI/GUI_MissionWinScreen", "GUI/GUI_MissionFailScreen", "nav_arrow", "nav_goal", "nav_done", "RedLightning", "FX/Glow",
 	};
@@ -51,6 +49,15 @@ public class MissionPrefabsTests : GameTest
 				Assert.Single(car.addWeapon(Profile.Inventory.AddCard(item.name)), w => w != null);
 			}
 			Host.RunFrames(1);
+
+			// Each character type, from where CharacterManagerScript finds its prefab.
+			for (int t = Character.ECharacterType_First; t <= Character.ECharacterType_Last; t++)
+			{
+				Character.ECharacterType type = (Character.ECharacterType)t;
+				Character zombie = Spawn(CharacterManagerScript.get().GetCharacterPrefab(type), -100 * t).GetComponent<Character>();
+				Assert.Equal(type == Character.ECharacterType.SoldierAttacking ? Character.ECharacterType.Soldier : type, zombie.GetCharacterType());
+				Host.RunFrames(1);
+			}
 
 			List<GameObject> prefabs = new List<GameObject>();
 			foreach (string path in s_paths)
