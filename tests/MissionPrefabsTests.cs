@@ -27,9 +27,14 @@ public class MissionPrefabsTests : GameTest
 		Console.SetOut(log);
 		try
 		{
-			// What a mission level holds: the common prefabs, the characters' manager, the game
-			// camera, and the level parameters as StartMission leaves them.
+			// The game's standing objects, then a mission level (an empty one) loaded under them,
+			// which ends any level change an earlier start left pending.
 			CommonPrefabsScript common = Spawn(Resources.Load("CommonObjectsAndPrefabs"), 0).GetComponent<CommonPrefabsScript>();
+			GameManagerScript game = new GameObject("GameManager").AddComponent<GameManagerScript>();
+			Application.LoadLevelAdditiveAsync("MissionPrefabsTest");
+			Host.RunFrames(2);
+			// What the level holds: the characters' manager, the game camera, a road; and the
+			// level parameters as StartMission leaves them.
 			new GameObject("CharacterManager").AddComponent<CharacterManagerScript>();
 			GameObject camera = new GameObject("GameCamera");
 			camera.tag = "MainCamera";
@@ -39,14 +44,14 @@ public class MissionPrefabsTests : GameTest
 			new GameObject("RoadB").AddComponent<NavNode>().transform.position = new Vector3(0, 0, 20);
 			GameManagerScript.LevelParams level = new GameManagerScript.LevelParams();
 			level.missionData = GameData.Missions[0];
-			typeof(GameManagerScript).GetField("m_levelParams", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameManagerScript.get(), level);
+			typeof(GameManagerScript).GetField("m_levelParams", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, level);
 
 			// The player's car, armed in every slot, as MissionManagerScript sets it up.
 			CarControl car = Spawn(GameData.Find<CarData>("Medium_00").prefab.As<GameObject>(), 0).GetComponent<CarControl>();
 			car.InitFromCarData(GameData.Find<CarData>("Medium_00"), 1);
 			foreach (ItemData item in GameData.Items)
 			{
-				Assert.Single(car.addWeapon(Profile.Inventory.AddCard(item.name)), w => w != null);
+				Assert.Single(car.addWeapon(new Inventory.Card(item.name, 0)), w => w != null);
 			}
 			Host.RunFrames(1);
 
