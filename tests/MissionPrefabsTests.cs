@@ -27,12 +27,11 @@ public class MissionPrefabsTests : GameTest
 		Console.SetOut(log);
 		try
 		{
-			// The game's standing objects, then a mission level (an empty one) loaded under them,
-			// which ends any level change an earlier start left pending.
+			// The game's standing objects, told that the mission level has loaded (which ends any
+			// level change an earlier test's StartMission left pending).
 			CommonPrefabsScript common = Spawn(Resources.Load("CommonObjectsAndPrefabs"), 0).GetComponent<CommonPrefabsScript>();
 			GameManagerScript game = new GameObject("GameManager").AddComponent<GameManagerScript>();
-			Application.LoadLevelAdditiveAsync("MissionPrefabsTest");
-			Host.RunFrames(2);
+			game.gameObject.SendMessage("OnLevelWasLoaded", 0);
 			// What the level holds: the characters' manager, the game camera, a road; and the
 			// level parameters as StartMission leaves them.
 			new GameObject("CharacterManager").AddComponent<CharacterManagerScript>();
