@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Application, and NetworkReachability.
 // - LoadLevel(name) takes effect at the end of the frame: every root object not marked
 //   DontDestroyOnLoad is destroyed, the level becomes loadedLevelName, the level's prefab
-//   Resources/Scenes/<name>.json (where one ships; else the level is empty) is made into the
-//   scene, and every script gets OnLevelWasLoaded(index).
+//   Resources/Scenes/<name>.json, else <Host.LevelsRoot>/<name>.json (if neither, the level is
+//   empty), is made into the scene, and every script gets OnLevelWasLoaded(index).
 // - LoadLevelAdditiveAsync(name) returns an AsyncOperation; at the start of the next frame the
 //   level's prefab is added to the scene, OnLevelWasLoaded(index) is sent, and it is done. The
 //   loaded level's name stays. A level found neither in Resources/Scenes nor in Host.LevelsRoot
