@@ -8,7 +8,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from an empty scene, the shipped Resources and a fresh PlayerPrefs file.
+/// Each test starts from an empty scene, the shipped Resources, the test levels (tests/Levels) and
+/// a fresh PlayerPrefs file.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
@@ -19,10 +20,12 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(tempDir);
 		Host.PlayerPrefsPath = Path.Combine(tempDir, "PlayerPrefs.json");
 		Host.ResourcesRoot = ShippedResources;
+		Host.LevelsRoot = Path.Combine(Path.GetDirectoryName(ShippedResources), "tests", "Levels");
 		Host.Reset();
 		// The boot's once-a-process flags: each test boots as a fresh start does.
 		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
 			typeof(ScreenManager_V2).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		GameManagerScript.areWeQuitting = GameManagerScript.areWeChangingLevel = false;
 	}
 
 	public static string ShippedResources

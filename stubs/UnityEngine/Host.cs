@@ -6,8 +6,11 @@
 //                                PlayerPrefs in memory (reread from the file), Quit and Exceptions
 //   Host.ResourcesRoot           the folder Resources.Load reads: env UNITY_RESOURCES, else the
 //                                nearest "Resources" folder walking up from the current directory
+//   Host.LevelsRoot              a folder of levels given as input (<level>.json), searched when
+//                                Resources/Scenes has no such level: env UNITY_LEVELS, else none
 //   Host.PlayerPrefsPath         the PlayerPrefs file: env UNITY_PLAYERPREFS, else
 //                                <Application.persistentDataPath>/PlayerPrefs.json
+//   Host.MainCameraSees()        the renderers in the main camera's view at the last frame's end
 //   Host.SetLoadedLevel(name)    names the level whose objects the host built itself
 //   Host.ApplicationPause(bool)  sends OnApplicationPause(paused) to the scripts, as the OS would
 //   Host.QuitRequested           true once a script has called Application.Quit
@@ -17,8 +20,8 @@
 // AddComponent and set the fields, then active = true (Awake and OnEnable run then).
 // One frame: time advances; the host's input applies; async operations from the frame before
 // complete; Start; fixed steps (FixedUpdate, physics, coroutines waiting for the fixed step);
-// Start for scripts made meanwhile; Update; coroutines; LateUpdate; deferred destroys; a
-// pending LoadLevel.
+// Start for scripts made meanwhile; Update; coroutines; LateUpdate; OnBecameVisible/Invisible
+// (see Renderer.cs); OnGUI; deferred destroys; a pending LoadLevel.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +34,7 @@ namespace UnityEngine
 
 		static string s_resourcesRoot;
 		static string s_playerPrefsPath;
+		static string s_levelsRoot;
 
 		public static List<Exception> Exceptions { get; } = new List<Exception>();
 		public static bool QuitRequested { get; internal set; }
@@ -47,6 +51,12 @@ namespace UnityEngine
 				s_resourcesRoot = value;
 				Resources.Reset();
 			}
+		}
+
+		public static string LevelsRoot
+		{
+			get { return s_levelsRoot ?? Environment.GetEnvironmentVariable("UNITY_LEVELS"); }
+			set { s_levelsRoot = value; }
 		}
 
 		public static string PlayerPrefsPath
@@ -108,6 +118,8 @@ namespace UnityEngine
 			Coroutine.ResumeAll(false);
 			Animation.UpdateAll();
 			Engine.Each("LateUpdate");
+			Renderer.SendVisibility();
+			Engine.Each("OnGUI");
 			Object.DestroyPending();
 			Application.LoadPendingLevel();
 			Engine.Compact();
@@ -132,10 +144,16 @@ namespace UnityEngine
 			Application.Reset();
 			Time.Reset();
 			Input.Reset();
+			Renderer.Reset();
 			Resources.Reset();
 			PlayerPrefs.Reset();
 			QuitRequested = false;
 			Exceptions.Clear();
+		}
+
+		public static List<Renderer> MainCameraSees()
+		{
+			return Renderer.Seen();
 		}
 
 		public static void SetLoadedLevel(string name)
