@@ -4,7 +4,7 @@ using Xunit;
 
 /// <summary>
 /// The rules the missions rest on, on the test levels: every kind of objective and their order,
-/// damage and revive, the boss and the loot.
+/// weapons, damage and revive, the boss and the loot.
 /// </summary>
 public class MissionRulesTests : MissionTest
 {
@@ -82,6 +82,18 @@ public class MissionRulesTests : MissionTest
 		Host.RunFrames(2);
 		Assert.Equal(0.25f, nest.GetPercentDone());
 		Assert.Equal("1/4", Shown<BriteviaText>("value_text").Text);
+	}
+
+	[Fact]
+	public void AnEquippedWeaponComesAlongAndKillsAZombieInRangeForTheGoal()
+	{
+		Play("Mission_1_1_data", () => Profile.Inventory.EquipItem(Profile.CurrentCar, Profile.Inventory.AddCard("MachineGun_00")));
+		Assert.Single(Car.GetComponentsInChildren<WeaponBaseScript>());
+		Character walker = CharacterManagerScript.get().SpawnCharacter(Character.ECharacterType.Walker, Car.transform.position + new Vector3(0, 0, 12), Quaternion.identity);
+		Assert.True(RunUntil(() => walker.IsDestroyed(), 30));
+		Assert.Equal(1, Car.killsByWeapon[(int)Character.ECharacterType.Walker, (int)ItemSlot.Hood - 1]);
+		Host.RunFrames(1);
+		Assert.Equal("1/10", Shown<BriteviaText>("value_text").Text);
 	}
 
 	[Fact]

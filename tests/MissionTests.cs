@@ -37,10 +37,11 @@ public abstract class MissionTest : GameTest
 	/// <summary>
 	/// The route the mission select takes once a mission is chosen, from a booted front end.
 	/// </summary>
-	protected static void Play(string missionData)
+	protected static void Play(string missionData, Action beforeLaunch = null)
 	{
 		Application.LoadLevel("FrontEnd");
 		Host.RunFrames(90);
+		if (beforeLaunch != null) beforeLaunch();
 		MissionScreen_V2.GotoMission(GameData.Find<MissionData>(missionData), false);
 		RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300);
 	}
