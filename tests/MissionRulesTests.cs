@@ -13,8 +13,7 @@ public class MissionRulesTests : MissionTest
 	/// </summary>
 	static void PlayPastOnboarding(string missionData)
 	{
-		PlayerPrefs.SetInt("Onboarding_Mission_Count", 1);
-		Play(missionData);
+		Play(missionData, () => PlayerPrefs.SetInt("Onboarding_Mission_Count", 1));
 	}
 
 	static void Kill(Character character)
@@ -125,8 +124,7 @@ public class MissionRulesTests : MissionTest
 	[Fact]
 	public void OnceBeatenTheBossMissionAddsARematchFarFromTheCarWithItsAlert()
 	{
-		Profile.BeatMission("Mission_1_6_data");
-		Play("Mission_1_6_data");
+		Play("Mission_1_6_data", () => Profile.BeatMission("Mission_1_6_data"));
 		Character rematch = MissionManagerScript.get().boss;
 		Assert.IsType<ZombieBehemoth>(rematch);
 		Assert.True((rematch.transform.position - Car.transform.position).magnitude > 80f);

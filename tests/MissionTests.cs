@@ -19,8 +19,7 @@ public abstract class MissionTest : GameTest
 	/// </summary>
 	protected static void LaunchFirstMission()
 	{
-		Application.LoadLevel("FrontEnd");
-		Host.RunFrames(90);
+		Boot();
 		Tap("yes_button");
 		Tap("start_button");
 		Tap("touch_button");
@@ -39,11 +38,20 @@ public abstract class MissionTest : GameTest
 	/// </summary>
 	protected static void Play(string missionData, Action beforeLaunch = null)
 	{
-		Application.LoadLevel("FrontEnd");
-		Host.RunFrames(90);
+		Boot();
 		if (beforeLaunch != null) beforeLaunch();
 		MissionScreen_V2.GotoMission(GameData.Find<MissionData>(missionData), false);
 		RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300);
+	}
+
+	/// <summary>
+	/// The front end's start; the profile held in memory starts over too, as on a first start.
+	/// </summary>
+	static void Boot()
+	{
+		Application.LoadLevel("FrontEnd");
+		Host.RunFrames(90);
+		Profile.Reset();
 	}
 
 	protected static bool RunUntil(Func<bool> done, int maxFrames)
@@ -143,8 +151,7 @@ public class MissionTests : MissionTest
 	public void FailThenRevive()
 	{
 		// Past its first mission, the profile's car can be destroyed.
-		PlayerPrefs.SetInt("Onboarding_Mission_Count", 1);
-		Play("Mission_1_1_data");
+		Play("Mission_1_1_data", () => PlayerPrefs.SetInt("Onboarding_Mission_Count", 1));
 		Hold("forward_touch");
 		Assert.True(RunUntil(() => Car.HasFailed(), 3000));
 		Hold();
@@ -174,8 +181,7 @@ public class MissionTests : MissionTest
 	[Fact]
 	public void PauseThenRestartAndQuit()
 	{
-		PlayerPrefs.SetInt("Onboarding_Mission_Count", 1);
-		Play("Mission_1_1_data");
+		Play("Mission_1_1_data", () => PlayerPrefs.SetInt("Onboarding_Mission_Count", 1));
 		Hold("forward_touch");
 		Host.RunFrames(30);
 		Hold();
