@@ -96,6 +96,19 @@ public class MissionRulesTests : MissionTest
 	}
 
 	[Fact]
+	public void TheSpecialAttackSplattersTheBossAndSoEndsTheBossObjective()
+	{
+		Play("Mission_1_6_data");
+		Host.RunFrames(30);
+		Input.SetAxis("Fire2", 1f);
+		Host.RunFrames(2);
+		Input.SetAxis("Fire2", 0f);
+		Assert.NotNull(Object.FindObjectOfType(typeof(RedLightningAttack)));
+		Assert.True(RunUntil(() => ObjectiveManager.get().GetCurrent() is Objective_Loot, 150));
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
 	public void DamageStopsWhileInvincibleAndARevivedCarIsWholeUntouchableAndFacesEasierZombies()
 	{
 		PlayPastOnboarding("Mission_1_1_data");
