@@ -28,9 +28,16 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
 
+		// env UNITY_DATA_PATH, where set, names the app's package (a zip that WorldStreamer opens);
+		// else the folder holding Host.ResourcesRoot.
 		public static string dataPath
 		{
-			get { return Path.GetDirectoryName(Path.GetFullPath(Host.ResourcesRoot)); }
+			get
+			{
+				string path = Environment.GetEnvironmentVariable("UNITY_DATA_PATH");
+				if (!string.IsNullOrEmpty(path)) return path;
+				return Path.GetDirectoryName(Path.GetFullPath(Host.ResourcesRoot));
+			}
 		}
 
 		public static string persistentDataPath

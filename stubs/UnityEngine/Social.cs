@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): Social, UnityEngine.SocialPlatforms and its Game
-// Center platform. There is no game service here: the local user is signed out, reports fail and
-// no achievements load.
+// Center platform. There is no game service here: each achievement report is kept in
+// Social.Reports ("<id> <percent>"), printed, and accepted; no achievements load.
 using System;
+using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
@@ -39,17 +40,20 @@ namespace UnityEngine
 	{
 		static readonly ILocalUser s_LocalUser = new SignedOutUser();
 
+		public static readonly List<string> Reports = new List<string>();
+
 		public static ILocalUser localUser
 		{
 			get { return s_LocalUser; }
 		}
 
-		// Signed out: nothing is sent and the callback hears false.
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
+			Reports.Add(achievementID + " " + progress);
+			Debug.Log("Social.ReportProgress: " + achievementID + " " + progress + "%");
 			if (callback != null)
 			{
-				callback(false);
+				callback(true);
 			}
 		}
 
