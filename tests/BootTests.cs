@@ -19,6 +19,9 @@ public class BootTests : GameTest
 		Tap("start_button");
 		// The first run asks for the controls before it goes on.
 		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+		// A fresh profile's Start would launch the tutorial's first mission: the debug menu's
+		// option stops the onboarding.
+		OnboardingData.s_StopOnboarding.Set(true);
 		Tap("touch_button");
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
 		Tap("missions_button");
