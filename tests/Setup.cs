@@ -46,7 +46,11 @@ public abstract class GameTest : IDisposable
 
 	protected static void Tap(string button)
 	{
-		Vector3 pos = BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position);
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(Shown<BriteviaButton>(button).transform.position));
+	}
+
+	protected static void TapAt(Vector3 pos)
+	{
 		Input.SetMouse(pos, true);
 		Host.RunFrames(1);
 		Input.SetMouse(pos, false);
