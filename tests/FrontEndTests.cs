@@ -66,11 +66,15 @@ public class FrontEndTests : GameTest
 		Profile.Inventory.Clear();
 		Application.LoadLevel("FrontEnd");
 		Host.RunFrames(90);
-		// The title shows on the process's first boot only (ScreenManager_V2.sawTitle).
+		// The title shows on the process's first boot (ScreenManager_V2.sawTitle), after the update
+		// notice, and for the tutorial's first mission.
 		if (ScreenManager_V2.Instance.CurrentScreen != "CarSelect")
 		{
-			Tap("yes_button");
+			if (ScreenManager_V2.Instance.CurrentScreen != "Title")
+				Tap("yes_button");
 			Tap("start_button");
+			// Else a fresh profile's Start launches the tutorial's first mission.
+			OnboardingData.s_StopOnboarding.Set(true);
 			Tap("touch_button");
 		}
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
@@ -83,8 +87,10 @@ public class FrontEndTests : GameTest
 		return (LoadoutScreen_V2)Object.FindObjectOfType(typeof(LoadoutScreen_V2));
 	}
 
+	// The index-th entry, leaving out the sale offers that come due once the onboarding is over.
 	static void TapItem(LoadoutFolder folder, int index)
 	{
-		TapAt(BriteviaCore.Camera.WorldToScreenPoint(folder.scrollList.Items[index].gameObject.transform.position));
+		GameObject item = folder.scrollList.Items.FindAll(i => !i.gameObject.name.StartsWith("LoadoutIcon_Sale"))[index].gameObject;
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(item.transform.position));
 	}
 }

@@ -21,6 +21,9 @@ public abstract class GameTest : IDisposable
 		Host.ResourcesRoot = ShippedResources;
 		Host.LevelsRoot = Path.Combine(Path.GetDirectoryName(ShippedResources), "tests", "Levels");
 		Host.Reset();
+		// As in a fresh process, the front end's once-a-process update check and title come again.
+		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
+			typeof(ScreenManager_V2).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 	}
 
 	public static string ShippedResources
