@@ -24,6 +24,8 @@ public abstract class GameTest : IDisposable
 		// As in a fresh process, the front end's once-a-process update check and title come again.
 		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
 			typeof(ScreenManager_V2).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		GameManagerScript.areWeChangingLevel = false;
+		GameManagerScript.areWeQuitting = false;
 	}
 
 	public static string ShippedResources
