@@ -9,10 +9,8 @@ public class FrontEndTests : GameTest
 	[Fact]
 	public void TheLoadoutFromTheGarageEquipsAndUnequipsAnItemThenBackReturnsToTheGarage()
 	{
-		ToGarage();
-		Inventory.Card grill = Profile.Inventory.AddCard("Grill_00");
-		LoadoutScreen_V2 loadout = ToLoadout("Front");
-		TapItem(loadout.loadoutFolder, 1);
+		LoadoutScreen_V2 loadout = PickAGrill(1);
+		Inventory.Card grill = Profile.Inventory.AsList()[1];
 		Assert.Equal(grill, Profile.Inventory.GetEquippedItem(0, ItemSlot.Front));
 		TapItem(loadout.loadoutFolder, 0);
 		Assert.Null(Profile.Inventory.GetEquippedItem(0, ItemSlot.Front));
@@ -26,13 +24,11 @@ public class FrontEndTests : GameTest
 	[Fact]
 	public void AMergeSpendsBoltsAndEndsWithALevelUpThroughTheEffectsAnimationEvents()
 	{
-		ToGarage();
+		LoadoutScreen_V2 loadout = PickAGrill(2);
 		// Each is one XP short of its level-up, so the merge levels up the one that absorbs.
-		foreach (Inventory.Card grill in new[] { Profile.Inventory.AddCard("Grill_00"), Profile.Inventory.AddCard("Grill_00") })
+		foreach (Inventory.Card grill in Profile.Inventory.AsList().FindAll(c => c.Name == "Grill_00"))
 			Profile.Inventory.SetCardXP(grill, grill.LevelUpXP - 1);
 		Profile.SoftCurrency = 1000;
-		LoadoutScreen_V2 loadout = ToLoadout("Front");
-		TapItem(loadout.loadoutFolder, 1);
 		Tap("upgrade_button");
 		TapItem(loadout.upgradeFolder, 0);
 		Tap("do_upgrade_button");
@@ -48,15 +44,84 @@ public class FrontEndTests : GameTest
 	[Fact]
 	public void SellingACardAddsItsValueAndRemovesIt()
 	{
-		ToGarage();
-		Inventory.Card grill = Profile.Inventory.AddCard("Grill_00");
-		LoadoutScreen_V2 loadout = ToLoadout("Front");
-		TapItem(loadout.loadoutFolder, 1);
+		PickAGrill(1);
+		Inventory.Card grill = Profile.Inventory.AsList()[1];
 		Tap("sell_button");
 		Tap("ok_button");
 		Assert.Equal(grill.SellValue, Profile.SoftCurrency);
 		Assert.DoesNotContain(grill, Profile.Inventory.AsList());
 		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void AfterTheOptionsResetTheTitlesStartWorksAgain()
+	{
+		ToGarage();
+		Tap("options_button");
+		Tap("reset_button");
+		Tap("yes_button");
+		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+		// The reset starts the tutorial over: stopped, Start leads to the garage.
+		OnboardingData.s_StopOnboarding.Set(true);
+		Tap("start_button");
+		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void TheDebugMenuOpensByKeyAndItsPlayerPageGivesBolts()
+	{
+		ToGarage();
+		Key(KeyCode.BackQuote);
+		Assert.True(DebugMenuScript.Get().IsOpen);
+		// Down to the line of the Player page, into it, down to the option's line, choose it.
+		ChooseLine(DebugMenuScript.Get().GetPage("").IndexOf("Player/"));
+		ChooseLine(DebugMenuScript.Get().GetPage("Player").IndexOf("Player/Give Lots of Soft Currency (10000) = False"));
+		Assert.Equal(10000, Profile.SoftCurrency);
+		Key(KeyCode.Backspace);
+		Key(KeyCode.BackQuote);
+		Assert.False(DebugMenuScript.Get().IsOpen);
+	}
+
+	[Fact]
+	public void APermanentUpgradeFromTheStoreChargesItsPriceInTokens()
+	{
+		ToGarage();
+		Profile.HardCurrency = 100;
+		Tap("store_button");
+		StoreScreen store = (StoreScreen)Object.FindObjectOfType(typeof(StoreScreen));
+		StoreData doubler = System.Array.Find(GameData.Products, p => p.name == "Upgrade_Doubler");
+		// The list shows three of its products: two drags bring the doubler on screen.
+		for (int drag = 0; drag < 2; drag++)
+		{
+			for (int i = 0; i <= 10; i++)
+			{
+				Input.SetMouse(new Vector3(800 - 70 * i, 300, 0), true);
+				Host.RunFrames(1);
+			}
+			Input.SetMouse(new Vector3(100, 300, 0), false);
+			Host.RunFrames(45);
+		}
+		BriteviaButton buy = System.Array.Find(store.productList.Items[8].gameObject.GetComponentsInChildren<BriteviaButton>(), b => b.name == "buy_button");
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(buy.transform.position));
+		Tap("ok_button");
+		Assert.True(Profile.HasPermanentUpgrade(doubler.permanentUpgrade));
+		Assert.Equal(100 - doubler.Price, Profile.HardCurrency);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	static void ChooseLine(int line)
+	{
+		Assert.True(line >= 0);
+		for (int i = 0; i < line; i++)
+			Key(KeyCode.DownArrow);
+		Key(KeyCode.Return);
+	}
+
+	static void Key(KeyCode key)
+	{
+		Input.PressKey(key);
+		Host.RunFrames(2);
 	}
 
 	// Boot, the update notice, Start and the control choice lead to the garage.
@@ -66,25 +131,25 @@ public class FrontEndTests : GameTest
 		Profile.Inventory.Clear();
 		Application.LoadLevel("FrontEnd");
 		Host.RunFrames(90);
-		// The title shows on the process's first boot (ScreenManager_V2.sawTitle), after the update
-		// notice, and for the tutorial's first mission.
-		if (ScreenManager_V2.Instance.CurrentScreen != "CarSelect")
-		{
-			if (ScreenManager_V2.Instance.CurrentScreen != "Title")
-				Tap("yes_button");
-			Tap("start_button");
-			// Else a fresh profile's Start launches the tutorial's first mission.
-			OnboardingData.s_StopOnboarding.Set(true);
-			Tap("touch_button");
-		}
+		Tap("yes_button");
+		Tap("start_button");
+		// Else a fresh profile's Start launches the tutorial's first mission.
+		OnboardingData.s_StopOnboarding.Set(true);
+		Tap("touch_button");
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
 	}
 
-	static LoadoutScreen_V2 ToLoadout(string tab)
+	// The garage, then a profile with that many grills, the loadout's Front tab and its first grill.
+	static LoadoutScreen_V2 PickAGrill(int grills)
 	{
+		ToGarage();
+		for (int i = 0; i < grills; i++)
+			Profile.Inventory.AddCard("Grill_00");
 		Tap("loadout_button");
-		Tap("tab_" + tab + "_button");
-		return (LoadoutScreen_V2)Object.FindObjectOfType(typeof(LoadoutScreen_V2));
+		Tap("tab_Front_button");
+		LoadoutScreen_V2 loadout = (LoadoutScreen_V2)Object.FindObjectOfType(typeof(LoadoutScreen_V2));
+		TapItem(loadout.loadoutFolder, 1);
+		return loadout;
 	}
 
 	// The index-th entry, leaving out the sale offers that come due once the onboarding is over.

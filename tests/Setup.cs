@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -21,9 +22,9 @@ public abstract class GameTest : IDisposable
 		Host.ResourcesRoot = ShippedResources;
 		Host.LevelsRoot = Path.Combine(Path.GetDirectoryName(ShippedResources), "tests", "Levels");
 		Host.Reset();
-		// As in a fresh process, the front end's once-a-process update check and title come again.
+		// The boot's once-a-process flags: each test boots as a fresh start does.
 		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
-			typeof(ScreenManager_V2).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			typeof(ScreenManager_V2).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		GameManagerScript.areWeChangingLevel = false;
 		GameManagerScript.areWeQuitting = false;
 	}
