@@ -15,8 +15,6 @@ public class MissionPrefabsTests : GameTest
 	static readonly string[] s_paths =
 	{
 		"Vehicles/Light_00",
-		"Dynamic/Zombies/ZombieWalker", "Dynamic/Zombies/ZombieCrawler", "Dynamic/Zombies/ZombieGoober", "Dynamic/Zombies/ZombieFatty",
-		"Dynamic/Zombies/ZombieBehemoth", "Dynamic/Zombies/Soldier", "Dynamic/Zombies/ZombieTaratula",
 		"GUI/LevelWin_splash", "GUI/LevelFail_splash", "GUI/BossIncoming", "GUI/GUI_Countdown",
 		"GUI/GUI_MissionWinScreen", "GUI/GUI_MissionFailScreen", "nav_arrow", "nav_goal", "nav_done", "RedLightning", "FX/Glow",
 	};
@@ -29,9 +27,13 @@ public class MissionPrefabsTests : GameTest
 		Console.SetOut(log);
 		try
 		{
-			// What a mission level holds: the common prefabs, the characters' manager, the game
-			// camera, and the level parameters as StartMission leaves them.
+			// The game's standing objects, told that the mission level has loaded (which ends any
+			// level change an earlier test's StartMission left pending).
 			CommonPrefabsScript common = Spawn(Resources.Load("CommonObjectsAndPrefabs"), 0).GetComponent<CommonPrefabsScript>();
+			GameManagerScript game = new GameObject("GameManager").AddComponent<GameManagerScript>();
+			game.gameObject.SendMessage("OnLevelWasLoaded", 0);
+			// What the level holds: the characters' manager, the game camera, a road; and the
+			// level parameters as StartMission leaves them.
 			new GameObject("CharacterManager").AddComponent<CharacterManagerScript>();
 			GameObject camera = new GameObject("GameCamera");
 			camera.tag = "MainCamera";
@@ -41,16 +43,25 @@ public class MissionPrefabsTests : GameTest
 			new GameObject("RoadB").AddComponent<NavNode>().transform.position = new Vector3(0, 0, 20);
 			GameManagerScript.LevelParams level = new GameManagerScript.LevelParams();
 			level.missionData = GameData.Missions[0];
-			typeof(GameManagerScript).GetField("m_levelParams", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameManagerScript.get(), level);
+			typeof(GameManagerScript).GetField("m_levelParams", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, level);
 
 			// The player's car, armed in every slot, as MissionManagerScript sets it up.
 			CarControl car = Spawn(GameData.Find<CarData>("Medium_00").prefab.As<GameObject>(), 0).GetComponent<CarControl>();
 			car.InitFromCarData(GameData.Find<CarData>("Medium_00"), 1);
 			foreach (ItemData item in GameData.Items)
 			{
-				Assert.Single(car.addWeapon(Profile.Inventory.AddCard(item.name)), w => w != null);
+				Assert.Single(car.addWeapon(new Inventory.Card(item.name, 0)), w => w != null);
 			}
 			Host.RunFrames(1);
+
+			// Each character type, from where CharacterManagerScript finds its prefab.
+			for (int t = Character.ECharacterType_First; t <= Character.ECharacterType_Last; t++)
+			{
+				Character.ECharacterType type = (Character.ECharacterType)t;
+				Character zombie = Spawn(CharacterManagerScript.get().GetCharacterPrefab(type), -100 * t).GetComponent<Character>();
+				Assert.Equal(type == Character.ECharacterType.SoldierAttacking ? Character.ECharacterType.Soldier : type, zombie.GetCharacterType());
+				Host.RunFrames(1);
+			}
 
 			List<GameObject> prefabs = new List<GameObject>();
 			foreach (string path in s_paths)
