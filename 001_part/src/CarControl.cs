@@ -1306,7 +1306,7 @@ public class CarControl : MonoBehaviour
 		{
 			return;
 		}
-		if (this.m_invincible)
+		if (this.Invincible)
 		{
 			return;
 		}
@@ -1795,7 +1795,6 @@ public class CarControl : MonoBehaviour
 		{
 			this.m_deviceOrientation = deviceOrientation;
 		}
-		this.m_redLightningButtonDown = false;
 		if (!this.m_redLightningAttack && this.m_redLightningButtonDown)
 		{
 			this.m_redLightningAttack = RedLightningAttack.TryRedLightningAttack(base.gameObject);
@@ -1806,6 +1805,8 @@ public class CarControl : MonoBehaviour
 				EnemyTrickleScript.get().SetNoSpawnZone(base.transform.position, 40f, 5f);
 			}
 		}
+		// The press is taken once it has been checked.
+		this.m_redLightningButtonDown = false;
 		// The timer decrements inside the condition. This restores only the one disable the attack
 		// took, leaving any other holder of the counter in place.
 		if (this.m_redLightningInputDisabledTimer > 0f && (this.m_redLightningInputDisabledTimer -= Time.deltaTime) <= 0f)
@@ -3987,10 +3988,13 @@ public class CarControl : MonoBehaviour
 
 	public void MakeInvincible(float time)
 	{
+		this.m_invincibleTime = time;
 	}
 
 	private void UpdateInvincible()
 	{
+		// Timed invincibility (a revive gives 10 s) runs down with game time.
+		this.m_invincibleTime = Mathf.Max(this.m_invincibleTime - Time.deltaTime, 0f);
 	}
 
 	private void EnableInvincibleEffect(bool enable)
