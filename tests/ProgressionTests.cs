@@ -76,7 +76,7 @@ public class ProgressionTests : MissionTest
 	}
 
 	[Fact]
-	public void TheLastMissionsFirstWinShowsTheEndOfTheGameThenContinueGoesToTheFrontEnd()
+	public void TheLastMissionsFirstWinShowsTheEndOfTheGameAndALaterWinGoesStraightBack()
 	{
 		OnboardingData.s_StopOnboarding.Set(true);
 		Profile.Inventory.EquipItem(0, Profile.Inventory.AddCard("Rocket_00"));
@@ -86,6 +86,12 @@ public class ProgressionTests : MissionTest
 		Assert.Equal(1, PlayerPrefs.GetInt("Finished_Game", 0));
 		Assert.Equal("Continue", Shown<BriteviaText>("continue_text").Text);
 		Press("continue_button");
+		Assert.Equal("FrontEnd", Application.loadedLevelName);
+
+		// A later win goes straight back to the front end.
+		MissionScreen_V2.GotoMission(GameData.Find<MissionData>("Mission_1_6_data"), false);
+		RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300);
+		WinAndContinue();
 		Assert.Equal("FrontEnd", Application.loadedLevelName);
 	}
 
