@@ -14,8 +14,8 @@ public abstract class MissionTest : GameTest
 	}
 
 	/// <summary>
-	/// Boots the front end on a fresh profile, chooses touch controls, and launches the chapter's
-	/// first mission from the mission select, through its chapter intro.
+	/// Boots the front end on a fresh profile and chooses touch controls: Start launches the
+	/// tutorial's first mission, the chapter's first, through its chapter intro.
 	/// </summary>
 	protected static void LaunchFirstMission()
 	{
@@ -23,15 +23,7 @@ public abstract class MissionTest : GameTest
 		Host.RunFrames(90);
 		Tap("yes_button");
 		Tap("start_button");
-		// Else a fresh profile's Start launches the tutorial's first mission.
-		OnboardingData.s_StopOnboarding.Set(true);
 		Tap("touch_button");
-		Tap("missions_button");
-		foreach (MissionIcon icon in (MissionIcon[])UnityEngine.Object.FindObjectsOfType(typeof(MissionIcon)))
-		{
-			if (icon.MissionData != null && icon.MissionData.name == "Mission_1_1_data") TapAt(ScreenPos(icon.cardBackground));
-		}
-		Tap("launch_button");
 		Tap("continue_button");
 		RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300);
 	}

@@ -10,16 +10,10 @@ public class ProgressionTests : MissionTest
 	[Fact]
 	public void AFirstRunPlaysTheTutorialMissionThenItsStepsUntilTheOnboardingIsOver()
 	{
-		Application.LoadLevel("FrontEnd");
-		Host.RunFrames(90);
-		Tap("yes_button");
-		Tap("start_button");
-		Tap("touch_button");
-		// Start launches the tutorial's first mission, 1-1, through its chapter intro.
-		Assert.Equal("Chapter", ScreenManager_V2.Instance.CurrentScreen);
-		Tap("continue_button");
-		RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300);
+		LaunchFirstMission();
+		// Start on a fresh profile launched the tutorial's first mission, 1-1.
 		Assert.Equal("Mission_1_1_data", GameManagerScript.get().levelParams.missionData.name);
+		Assert.True(OnboardingData.OnFirstMission);
 		WinAndContinue();
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
 		Assert.True(OnboardingData.Active);
