@@ -61,6 +61,8 @@ public class FrontEndTests : GameTest
 		Tap("reset_button");
 		Tap("yes_button");
 		Assert.Equal("Title", ScreenManager_V2.Instance.CurrentScreen);
+		// The reset starts the tutorial over: stopped, Start leads to the garage.
+		OnboardingData.s_StopOnboarding.Set(true);
 		Tap("start_button");
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
 		Assert.Empty(Host.Exceptions);
@@ -131,6 +133,8 @@ public class FrontEndTests : GameTest
 		Host.RunFrames(90);
 		Tap("yes_button");
 		Tap("start_button");
+		// Else a fresh profile's Start launches the tutorial's first mission.
+		OnboardingData.s_StopOnboarding.Set(true);
 		Tap("touch_button");
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
 	}
@@ -148,8 +152,10 @@ public class FrontEndTests : GameTest
 		return loadout;
 	}
 
+	// The index-th entry, leaving out the sale offers that come due once the onboarding is over.
 	static void TapItem(LoadoutFolder folder, int index)
 	{
-		TapAt(BriteviaCore.Camera.WorldToScreenPoint(folder.scrollList.Items[index].gameObject.transform.position));
+		GameObject item = folder.scrollList.Items.FindAll(i => !i.gameObject.name.StartsWith("LoadoutIcon_Sale"))[index].gameObject;
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(item.transform.position));
 	}
 }
