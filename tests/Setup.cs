@@ -26,6 +26,11 @@ public abstract class GameTest : IDisposable
 		foreach (string flag in new[] { "sawTitle", "attemptedUpdate" })
 			typeof(ScreenManager_V2).GetField(flag, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		GameManagerScript.areWeQuitting = GameManagerScript.areWeChangingLevel = false;
+		// What the profile caches of its PlayerPrefs in memory, dropped as Profile.Reset drops it:
+		// else the last test's cards and player level outlive its PlayerPrefs.
+		typeof(Profile).GetProperty("Inventory").SetValue(null, new Inventory());
+		typeof(Profile).GetField("playerLevel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+		typeof(Profile).GetField("challengeInfoLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	public static string ShippedResources
