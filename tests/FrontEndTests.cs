@@ -12,8 +12,11 @@ public class FrontEndTests : GameTest
 		LoadoutScreen_V2 loadout = PickAGrill(1);
 		Inventory.Card grill = Profile.Inventory.AsList()[1];
 		Assert.Equal(grill, Profile.Inventory.GetEquippedItem(0, ItemSlot.Front));
+		// The garage car shows it.
+		Assert.NotNull(GameObject.Find("Grill_00(Clone)"));
 		TapItem(loadout.loadoutFolder, 0);
 		Assert.Null(Profile.Inventory.GetEquippedItem(0, ItemSlot.Front));
+		Assert.Null(GameObject.Find("Grill_00(Clone)"));
 		TapItem(loadout.loadoutFolder, 1);
 		Tap("back_button");
 		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
@@ -81,6 +84,7 @@ public class FrontEndTests : GameTest
 		Key(KeyCode.Backspace);
 		Key(KeyCode.BackQuote);
 		Assert.False(DebugMenuScript.Get().IsOpen);
+		Assert.Empty(Host.Exceptions);
 	}
 
 	[Fact]
@@ -127,8 +131,6 @@ public class FrontEndTests : GameTest
 	// Boot, the update notice, Start and the control choice lead to the garage.
 	static void ToGarage()
 	{
-		// The profile's inventory caches an earlier test's cards: it reads the fresh PlayerPrefs.
-		Profile.Inventory.Clear();
 		Application.LoadLevel("FrontEnd");
 		Host.RunFrames(90);
 		Tap("yes_button");

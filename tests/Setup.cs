@@ -18,6 +18,8 @@ public abstract class GameTest : IDisposable
 	protected GameTest()
 	{
 		Directory.CreateDirectory(tempDir);
+		// Application.persistentDataPath (the cloud save's folder, among others) inside this test's own.
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", tempDir);
 		Host.PlayerPrefsPath = Path.Combine(tempDir, "PlayerPrefs.json");
 		Host.ResourcesRoot = ShippedResources;
 		Host.LevelsRoot = Path.Combine(Path.GetDirectoryName(ShippedResources), "tests", "Levels");

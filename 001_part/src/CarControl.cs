@@ -1296,8 +1296,8 @@ public class CarControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only this overload does the work. Shield and the invincible flag return before anything is
-	/// recorded. The debug invincible option still records damage, shakes the camera and applies
+	/// Only this overload does the work. Shield, the invincible flag and timed invincibility return
+	/// before anything is recorded. The debug invincible option still records damage, shakes the camera and applies
 	/// knockback, but skips health loss.
 	/// </summary>
 	public void TakeDamage(float damage, GameObject other, Vector3 momentum, Vector3 angularMomentum, DamageInfo damageInfo)

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		// The renderers the main camera saw at the last frame's end, in the order they came into view.
+		// The renderers the main camera saw at the last frame's end.
 		static HashSet<Renderer> s_seen = new HashSet<Renderer>();
 
 		public bool enabled = true;
