@@ -76,6 +76,7 @@ public class ProgressionTests : MissionTest
 		Profile.Inventory.EquipItem(0, Profile.Inventory.AddCard("Rocket_00"));
 		Play("Mission_1_6_data");
 		WinAndContinue();
+		Assert.Empty(Host.Exceptions);
 		Assert.Equal("EndGameTransition", Application.loadedLevelName);
 		Assert.Equal(1, PlayerPrefs.GetInt("Finished_Game", 0));
 		Assert.Equal("Continue", Shown<BriteviaText>("continue_text").Text);
@@ -86,6 +87,7 @@ public class ProgressionTests : MissionTest
 		MissionScreen_V2.GotoMission(GameData.Find<MissionData>("Mission_1_6_data"), false);
 		RunUntil(() => ObjectiveManager.get() != null && ObjectiveManager.get().GetCurrent() != null, 300);
 		WinAndContinue();
+		Assert.Empty(Host.Exceptions);
 		Assert.Equal("FrontEnd", Application.loadedLevelName);
 	}
 

@@ -122,6 +122,8 @@ public class BehaviorManager : MonoBehaviour
 			}
 			
 			m_behavior.OnExit(null);
+			// Destroy waits for the frame's end: disabled, the behaviour gets no Update meanwhile.
+			m_behavior.enabled = false;
 			Destroy(m_behavior);
 		}
 		m_behavior = null;
