@@ -95,13 +95,15 @@ public abstract class MissionTest : GameTest
 	}
 
 	/// <summary>
-	/// Drives into the wall ahead and back, ramming the zombies that come, until the goal is met.
+	/// Drives into the wall ahead and back, ramming the zombies that come, until the goal is met
+	/// (at most the given number of drives). While the HUD is hidden (a boss's alert) it waits.
 	/// </summary>
-	protected static void RamUntilWon()
+	protected static void RamUntilWon(int drives = 40)
 	{
-		for (int i = 0; i < 40 && !MissionManagerScript.get().HaveWonTheGame(); i++)
+		for (int i = 0; i < drives && !MissionManagerScript.get().HaveWonTheGame(); i++)
 		{
-			Hold(i % 2 == 0 ? "forward_touch" : "reverse_touch");
+			HudControlButton forward = System.Array.Find((HudControlButton[])UnityEngine.Object.FindObjectsOfType(typeof(HudControlButton)), b => b.name == "forward_touch");
+			if (forward != null && forward.Visible) Hold(i % 2 == 0 ? "forward_touch" : "reverse_touch");
 			Host.RunFrames(45);
 		}
 		Hold();

@@ -91,20 +91,14 @@ public class ProgressionTests : MissionTest
 		Assert.Equal("FrontEnd", Application.loadedLevelName);
 	}
 
-	// Rams on (while the HUD shows: a boss's alert hides it) until the goals are met, then the win
-	// splash, the win screen and its Continue. The debug menu's Player/Invincible keeps the car
-	// from dying meanwhile (the tutorial spares it anyway).
+	// Rams on until the goals are met, then the win splash, the win screen and its Continue. The
+	// debug menu's Player/Invincible keeps the car from dying meanwhile (the tutorial spares it
+	// anyway).
 	static void WinAndContinue()
 	{
 		DebugOptionBool invincible = (DebugOptionBool)DebugOption.Find("Player/Invincible");
 		invincible.Set(true);
-		for (int i = 0; i < 60 && !MissionManagerScript.get().HaveWonTheGame(); i++)
-		{
-			HudControlButton forward = System.Array.Find((HudControlButton[])Object.FindObjectsOfType(typeof(HudControlButton)), b => b.name == "forward_touch");
-			if (forward != null && forward.Visible) Hold(i % 2 == 0 ? "forward_touch" : "reverse_touch");
-			Host.RunFrames(45);
-		}
-		Hold();
+		RamUntilWon(60);
 		invincible.Set(false);
 		Assert.True(RunUntil(() => GameObject.Find("LevelWin_splash(Clone)") != null, 150));
 		Host.RunFrames(200);
