@@ -114,6 +114,38 @@ public class FrontEndTests : GameTest
 		Assert.Empty(Host.Exceptions);
 	}
 
+	[Fact]
+	public void TheHeadersCollectionAndStoreButtonsSwitchBetweenThemAndBackReturnsToTheGarage()
+	{
+		ToGarage();
+		// Each pops one screen and pushes the other in one frame: two screen loads at once.
+		Tap("collection_button");
+		Tap("store_button");
+		Assert.Equal("Store", ScreenManager_V2.Instance.CurrentScreen);
+		Tap("collection_button");
+		Assert.Equal("Collection", ScreenManager_V2.Instance.CurrentScreen);
+		Tap("back_button");
+		Assert.Equal("CarSelect", ScreenManager_V2.Instance.CurrentScreen);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void LeavingASaleCarShowsTheWarningWithItsName()
+	{
+		ToGarage();
+		// The sales drawn for this fresh profile, as a first start draws them when the game data
+		// loads (the process keeps the game data, and so an earlier test's sales).
+		LoadoutSale.LoadSaleData();
+		Tap("loadout_button");
+		Tap("tab_Car_button");
+		LoadoutScreen_V2 loadout = (LoadoutScreen_V2)Object.FindObjectOfType(typeof(LoadoutScreen_V2));
+		GameObject sale = loadout.loadoutFolder.scrollList.Items.Find(i => i.gameObject.name.StartsWith("LoadoutIcon_Sale")).gameObject;
+		TapAt(BriteviaCore.Camera.WorldToScreenPoint(sale.transform.position));
+		Tap("back_button");
+		Assert.Equal("Buy the Light to drive it.", Shown<BriteviaText>("body_text").Text);
+		Assert.Equal("Loadout", ScreenManager_V2.Instance.CurrentScreen);
+	}
+
 	static void ChooseLine(int line)
 	{
 		Assert.True(line >= 0);

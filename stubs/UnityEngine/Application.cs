@@ -3,10 +3,11 @@
 //   DontDestroyOnLoad is destroyed, the level becomes loadedLevelName, the level's prefab
 //   Resources/Scenes/<name>.json, else <Host.LevelsRoot>/<name>.json (if neither, the level is
 //   empty), is made into the scene, and every script gets OnLevelWasLoaded(index).
-// - LoadLevelAdditiveAsync(name) returns an AsyncOperation; at the start of the next frame the
-//   level's prefab is added to the scene, OnLevelWasLoaded(index) is sent, and it is done. The
-//   loaded level's name stays. A level found neither in Resources/Scenes nor in Host.LevelsRoot
-//   is not in the build: it returns null.
+// - LoadLevelAdditiveAsync(name) returns an AsyncOperation; pending ones finish one a frame, the
+//   oldest first (AsyncOperation.cs): at the start of its frame the level's prefab is added to
+//   the scene, OnLevelWasLoaded(index) is sent, and it is done. The loaded level's name stays.
+//   A level found neither in Resources/Scenes nor in Host.LevelsRoot is not in the build: it
+//   returns null.
 // - A level's index is its place in the order the levels were first loaded.
 // - Quit sends OnApplicationQuit, saves PlayerPrefs and sets Host.QuitRequested; frames go on.
 // - The device is offline; OpenURL only prints the address.

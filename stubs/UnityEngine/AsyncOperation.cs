@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): AsyncOperation, a background job such as loading a
-// level. Here its work runs at the start of the next frame, and then it is done.
+// level. Here the pending operations run one a frame, the oldest first, as the engine finishes
+// async level loads one at a time in the order they were asked for: at the start of a frame the
+// oldest pending operation's work runs, and then it is done.
 using System;
 using System.Collections.Generic;
 
@@ -22,20 +24,18 @@ namespace UnityEngine
 
 		internal static void CompletePending()
 		{
-			AsyncOperation[] list = s_pending.ToArray();
-			s_pending.Clear();
-			foreach (AsyncOperation op in list)
+			if (s_pending.Count == 0) return;
+			AsyncOperation op = s_pending[0];
+			s_pending.RemoveAt(0);
+			try
 			{
-				try
-				{
-					if (op.m_work != null) op.m_work();
-				}
-				catch (Exception e)
-				{
-					Engine.Report(e);
-				}
-				op.m_done = true;
+				if (op.m_work != null) op.m_work();
 			}
+			catch (Exception e)
+			{
+				Engine.Report(e);
+			}
+			op.m_done = true;
 		}
 
 		internal static void Reset() { s_pending.Clear(); }
