@@ -21,6 +21,18 @@ public class MissionRulesTests : MissionTest
 		character.TakeDamage(float.MaxValue, new DamageInfo(Car.gameObject, null, Vector3.zero, DamageInfo.ESource.Zombie_Collide));
 	}
 
+	/// <summary>
+	/// Drives onto the objective's goal, and finishes off what is near, as the car's weapons would.
+	/// </summary>
+	static void FinishOffAtGoal(Objective current)
+	{
+		if (current.goal) Car.transform.position = current.goal.transform.position;
+		foreach (Character c in CharacterManagerScript.get().getCharacters().ToArray())
+		{
+			if (c && !c.IsDead() && (c.transform.position - Car.transform.position).magnitude < 60f) Kill(c);
+		}
+	}
+
 	static DamageInfo Bite()
 	{
 		return new DamageInfo(null, null, Vector3.zero, DamageInfo.ESource.Walker_Melee);
@@ -46,18 +58,59 @@ public class MissionRulesTests : MissionTest
 			}
 			else
 			{
-				// Drive onto the goal, and finish off what is near, as the car's weapons would.
-				if (current.goal) Car.transform.position = current.goal.transform.position;
-				foreach (Character c in CharacterManagerScript.get().getCharacters().ToArray())
-				{
-					if (c && !c.IsDead() && (c.transform.position - Car.transform.position).magnitude < 60f) Kill(c);
-				}
+				FinishOffAtGoal(current);
 			}
 			Host.RunFrames(30);
 		}
 		Assert.True(MissionManagerScript.get().HaveWonTheGame());
 		// Every objective was done (the last stand stays the current one to the end).
 		Assert.InRange(ObjectiveManager.get().GetCurrentObjectiveIndex(), ObjectiveManager.get().Objectives.Count - 1, ObjectiveManager.get().Objectives.Count);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void ARammedGooberSplattersAndCountsForTheHunt()
+	{
+		PlayPastOnboarding("Mission_1_5_data");
+		for (int i = 0; i < 20 && !(ObjectiveManager.get().GetCurrent() is Objective_Hunt); i++)
+		{
+			FinishOffAtGoal(ObjectiveManager.get().GetCurrent());
+			Host.RunFrames(30);
+		}
+		Objective_Hunt hunt = (Objective_Hunt)ObjectiveManager.get().GetCurrent();
+		// The hunted Goober, kept just ahead of the car (it flees what it sees), rammed.
+		ZombieGoober goober = hunt.goal.GetComponent<ZombieGoober>();
+		Hold("forward_touch");
+		Assert.True(RunUntil(() =>
+		{
+			if (hunt.GetPercentDone() > 0f) return true;
+			goober.transform.position = Car.transform.position + Car.transform.forward * 3f;
+			return false;
+		}, 60));
+		Hold();
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
+	public void EveryKindOfCharacterAttacksAtRangeWithNoException()
+	{
+		// The tutorial's mission, whose car is spared death, so the attacks go on.
+		Play("Mission_1_1_data");
+		Character[] spawned = new Character[Character.ECharacterType_Last + 1];
+		for (int t = Character.ECharacterType_First; t <= Character.ECharacterType_Last; t++)
+			spawned[t] = CharacterManagerScript.get().SpawnCharacter((Character.ECharacterType)t, Car.transform.position + Quaternion.Euler(0, 30 * t, 0) * new Vector3(0, 0, 12), Quaternion.identity);
+		bool thrown = false;
+		for (int i = 0; i < 900; i++)
+		{
+			// Slowed, so that they stay in range for their throws, spits and shots.
+			foreach (Character c in spawned)
+			{
+				if (c && !c.IsDead()) c.WalkSpeed = 0.01f;
+			}
+			Host.RunFrames(1);
+			thrown |= GameObject.Find("Projectile(Clone)") != null;
+		}
+		Assert.True(thrown);
 		Assert.Empty(Host.Exceptions);
 	}
 
@@ -104,7 +157,8 @@ public class MissionRulesTests : MissionTest
 		Host.RunFrames(2);
 		Input.SetAxis("Fire2", 0f);
 		Assert.NotNull(Object.FindObjectOfType(typeof(RedLightningAttack)));
-		Assert.True(RunUntil(() => ObjectiveManager.get().GetCurrent() is Objective_Loot, 150));
+		// The beam meets the wandering boss in its own time; the objective ends 2 s after.
+		Assert.True(RunUntil(() => ObjectiveManager.get().GetCurrent() is Objective_Loot, 240));
 		Assert.Empty(Host.Exceptions);
 	}
 
