@@ -111,6 +111,8 @@ public class MissionRulesTests : MissionTest
 			thrown |= GameObject.Find("Projectile(Clone)") != null;
 		}
 		Assert.True(thrown);
+		// The behemoth's throw flew from its hand and hit the car.
+		Assert.True(Car.damageFromSource[(int)DamageInfo.ESource.Bemmy_Throw] > 0);
 		Assert.Empty(Host.Exceptions);
 	}
 
