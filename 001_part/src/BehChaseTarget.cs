@@ -90,6 +90,12 @@ public class BehChaseTarget : BehWalk
 
 	void tryToUpdateTargetPosition()
 	{
+		if (m_character.Target == null)
+		{
+			targetClearOfCollision = false;
+			return;
+		}
+		
 		Vector3 zombiePos = this.gameObject.transform.position;
 		Vector3 targetPos = m_character.Target.transform.position;
 		
