@@ -30,7 +30,7 @@ public class BehTargeter : BehBase
 		List<Character> characters = CharacterManagerScript.get().getCharacters();
 		foreach(Character character in characters)
 		{
-			if (character && character.IsDead())
+			if (!character || character.IsDead())
 				continue;
 
 			if(character is T)
