@@ -233,7 +233,7 @@ public class BehWalk : BehBase
 					float speed = (run ? m_character.RunSpeed : m_character.WalkSpeed) * m_character.m_walkSpeedRandomMag * m_character.m_walkSpeedMag;
 					// Scaled by facing: dot 0.5 gives half speed, and 90 degrees off gives no walk
 					// speed. The dot uses WalkDir from before avoidance was added.
-					Vector3 moveSpeed = normWalkDir * speed * dot;
+					Vector3 moveSpeed = normWalkDir * speed * Mathf.Max(dot, 0.0f);
 					moveSpeed = moveSpeed + extra;
 					moveSpeed.y = 0;
 
