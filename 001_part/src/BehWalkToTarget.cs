@@ -19,7 +19,7 @@ public class BehWalkToTarget : BehWalk {
 	/// <summary>
 	/// Per-instance delay so zombies that stop near the target don't all set off again together.
 	/// </summary>
-	float moveDelayStart = Random.Range(0.75f, 1.25f);
+	float moveDelayStart = -1.0f;
 	float moveDelay = 0.0f;
 	
 	public bool isWandering
@@ -40,6 +40,11 @@ public class BehWalkToTarget : BehWalk {
 
 	new public void Update() 
 	{
+		if(moveDelayStart < 0.0f)
+		{
+			moveDelayStart = Random.Range(0.75f, 1.25f);
+		}
+		
 		if(!m_character.Target)
 		{
 			return;
@@ -145,7 +150,7 @@ public class BehWalkToTarget : BehWalk {
 	{
 		base.BatonUpdate();
 		
-		if(navWhenStuck && child && navCheckTargetTimer <= 0.0f)
+		if(navWhenStuck && child && m_character.Target && navCheckTargetTimer <= 0.0f)
 		{
 			navCheckTargetTimer = 1.0f;
 		
