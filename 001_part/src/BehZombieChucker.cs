@@ -19,9 +19,9 @@ public class BehZombieChucker : BehBase
 	private ZombieChucker	zombieChucker;
 	private EState 			state;
 	/// <summary>
-	/// Aggressive chuckers attack after 0 to 1 s. Start replaces this for the others.
+	/// Set in Start. Aggressive chuckers attack after 0 to 1 s.
 	/// </summary>
-	private float 			m_timer = Random.Range(0f,1f);
+	private float 			m_timer;
 	int moveACoupleMoreTimes;
 				
 	public void Start ()
@@ -29,6 +29,8 @@ public class BehZombieChucker : BehBase
 		zombieChucker = m_character as ZombieChucker;
 		if (!zombieChucker.isAggressive()) {
 			m_timer = zombieChucker.TimeBetweenThrows * UnityEngine.Random.Range( 0.7f, 1.3f );
+		} else {
+			m_timer = UnityEngine.Random.Range( 0f, 1f );
 		}
 		
 		// The integer Range excludes the upper bound, so this gives 0 to 2 extra walks against
