@@ -267,6 +267,7 @@ public partial class BriteviaTabs
 
 		public TabData Copy() {
 			TabData copy = new TabData();
+			copy.id = this.id;
 			copy.label = this.label;
 
 			// Textures are shared references, not duplicated.
