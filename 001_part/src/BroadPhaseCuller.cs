@@ -135,7 +135,10 @@ public class BroadPhaseCuller : MonoBehaviour
 			return;
 		}
 
-		Cell mycell = FindCell(gameObject.transform.position);
+		// The culler's own cell, found as FindCell does; it may lie outside the grid.
+		Vector3 modpos = gameObject.transform.position - worldOffset;
+		int myx = (int) (modpos.x / regionArea);
+		int myz = (int) (modpos.z / regionArea);
 
 		// go through the grid and show / hide as appropriate.
 		for(int x = 0; x < width; x++)
@@ -144,22 +147,22 @@ public class BroadPhaseCuller : MonoBehaviour
 			{
 				bool show = false;
 				// Any cell more than one step away on x or z is hidden.
-				if(x < mycell.x - 1)
+				if(x < myx - 1)
 				{
 					show = true;
 				}
 
-				if(z < mycell.z - 1)
+				if(z < myz - 1)
 				{
 					show = true;
 				}
 
-				if(x > mycell.x + 1)
+				if(x > myx + 1)
 				{
 					show = true;                    
 				}
 
-				if(z > mycell.z + 1)
+				if(z > myz + 1)
 				{
 					show = true;
 				}
@@ -177,7 +180,7 @@ public class BroadPhaseCuller : MonoBehaviour
 		int cx = (int) (modpos.x / regionArea);
 		int cz = (int) (modpos.z / regionArea);
 
-		return cells[cx, cz];
+		return GetCell(cx, cz);
 	}
 
 	private Cell GetCell(int x, int z)
