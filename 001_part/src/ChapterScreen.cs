@@ -41,7 +41,7 @@ public class ChapterScreen : FrontEndScreen
         tweeners = new List<BriteviaTweener>(GetComponentsInChildren<BriteviaTweener>());
 
         // Might as well remove the back button if not.
-        if (!missionData.chapterScreenAllowBack)
+        if (missionData != null && !missionData.chapterScreenAllowBack)
         {
             // IsReady won't wait on the back button, and OnShow/OnHide never move it, so it stays
             // at its start position.
