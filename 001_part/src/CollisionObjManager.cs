@@ -40,7 +40,7 @@ public class CollisionObjManager : MonoBehaviour
 	
 	public static HitInfo sweepTo2d( Vector3 start, Vector3 end, float radius )
 	{
-		return sweepTo2d( start, end, radius, 0 );
+		return sweepTo2d( start, end, radius, Physics.DefaultRaycastLayers );
 	}
 
 	// returns null when nothing was hit

@@ -13,6 +13,9 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
+		// Every layer but Ignore Raycast (layer 2).
+		public const int DefaultRaycastLayers = ~(1 << 2);
+
 		static readonly Vector3 s_Gravity = new Vector3(0f, -9.81f, 0f);
 
 		static Collider[] LiveColliders(int layerMask)
