@@ -85,7 +85,11 @@ public class Commands
 	static public void TrickleSpawner_BackToDefaultSettings()
 	{
 		TrickleSpawner_Enable( true );
-		EnemyTrickleScript.get().BackToDefaultSettings();
+		EnemyTrickleScript script = EnemyTrickleScript.get();
+		if ( script )
+		{
+			script.BackToDefaultSettings();
+		}
 	}
 
 
@@ -119,7 +123,7 @@ public class Commands
 	}
 	/// <summary>
 	/// Inactive objects are remembered by name so later lookups by name can still reach them.
-	/// Deactivating a name already held throws, because Dictionary.Add rejects a duplicate key.
+	/// Deactivating a name already held keeps the object that was remembered first.
 	/// </summary>
 	static public void ActivateGameObject(GameObject gob, bool active)
 	{
@@ -138,7 +142,7 @@ public class Commands
 		{
 			inactiveList.Remove( gob.name );
 		}
-		else
+		else if ( !inactiveList.ContainsKey( gob.name ) )
 		{
 			inactiveList.Add( gob.name, gob );
 		}
