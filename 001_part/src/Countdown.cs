@@ -18,12 +18,17 @@ public class Countdown : MonoBehaviour
 
     public void OnGUI()
     {
-        // Counts down by fixedDeltaTime on every OnGUI call, and OnGUI can run several times per
+        // Counts down by elapsed time only on the repaint event, since OnGUI can run several times per
         // frame.
-        timer -= Time.fixedDeltaTime;
+        if (Event.current.type != EventType.Repaint)
+        {
+            return;
+        }
+        timer -= Time.deltaTime;
         UpdateNumber();
         if (timer <= 0f)
         {
+            OnComplete?.Invoke();
             Destroy(gameObject);
         }
     }

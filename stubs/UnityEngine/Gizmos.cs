@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Gizmos (editor drawing) and GUI.Box. They keep
-// their settings and draw nothing.
+// Stand-in for the Unity engine (UnityEngine): Gizmos (editor drawing), GUI.Box and the GUI's
+// Event. They keep their settings and draw nothing; the host calls OnGUI once a frame, for the
+// repaint, so Event.current is always a repaint.
 namespace UnityEngine
 {
 	public static class Gizmos
@@ -17,5 +18,17 @@ namespace UnityEngine
 	public static class GUI
 	{
 		public static void Box(Rect position, string text) { }
+	}
+
+	public enum EventType
+	{
+		Repaint
+	}
+
+	public class Event
+	{
+		public static readonly Event current = new Event();
+
+		public EventType type = EventType.Repaint;
 	}
 }
