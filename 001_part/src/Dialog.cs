@@ -205,7 +205,7 @@ public class Dialog : MonoBehaviour
     public void Restore(bool instant, Vector3? newPosition)
     {
         // An instant restore snaps the tween to End and goes straight to Idle. It skips Init, so
-        // the buttons are not re-enabled here. newPosition is applied only when a tweener exists.
+        // the buttons are re-enabled here. newPosition is applied only when a tweener exists.
         if (instant || instantTween)
         {
             if (tweener != null)
@@ -217,6 +217,7 @@ public class Dialog : MonoBehaviour
                     transform.position = newPosition.Value;
                 }
             }
+            SetButtonsEnabled(true);
             menu.SetState("Idle");
         }
         else
@@ -391,15 +392,19 @@ public class Dialog : MonoBehaviour
         // The state machine advances before the Escape key is handled.
         menu.Update();
 
-        if (Input.GetKeyUp(KeyCode.Escape))
+        if (Input.GetKeyUp(KeyCode.Escape) && menu.CurrentState != "Exit")
         {
 
-            // Escape confirms the in-game options dialog. Otherwise it cancels only when a cancel
-            // button exists, no credits or about dialog is open, and onboarding is inactive or the
-            // title screen is present. Every open Dialog runs this check.
-            if (GameObject.Find("OptionsInGameDialog(Clone)") != null)
+            // Escape confirms the in-game options dialog, unless its quit prompt is open. Any other
+            // dialog cancels only when a cancel button exists, no credits or about dialog is open,
+            // and onboarding is inactive or the title screen is present. Every open Dialog runs
+            // this check.
+            if (gameObject.name == "OptionsInGameDialog(Clone)")
             {
-                OnOk();
+                if (GameObject.Find("GUI_Dialog(Clone)") == null)
+                {
+                    OnOk();
+                }
             }
             else if (cancelButton != null && GameObject.Find("CreditsDialog(Clone)") == null && GameObject.Find("AboutDialog(Clone)") == null)
             {
