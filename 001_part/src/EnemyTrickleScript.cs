@@ -151,7 +151,7 @@ public class EnemyTrickleScript : MonoBehaviour {
   void OnDisable() {
     if (areWeQuitting)
       return;
-    for (int i=0; i<ownedZombies.Count; i++) {
+    for (int i=ownedZombies.Count-1; i>=0; i--) {
       GameObject zombie = ownedZombies[i];
       if (!zombie)
         continue;
