@@ -888,7 +888,7 @@ public class GarageEnvironment : FrontEndScreen {
 	public void ChangeCar(int delta) {
 		int index = currentCar;
 
-		while (true) {
+		for (int tries = 0; tries < cars.Length; tries++) {
 			index += delta;
 			if (index < 0) {
 				index += cars.Length;
