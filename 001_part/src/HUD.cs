@@ -504,9 +504,6 @@ public class HUD : MonoBehaviour
             // it without jumping the cosine phase.
             if (pulseTimer == 0) pulseStartTime = Time.time;
             pulseTimer = pulseTime;
-			// Syncing lastHealth here means UpdateMeters sees no health change for the current
-			// value. It skips both the meter ease and the health pickup effect.
-			HUD.lastHealth = HUD.health;
         }
         public void ResetPulse()
         {
