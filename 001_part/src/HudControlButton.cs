@@ -55,7 +55,7 @@ public class HudControlButton : BriteviaSprite
 
     protected override void OnCreate()
     {
-        SetPressed(false);
+        UpdateTexture(false, true);
     }
 
     private void UpdateTexture()
@@ -70,7 +70,7 @@ public class HudControlButton : BriteviaSprite
 
     private void UpdateTexture(bool pressed, bool force)
     {
-        // Only the texture setters force a refresh. Press changes otherwise apply once per state
+        // Only OnCreate and the texture setters force a refresh. Press changes otherwise apply once per state
         // change.
         if (force == false && pressed == this.pressed)
         {
