@@ -792,7 +792,8 @@ public class Inventory {
     }
 
     /// <summary>
-    /// Returns the first empty index, or the stored count when none is empty. It never returns -1.
+    /// Returns the first empty index, or the stored count when none is empty. It returns -1 when
+    /// that count has reached UltimateMaxInventory.
     /// </summary>
     int FindFreeInventorySlot() {
         int i = 0;
@@ -802,7 +803,7 @@ public class Inventory {
             }
         }
 
-        return i;
+        return i < Profile.UltimateMaxInventory ? i : -1;
     }
 
     /// <summary>
