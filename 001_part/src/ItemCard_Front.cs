@@ -90,6 +90,12 @@ public class ItemCard_Front : MonoBehaviour
             DisableParent(moreParent);
             DisableParent(levelParent);
         }
+        else
+        {
+            EnableParent(scoreParent);
+            EnableParent(moreParent);
+            EnableParent(levelParent);
+        }
         if (statBlock != null)
         {
             statBlock.SetCardData(card, showComparison);
@@ -152,6 +158,8 @@ public class ItemCard_Front : MonoBehaviour
             }
             else
             {
+                itemLevel.SetVisible(true);
+                itemUpgradeMeter.SetVisible(true);
                 itemLevel.Text = card.Level.ToString();
                 itemUpgradeMeter.Value = GetMeterValue(card);
                 // At max level the number is replaced by maxLevelString, and the meter is full.
@@ -197,6 +205,7 @@ public class ItemCard_Front : MonoBehaviour
             }
             else
             {
+                rarityText.SetVisible(true);
                 // The localization key is built from the enum name.
                 var rarityString = "ItemCard_Rarity_" + r.ToString();
                 rarityText.Text = BriteviaCore.FindString(rarityString, true);
@@ -219,6 +228,14 @@ public class ItemCard_Front : MonoBehaviour
             packIcon.Texture = GameData.ItemCardData.PackIcon(card);
             // Example: collector number 12 of 40 shows "12 / 40".
             packNumberText.Text = string.Format("{0} / {1}", card.CardData.collectorsNumber, GameData.ItemCardData.TotalNumber(card));
+        }
+    }
+    private void EnableParent(BriteviaWidget parent)
+    {
+        if (parent != null)
+        {
+            parent.Enabled = true;
+            parent.SetVisible(true);
         }
     }
     private void DisableParent(BriteviaWidget parent)
