@@ -136,7 +136,7 @@ public class ItemCard_StatBlock : MonoBehaviour {
             return 0;
         }
 
-        int currentSpeed    = (int)GameData.Find<CarData>(currentCar.Name).SpeedScore(currentCar.Level);
+        int currentSpeed    = SpeedValue(currentCar);
         int carSpeed        = SpeedValue(card);
 
         return currentSpeed - carSpeed;
@@ -153,7 +153,7 @@ public class ItemCard_StatBlock : MonoBehaviour {
             return 0;
         }
 
-        int currentSpeed    = (int)GameData.Find<CarData>(currentCar.Name).HandlingScore(currentCar.Level);
+        int currentSpeed    = HandlingValue(currentCar);
         int carSpeed        = HandlingValue(card);
 
         return currentSpeed - carSpeed;
@@ -170,7 +170,7 @@ public class ItemCard_StatBlock : MonoBehaviour {
             return 0;
         }
 
-        int currentSpeed    = (int)GameData.Find<CarData>(currentCar.Name).ArmorScore(currentCar.Level);
+        int currentSpeed    = ArmorValue(currentCar);
         int carSpeed        = ArmorValue(card);
 
         return currentSpeed - carSpeed;
