@@ -86,7 +86,7 @@ public class LootTable : BaseData
 	{
 		if (ignoreScaler) scaler = 1f;
 
-		float r = Random.Range(0f, Range(checkTreasure));
+		float r = Random.Range(everyonesAWinner ? nothingOdds : 0f, Range(checkTreasure));
 		float prev = nothingOdds;
 		if (!everyonesAWinner && r <= prev)
 		{
