@@ -127,6 +127,7 @@ public class Menu
         if (String.IsNullOrEmpty(stateName))
         {
             currentState = null;
+            return;
         }
 
         if (states.ContainsKey(stateName))
