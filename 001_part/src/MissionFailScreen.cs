@@ -346,6 +346,8 @@ public class MissionFailScreen : MonoBehaviour
 			{
 				menu.SetState("Revive");
 			});
+			
+			menu.SetState("Wait");
 		}
 	}
 	
