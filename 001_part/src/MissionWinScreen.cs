@@ -459,24 +459,27 @@ public class MissionWinScreen : MonoBehaviour
 	{
 		if (continuePressed)
 		{
-			originalCurrency += lootCurrency;
 			lootCurrency = earnings.TrinketValue;
 			bonusCurrency = earnings.BonusCurrency;
 			lootCurrencyText.Text = CurrencyToString(lootCurrency);
-			originalCurrencyText.Text = CurrencyToString(originalCurrency);
+			originalCurrencyText.Text = CurrencyToString(originalCurrency + lootCurrency + bonusCurrency);
 			bonusLootCurrencyText.Text = CurrencyToString(bonusCurrency);
 			return;
 		}
 		GameObject gameObject = lootCurrencyBlingParent;
 		NumberTicker numberTicker = lootCurrencyTicker;
-		float currencyAmount = lootCurrency;
+		float currencyAmount = earnings.TrinketValue;
+		lootCurrency = currencyAmount;
+		float baseCurrency = originalCurrency;
 		BriteviaText currencyText = lootCurrencyText;
 		int totalCurrency = earnings.TrinketValue;
 		if (showBonus)
 		{
 			gameObject = bonusCurrencyBlingParent;
 			numberTicker = bonusLootCurrencyTicker;
-			currencyAmount = bonusCurrency;
+			currencyAmount = earnings.BonusCurrency;
+			bonusCurrency = currencyAmount;
+			baseCurrency += lootCurrency;
 			currencyText = bonusLootCurrencyText;
 			totalCurrency = earnings.BonusCurrency;
 		}
@@ -509,7 +512,7 @@ public class MissionWinScreen : MonoBehaviour
 			// stopping the bling effects happen together.
 			if (percent == 1f)
 			{
-				originalCurrencyText.Text = CurrencyToString(originalCurrency + currencyAmount);
+				originalCurrencyText.Text = CurrencyToString(baseCurrency + currencyAmount);
 				if (targetBling != null)
 				{
 					ParticleSystem[] componentsInChildren = targetBling.GetComponentsInChildren<ParticleSystem>();
@@ -526,7 +529,7 @@ public class MissionWinScreen : MonoBehaviour
 			}
 			else
 			{
-				originalCurrencyText.Text = CurrencyToString((int)(originalCurrency + percent * currencyAmount));
+				originalCurrencyText.Text = CurrencyToString((int)(baseCurrency + percent * currencyAmount));
 			}
 		};
 		numberTicker.numberChanged += delegate(float percent)
