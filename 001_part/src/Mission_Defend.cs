@@ -317,6 +317,7 @@ public class Mission_Defend : MonoBehaviour
 			GameObject go = (GameObject)Instantiate( objects[i].prefabSave,
 				objects[i].prefabSave_Position, objects[i].prefabSave_Rotation );		
 			go.transform.parent = objects[i].gameObject.transform;
+			go.SetActiveRecursively( true );
 			
 			AttackableObject attackableObject = go.GetComponent<AttackableObject>();
 			objects[i].attackableObject = attackableObject;
