@@ -161,7 +161,7 @@ public class MovingSmashable : SmashableScript
             // Turns at most TurnRate * deltaTime and then applies 80% of that step. At 180 deg/s
             // and 0.02 s the step is 3.6 deg, and 2.88 deg is applied.
             float newAngle = Mathf.MoveTowardsAngle(transform.eulerAngles.y, goalAngle, (float)TurnRate * Time.deltaTime);
-            float angleDifference = (newAngle - transform.eulerAngles.y) * 0.8f;
+            float angleDifference = Mathf.DeltaAngle(transform.eulerAngles.y, newAngle) * 0.8f;
             lerpAngle = transform.eulerAngles.y + angleDifference;
         }
 

@@ -103,7 +103,7 @@ namespace UnityEngine
 			return t - (float)Math.Floor(t / length) * length;
 		}
 
-		static float DeltaAngle(float current, float target)
+		public static float DeltaAngle(float current, float target)
 		{
 			float delta = Repeat(target - current, 360f);
 			if (delta > 180f)
