@@ -290,11 +290,11 @@ public class NavTracker : MonoBehaviour
 				// The 0.1 limit is squared, so it means about 0.32 units. Nodes on the same spot
 				// are skipped so the heading isn't taken from a zero vector. Those nodes get no
 				// arrow of their own.
-				while (dif.sqrMagnitude < 0.1f) {
+				while (dif.sqrMagnitude < 0.1f && i + 1 < pathLen) {
 					L.LogWarning("Multiple nodes on spot: (" + nextPos.x + ", " + nextPos.z + ")");
 					
 					i++;
-					nextPos = path[i+1].transform.position;
+					nextPos = (i + 1 < pathLen) ? path[i+1].transform.position : goalPos;
 					
 					dif = nextPos - path[i].transform.position;
 					dif.y = 0;
