@@ -58,7 +58,9 @@ public class Objective : MonoBehaviour {
 		if ( goal ) { }
 		else if ( pickRandomGoalPosition ) {
 			goal = PickRandomGoalLocation();
-			goal.transform.parent = null;
+			if ( goal ) {
+				goal.transform.parent = null;
+			}
 		}
 		if ( startMessage != null && startMessage.Length > 0) {
 			Commands.MessageBox(startMessage, 5.0f, null, MenuMessageBox.Priority.HIGH, false);
