@@ -292,6 +292,7 @@ public class ObjectiveManager : MonoBehaviour
 			// Removed from the list because Destroy only takes effect later in the frame, and the
 			// group must not become an objective itself.
 			list.Remove(component.gameObject);
+			j--;
 			UnityEngine.Object.Destroy(component.gameObject);
 		}
 		for (int n = 0; n != list.Count; n++)
