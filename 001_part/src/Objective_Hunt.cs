@@ -50,8 +50,9 @@ public class Objective_Hunt : Objective {
   }
 
   void SetNewGoal() {
-    if(navBehavior != null) {
-      navBehavior.SetGoalPosition(PickRandomNavNode().transform.position);
+    NavNode node = PickRandomNavNode();
+    if(navBehavior != null && node != null) {
+      navBehavior.SetGoalPosition(node.transform.position);
     }
   }
 
@@ -111,6 +112,10 @@ public class Objective_Hunt : Objective {
     int numAttemptsRemaining = maxAttemptsToFindOffsceenPos;
     while (numAttemptsRemaining > 0) {
       NavNode node = PickRandomNavNode();
+      if (node == null) {
+        bOffscreenFound = false;
+        break;
+      }
       Vector3 spawnPt = node.transform.position;
       // Spawn points should be at the "cell" level, which is 0 y-position.
       bounds.center = new Vector3(spawnPt.x, 0.0f, spawnPt.z);
