@@ -37,7 +37,7 @@ public class Objective_KillZombies : Objective
 
   void onAnyCharacterDestroyedCB(Character character) {
     ZombieBase zb = character as ZombieBase;
-    if (typeToKill != Character.ECharacterType.Any && zb.GetCharacterType() != typeToKill)
+    if (typeToKill != Character.ECharacterType.Any && typeToKill != Character.ECharacterType.Random && zb.GetCharacterType() != typeToKill)
       return;
     if (killByPowerSliding && !character.killedByCarHit_EBrakeSlide)
       return;
