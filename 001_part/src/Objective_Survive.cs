@@ -113,6 +113,7 @@ public class Objective_Survive : Objective {
 
 	void AdvanceGearScore() {
 		gearScore += gearScoreIncrease;
+		EnemyTrickleScript.get().gearScore = gearScore;
 		// The new score is applied to zombies that are already alive.
 		CharacterManagerScript.get().ChangeExistingZombiesGearScore(gearScore);
 	}
