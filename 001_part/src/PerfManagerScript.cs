@@ -388,7 +388,7 @@ public class PerfManagerScript : MonoBehaviour
 	{
 		if ( b )
 		{
-			foreach ( GameObject o in m_peffectGobs )
+			foreach ( GameObject o in m_peffectGobs ?? new ArrayList() )
 			{	
 				if (o==null) continue;
 				ParticleEmitter[] pes = o.GetComponentsInChildren<ParticleEmitter>();
@@ -935,7 +935,7 @@ public class PerfManagerScript : MonoBehaviour
 			Renderer r = objs[i] as Renderer;
 			// A renderer is logged only if at least one of its materials has a main texture. Its
 			// own line is added once, before the first such material.
-			foreach ( Material mat in r.materials )
+			foreach ( Material mat in r.sharedMaterials )
 			{
 				if( mat != null && mat.mainTexture != null )
 				{
