@@ -152,7 +152,7 @@ public class PostalObjective : Objective
 
 		if (currentDropPoint < numDropPoints) {
 			// show message?
-			string arrivalMessage = dropPoints[currentDropPoint].arrivalMessage;
+			string arrivalMessage = dropPoints[currentDropPoint - 1].arrivalMessage;
 			if (arrivalMessage != null && arrivalMessage.Length > 0) {
 				Commands.MessageBox(arrivalMessage, 5.0f);
 			}
