@@ -193,6 +193,7 @@ public class SaleCard : MonoBehaviour
 	{
 		if (data.CheckFlag(global::StoreData.Flag.Once_Per_Occurence))
 		{
+			bannerParent.SetVisible(true, true);
 			bannerSingleParent.SetVisible(true, true);
 			bannerCountdownParent.SetVisible(false, true);
 
