@@ -55,6 +55,7 @@ public class SeekerScript : MonoBehaviour
 
 	float startTime;
 	private bool isDud;
+	private bool isDead;
 	private Vector3 targetVecAtSpawn;
 
 	//==========
@@ -322,6 +323,11 @@ public class SeekerScript : MonoBehaviour
 
 	void Die()
 	{
+		if (isDead)
+			return;
+		isDead = true;
+		Lifetime = 0f;
+
 		if (!this.isDud)
 		{
 			if(DeathEffect != null && PerfManagerScript.s_enableParticles)
