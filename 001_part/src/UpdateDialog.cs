@@ -110,11 +110,14 @@ public class UpdateDialog : MonoBehaviour
 
 	void Init()
 	{
-		// Nothing in this class ever sets offline back to false, so once it is seen every later
-		// Init takes the offline branch.
+		// The offline flag is refreshed from reachability on every Init.
 		if ( Application.internetReachability == NetworkReachability.NotReachable )
 		{
 			offline = true;
+		}
+		else
+		{
+			offline = false;
 		}
 
 		if ( offline )
@@ -233,6 +236,14 @@ public class UpdateDialog : MonoBehaviour
 					thinker.Visible = false;
 				}
 			}
+			else
+			{
+				OnUpdateError();
+			}
+		}
+		else
+		{
+			OnUpdateError();
 		}
 	}
 
