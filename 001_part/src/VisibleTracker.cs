@@ -10,7 +10,10 @@ public class VisibleTracker : MonoBehaviour {
 	public float invisibleTime = 0.01f;
 
 	private void Start() {
-		visibleTime = Time.time;
+		Renderer r = GetComponent<Renderer>();
+		if (r == null || r.isVisible) {
+			visibleTime = Time.time;
+		}
 	}
 
 	private void OnBecameVisible() {
