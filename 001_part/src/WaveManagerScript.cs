@@ -618,7 +618,10 @@ public class WaveManagerScript : MonoBehaviour, TriggerInterface_Enable
 		}
 		
 		//cancel in case we're trickling
-		EnemyTrickleScript.get().CancelSpawnExtra(this);
+		if (EnemyTrickleScript.get())
+		{
+			EnemyTrickleScript.get().CancelSpawnExtra(this);
+		}
 	}
 
 	void OnDisable()
