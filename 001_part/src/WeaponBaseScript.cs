@@ -374,7 +374,7 @@ public class WeaponBaseScript : MonoBehaviour
                         closestCounterClockWiseEnemy = enemy;
                         closestCounterClockWise = enemyMuzzleDiff;
                     }
-                    else if (closestClockwise < enemyMuzzleDiff)
+                    else if (enemyMuzzleDiff < 0 && closestClockwise < enemyMuzzleDiff)
                     {
                         closestClockwiseEnemy = enemy;
                         closestClockwise = enemyMuzzleDiff;
