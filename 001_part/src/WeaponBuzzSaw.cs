@@ -106,7 +106,7 @@ public class WeaponBuzzSaw : WeaponSideMounted {
 			sawAttachedZombiesTimer = 0.0f;
 		}
 		
-		isFiringLast = isFiring;
+		isFiringLast = isFiringLast || isFiring;
 	}
 
 	public override void  StopFiring()
