@@ -94,7 +94,7 @@ public class WeaponFlameThrower : WeaponSideMounted {
 			}
 		}
 
-		isFiringLast = isFiring;
+		isFiringLast = isFiring || isFiringLast;
 	}
 
 	public override void StopFiring()
