@@ -60,6 +60,7 @@ public class WeaponMissileSwarm : TunableWeaponScript<WeaponMissileSwarm>
 				
 				if (!isFiringLast)
 					StartLoopingFiringSound();
+				isFiringLast = true;
 			}
 		}
 		
@@ -70,7 +71,8 @@ public class WeaponMissileSwarm : TunableWeaponScript<WeaponMissileSwarm>
 			StopLoopingFiringSound();
 		}
 		
-		isFiringLast = isFiring;
+		if (!isFiring)
+			isFiringLast = false;
 	}
 
 	//---------------------------------------------------------------------------------------------------
