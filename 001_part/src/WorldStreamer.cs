@@ -683,7 +683,6 @@ public class WorldStreamer : MonoBehaviour {
             bufferByteIndex += 4;
             normals[i].z = BitConverter.ToSingle(buffer, bufferByteIndex);
             bufferByteIndex += 4;
-            normals[i] = Vector3.right;
         }
         for (int i = 0; i < numVertices; ++i)
         {
