@@ -75,7 +75,7 @@ public class ZombieHeadScript : MonoBehaviour
         }
         if (!s_doScreenBlood)
         {
-            if (Time.timeSinceLevelLoad < 30 || Time.timeSinceLevelLoad - timeOfLastHeadFly < 100)
+            if (Time.timeSinceLevelLoad < 30 || Time.time - timeOfLastHeadFly < 100)
                 isFlyingToCamera = false;
             if(Random.value > 0.33f)
                 return;
@@ -90,6 +90,7 @@ public class ZombieHeadScript : MonoBehaviour
 			// Aims at a point s_lookAheadDist ahead of the camera along vel, using 9.8 gravity.
 			head.rigidbody.velocity = MathUtil.computeTrajectoryBySpeed(pos, GameManagerScript.get().gameCamera.transform.position + vel.normalized * s_lookAheadDist, s_headspeed, 9.8f);
 			head.GetComponent<ZombieHeadScript>().isFlyingToCamera = true;
+			timeOfLastHeadFly = Time.time;
 		}
 		else
 		{
