@@ -92,6 +92,23 @@ public class MissionRulesTests : MissionTest
 	}
 
 	[Fact]
+	public void AHuntWithNoNavNodeInItsRingSpawnsNoTargetAndThrowsNothing()
+	{
+		PlayPastOnboarding("Mission_1_5_data");
+		Objective_Hunt hunt = ObjectiveManager.get().Objectives.OfType<Objective_Hunt>().Single();
+		hunt.minSpawnDistance = 1e5f;
+		hunt.maxSpawnDistance = 2e5f;
+		for (int i = 0; i < 20 && ObjectiveManager.get().GetCurrent() != hunt; i++)
+		{
+			FinishOffAtGoal(ObjectiveManager.get().GetCurrent());
+			Host.RunFrames(30);
+		}
+		Assert.Same(hunt, ObjectiveManager.get().GetCurrent());
+		Assert.Null(hunt.goal);
+		Assert.Empty(Host.Exceptions);
+	}
+
+	[Fact]
 	public void EveryKindOfCharacterAttacksAtRangeWithNoException()
 	{
 		// The tutorial's mission, whose car is spared death, so the attacks go on.
@@ -136,6 +153,12 @@ public class MissionRulesTests : MissionTest
 		Host.RunFrames(2);
 		Assert.Equal(0.25f, nest.GetPercentDone());
 		Assert.Equal("1/4", Shown<BriteviaText>("value_text").Text);
+
+		// A nest of the Random type counts a kill of any kind, as one of Any does.
+		nest.typeToKill = Character.ECharacterType.Random;
+		Kill(CharacterManagerScript.get().SpawnCharacter(Character.ECharacterType.Crawler, near, Quaternion.identity));
+		Host.RunFrames(2);
+		Assert.Equal(0.5f, nest.GetPercentDone());
 	}
 
 	[Fact]

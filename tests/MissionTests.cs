@@ -133,6 +133,8 @@ public class MissionTests : MissionTest
 		Assert.Equal("Mission Complete!", BriteviaCore.FindString(Shown<BriteviaText>("Text_String").Text));
 		Host.RunFrames(200);
 		Assert.Equal("Victory!", BriteviaCore.FindString(Shown<BriteviaText>("victory_text").Text));
+		// The total counts up to the balance with the mission's bolts in it.
+		Assert.True(RunUntil(() => Shown<BriteviaText>("original_currency_text").Text == "x" + Profile.SoftCurrency, 600));
 		Press("continue_button");
 		Host.RunFrames(30);
 
@@ -199,6 +201,12 @@ public class MissionTests : MissionTest
 		// (its title, since this run went to the mission without passing it).
 		Input.PressKey(KeyCode.Escape);
 		Host.RunFrames(45);
+		Press("quit_button");
+		// Escape on the quit prompt answers no: the game stays paused and the mission goes on.
+		Input.PressKey(KeyCode.Escape);
+		Host.RunFrames(45);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.NotNull(ObjectiveManager.get());
 		Press("quit_button");
 		Press("ok_button");
 		Host.RunFrames(30);

@@ -52,6 +52,14 @@ public class ProfileMenuTests : GameTest
 		// Guid 0 is the starting car's and 2 the gun's: the next card takes the freed 1.
 		Assert.Equal(1, inventory.AddCard("Rocket_00").Guid);
 		Assert.Equal(3, inventory.Count);
+
+		// A full inventory takes no more cards.
+		while (inventory.Count < Profile.UltimateMaxInventory)
+		{
+			inventory.AddCard("Rocket_00");
+		}
+		Assert.Null(inventory.AddCard("Rocket_00"));
+		Assert.Equal(Profile.UltimateMaxInventory, inventory.Count);
 	}
 
 	[Fact]
