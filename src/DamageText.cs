@@ -94,7 +94,7 @@ public class DamageText : MonoBehaviour
 
     void Start()
 	{
-		playerCam = GameManagerScript.get().Ghamoo.rah;
+		playerCam = GameManagerScript.get().Camera;
         gameObject.layer = 0;
 	}
 

@@ -1090,7 +1090,7 @@ public class GameManagerScript : MonoBehaviour
 			if (FollowCamera.instance == null)
 				return;
 
-			GameObject cameraObj = Ghamoo.rah.gameObject;
+			GameObject cameraObj = Camera.gameObject;
 			if (cameraObj == null)
 				return;
 

@@ -34,7 +34,7 @@ public class MovingSmashable : SmashableScript
         get {
             // True only when the collider bounds lie inside the camera frustum. A missing camera
             // or collider reads as not visible.
-            Camera camera = GameManagerScript.get().Ghamoo.rah;
+            Camera camera = GameManagerScript.get().Camera;
             if (camera == null) { return false; }
             Plane[] cameraFrustum = GeometryUtility.CalculateFrustumPlanes(camera);
             if (cameraFrustum == null) { return false; }
@@ -245,7 +245,7 @@ public class MovingSmashable : SmashableScript
         GameObject player = GameManagerScript.get().player;
         if (player == null) { return false; }
         if (gameObject.rigidbody == null) { return false; }
-        Camera camera = GameManagerScript.get().Ghamoo.rah;
+        Camera camera = GameManagerScript.get().Camera;
         if (camera == null) { return false; }
         Plane[] cameraFrustum = GeometryUtility.CalculateFrustumPlanes(camera);
         if (cameraFrustum == null) { return false; }
