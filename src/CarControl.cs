@@ -649,12 +649,12 @@ public class CarControl : MonoBehaviour
 		this.isDying = false;
 		this.InstantiatePowerUp(this.powerUpData.displayEffect.As<GameObject>());
 		// The start effect is parented without a name, so DestroyPowerUp does not remove it.
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.powerUpData.startEffect.As<GameObject>()) as GameObject;
-		if (gameObject != null)
+		GameObject startEffect = UnityEngine.Object.Instantiate(this.powerUpData.startEffect.As<GameObject>()) as GameObject;
+		if (startEffect != null)
 		{
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-			gameObject.transform.localRotation = Quaternion.identity;
+			startEffect.transform.parent = base.transform;
+			startEffect.transform.localPosition = new Vector3(0f, 0f, 0f);
+			startEffect.transform.localRotation = Quaternion.identity;
 		}
 		HUD.StartPowerUp(data, timeLeft);
 	}
@@ -663,21 +663,21 @@ public class CarControl : MonoBehaviour
 	{
 		// Only one child named "powerUp" exists at a time, because InstantiatePowerUp clears the
 		// old one first.
-		Transform transform = base.transform.FindChild("powerUp");
-		if (transform != null)
+		Transform powerUpChild = base.transform.FindChild("powerUp");
+		if (powerUpChild != null)
 		{
-			UnityEngine.Object.Destroy(transform.gameObject);
+			UnityEngine.Object.Destroy(powerUpChild.gameObject);
 		}
 	}
 
 	private void InstantiatePowerUp(GameObject effect)
 	{
 		this.DestroyPowerUp();
-		GameObject gameObject = UnityEngine.Object.Instantiate(effect) as GameObject;
-		gameObject.name = "powerUp";
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-		gameObject.transform.localRotation = Quaternion.identity;
+		GameObject powerUpInstance = UnityEngine.Object.Instantiate(effect) as GameObject;
+		powerUpInstance.name = "powerUp";
+		powerUpInstance.transform.parent = base.transform;
+		powerUpInstance.transform.localPosition = new Vector3(0f, 0f, 0f);
+		powerUpInstance.transform.localRotation = Quaternion.identity;
 	}
 
 	private void StartDyingPowerUp()
@@ -725,9 +725,9 @@ public class CarControl : MonoBehaviour
 	{
 		CarControl carControl = GameManagerScript.get().carControl;
 		NavTracker component = carControl.gameObject.GetComponent<NavTracker>();
-		NavNode navNode = component.navigator.NearestNode(carControl.transform.position);
-		NavNode navNode2 = component.navigator.FarthestNode(carControl.transform.position);
-		UnityEngine.Object.Instantiate(GameData.Cars[0].prefab, navNode.transform.position, Quaternion.LookRotation(navNode2.transform.position - navNode.transform.position));
+		NavNode nearestNode = component.navigator.NearestNode(carControl.transform.position);
+		NavNode farthestNode = component.navigator.FarthestNode(carControl.transform.position);
+		UnityEngine.Object.Instantiate(GameData.Cars[0].prefab, nearestNode.transform.position, Quaternion.LookRotation(farthestNode.transform.position - nearestNode.transform.position));
 	}
 
 	private static void OnHideCarMesh(bool b, DebugOptionBool o)
@@ -757,28 +757,28 @@ public class CarControl : MonoBehaviour
 	private static void OnCarCollision(float f, DebugOption o)
 	{
 		CarControl.s_carColliders.Get();
-		GameObject gameObject = CarControl.get().gameObject;
-		GameObject gameObject2 = GenUtil.findChild(gameObject, "Trigger");
-		Collider component = gameObject2.collider;
+		GameObject car = CarControl.get().gameObject;
+		GameObject trigger = GenUtil.findChild(car, "Trigger");
+		Collider component = trigger.collider;
 		// Values 0–3 combine layer 12 or 11 with the trigger on or off. Anything else falls back
 		// to case 0.
 		switch ((int)f)
 		{
 		case 0:
 		default:
-			gameObject.layer = 12;
+			car.layer = 12;
 			component.enabled = true;
 			break;
 		case 1:
-			gameObject.layer = 11;
+			car.layer = 11;
 			component.enabled = true;
 			break;
 		case 2:
-			gameObject.layer = 12;
+			car.layer = 12;
 			component.enabled = false;
 			break;
 		case 3:
-			gameObject.layer = 11;
+			car.layer = 11;
 			component.enabled = false;
 			break;
 		}
@@ -787,14 +787,14 @@ public class CarControl : MonoBehaviour
 	private static void OnDisableNonEssCode(float f, DebugOption debugOption)
 	{
 		List<GameObject> children = GenUtil.getChildren(CarControl.get().gameObject);
-		foreach (GameObject gameObject in children)
+		foreach (GameObject child in children)
 		{
-			if (gameObject.name.Contains("Trigger"))
+			if (child.name.Contains("Trigger"))
 			{
 				// A value of 1 or more disables triggers, and 2 or more also hides shadows. Every
 				// renderer is switched to the diffuse shader whatever the value.
-				gameObject.SetActiveRecursively((f != 0f) ? false : true);
-				L.Log("TRIGGER: " + gameObject.name);
+				child.SetActiveRecursively((f != 0f) ? false : true);
+				L.Log("TRIGGER: " + child.name);
 			}
 		}
 		UnityEngine.Object[] array = UnityEngine.Object.FindObjectsOfType(typeof(FakeShadow));
@@ -834,8 +834,8 @@ public class CarControl : MonoBehaviour
 		// stays alive when killed.
 		this.attackableObject.onTakeDamageCB = new AttackableObject.OnTakeDamageDelegate(this.TakeDamage);
 		this.attackableObject.destroyObjectWhenKilled = false;
-		GameObject gameObject = new GameObject("NavToGoalMgr");
-		this.navToGoalScript = gameObject.AddComponent<NavToGoalScript>();
+		GameObject navToGoalMgr = new GameObject("NavToGoalMgr");
+		this.navToGoalScript = navToGoalMgr.AddComponent<NavToGoalScript>();
 		this.navToGoalScript.enabled = false;
 		this.navToGoalScript.transform.parent = base.transform;
 		base.gameObject.AddComponent<NavTracker>();
@@ -864,14 +864,14 @@ public class CarControl : MonoBehaviour
 
 	public void SetTouchOrTiltControls()
 	{
-		bool flag = Profile.TiltControls;
+		bool useTilt = Profile.TiltControls;
 		// Desktop always uses the touch turn rates, whatever the profile says.
 		if (GenUtil.GetGenericSystemType() == GenUtil.EGenericType.DESKTOP_COMPUTER)
 		{
-			flag = false;
+			useTilt = false;
 		}
-		this.TurnRateAccel = ((!flag) ? this.storeTurnRateAccel_Touch : this.storeTurnRateAccel_Tilt);
-		this.TurnRateAccelLetGo = ((!flag) ? this.storeTurnRateAccelLetGo_Touch : this.storeTurnRateAccelLetGo_Tilt);
+		this.TurnRateAccel = ((!useTilt) ? this.storeTurnRateAccel_Touch : this.storeTurnRateAccel_Tilt);
+		this.TurnRateAccelLetGo = ((!useTilt) ? this.storeTurnRateAccelLetGo_Touch : this.storeTurnRateAccelLetGo_Tilt);
 	}
 
 	public static void SwitchTexture(Material material, string name, string replacePath)
@@ -885,10 +885,10 @@ public class CarControl : MonoBehaviour
 		// the original texture stays.
 		if (texture != null)
 		{
-			Texture texture2 = Resources.Load(replacePath + texture.name) as Texture;
-			if (texture2 != null)
+			Texture replacement = Resources.Load(replacePath + texture.name) as Texture;
+			if (replacement != null)
 			{
-				material.SetTexture(name, texture2);
+				material.SetTexture(name, replacement);
 			}
 		}
 	}
@@ -896,16 +896,16 @@ public class CarControl : MonoBehaviour
 	public void SetHiResTextures(string carName)
 	{
 		// The lowercase child name is tried first, then the name as given.
-		Transform transform = base.transform.Find("CarBody/" + carName.ToLower());
-		if (transform == null)
+		Transform carBody = base.transform.Find("CarBody/" + carName.ToLower());
+		if (carBody == null)
 		{
-			transform = base.transform.Find("CarBody/" + carName);
-			if (transform == null)
+			carBody = base.transform.Find("CarBody/" + carName);
+			if (carBody == null)
 			{
 				return;
 			}
 		}
-		MeshRenderer[] componentsInChildren = transform.transform.GetComponentsInChildren<MeshRenderer>();
+		MeshRenderer[] componentsInChildren = carBody.transform.GetComponentsInChildren<MeshRenderer>();
 		string replacePath = "Dynamic/Vehicles/" + carName + "/Textures_hi_res/";
 		MeshRenderer[] array = componentsInChildren;
 		foreach (MeshRenderer meshRenderer in array)
@@ -927,63 +927,63 @@ public class CarControl : MonoBehaviour
 		this.carData = carData;
 		this.carLevel = carLevel;
 		L.Assert(carData, "CarData must be set before you call OnPostInstantiate()!!");
-		float num = MathUtil.ClampScale((float)carLevel, 1f, (float)carData.numLevels, 0f, 1f);
-		this.storeTurnRateAccel_Tilt = carData.TurnRateAccel_Tilt.Evaluate(num);
-		this.storeTurnRateAccel_Touch = carData.TurnRateAccel.Evaluate(num);
-		this.storeTurnRateAccelLetGo_Tilt = carData.TurnRateAccelLetGo_Tilt.Evaluate(num);
-		this.storeTurnRateAccelLetGo_Touch = carData.TurnRateAccelLetGo.Evaluate(num);
+		float levelT = MathUtil.ClampScale(carLevel, 1f, carData.numLevels, 0f, 1f);
+		this.storeTurnRateAccel_Tilt = carData.TurnRateAccel_Tilt.Evaluate(levelT);
+		this.storeTurnRateAccel_Touch = carData.TurnRateAccel.Evaluate(levelT);
+		this.storeTurnRateAccelLetGo_Tilt = carData.TurnRateAccelLetGo_Tilt.Evaluate(levelT);
+		this.storeTurnRateAccelLetGo_Touch = carData.TurnRateAccelLetGo.Evaluate(levelT);
 		this.SetTouchOrTiltControls();
-		this.ForwardAccelLowSpeed = carData.ForwardAccelLowSpeed.Evaluate(num);
-		this.ForwardAccelHighSpeed = carData.ForwardAccelHighSpeed.Evaluate(num);
-		this.MaxSpeedForward = carData.MaxSpeedForward.Evaluate(num);
-		this.MaxSpeedReverse = carData.MaxSpeedReverse.Evaluate(num);
-		this.BrakeAccel = carData.BrakeAccel.Evaluate(num);
-		this.ReverseAccelLowSpeed = carData.ReverseAccelLowSpeed.Evaluate(num);
-		this.ReverseAccelHighSpeed = carData.ReverseAccelHighSpeed.Evaluate(num);
-		this.SideAccel = carData.SideAccel.Evaluate(num);
-		this.SlideStartSpeed = carData.StartSlideSpeed.Evaluate(num);
-		this.TurnRate = carData.TurnRate.Evaluate(num);
-		this.TurnRateAccelChangeDir = carData.TurnRateAccelChangeDir.Evaluate(num);
-		this.SCopsTurnRateSpeed = carData.SCopsTurnRateSpeed.Evaluate(num);
-		this.MaxTurnRate = carData.MaxTurnRate.Evaluate(num);
-		this.SpeedLossPctPerHit = carData.SpeedLossPctPerHit.Evaluate(num);
-		this.Energy = carData.Energy.Evaluate(num);
-		this.MaxLeanAngleLR = carData.MaxLeanAngleLR.Evaluate(num);
-		this.MaxLeanAngleFB = carData.MaxLeanAngleFB.Evaluate(num);
-		this.MaxAccelSide = carData.MaxAccelSide.Evaluate(num);
-		this.StickySlowDownMag = carData.StickySlowDownMag.Evaluate(num);
-		this.SolidHitVelocity = carData.SolidHitVelocity.Evaluate(num);
-		this.HitWallDamage = carData.HitWallDamage.Evaluate(num);
-		this.HitWallDamageVelMin = carData.HitWallDamageVelMin.Evaluate(num);
-		this.HitWallDamageVelMax = carData.HitWallDamageVelMax.Evaluate(num);
-		this.MinKnockZombieOffSpeed = carData.MinKnockZombieOffSpeed.Evaluate(num);
-		this.EBrakeStartSpinScale = carData.EBrakeStartSpinScale.Evaluate(num);
-		this.EBrakeMaxTurnRate = carData.EBrakeMaxTurnRate.Evaluate(num);
-		this.EBrakeSkidControl = carData.EBrakeSkidControl.Evaluate(num);
-		this.EBrakeDecelRate = carData.EBrakeDecelRate.Evaluate(num);
-		this.EBrakeGasDecelRate = carData.EBrakeGasDecelRate.Evaluate(num);
-		this.EngineThrottleSmoothSpeed = carData.EngineThrottleSmoothSpeed.Evaluate(num);
-		this.EngineThrottleAccelMag = carData.EngineThrottleAccelMag.Evaluate(num);
-		this.EngineThrottleAccelSmoothSpeed = carData.EngineThrottleAccelSmoothSpeed.Evaluate(num);
-		this.SkidLoopMinSpeedMag = carData.SkidLoopMinSpeedMag.Evaluate(num);
-		this.SkidLoopMaxSpeedMag = carData.SkidLoopMaxSpeedMag.Evaluate(num);
+		this.ForwardAccelLowSpeed = carData.ForwardAccelLowSpeed.Evaluate(levelT);
+		this.ForwardAccelHighSpeed = carData.ForwardAccelHighSpeed.Evaluate(levelT);
+		this.MaxSpeedForward = carData.MaxSpeedForward.Evaluate(levelT);
+		this.MaxSpeedReverse = carData.MaxSpeedReverse.Evaluate(levelT);
+		this.BrakeAccel = carData.BrakeAccel.Evaluate(levelT);
+		this.ReverseAccelLowSpeed = carData.ReverseAccelLowSpeed.Evaluate(levelT);
+		this.ReverseAccelHighSpeed = carData.ReverseAccelHighSpeed.Evaluate(levelT);
+		this.SideAccel = carData.SideAccel.Evaluate(levelT);
+		this.SlideStartSpeed = carData.StartSlideSpeed.Evaluate(levelT);
+		this.TurnRate = carData.TurnRate.Evaluate(levelT);
+		this.TurnRateAccelChangeDir = carData.TurnRateAccelChangeDir.Evaluate(levelT);
+		this.SCopsTurnRateSpeed = carData.SCopsTurnRateSpeed.Evaluate(levelT);
+		this.MaxTurnRate = carData.MaxTurnRate.Evaluate(levelT);
+		this.SpeedLossPctPerHit = carData.SpeedLossPctPerHit.Evaluate(levelT);
+		this.Energy = carData.Energy.Evaluate(levelT);
+		this.MaxLeanAngleLR = carData.MaxLeanAngleLR.Evaluate(levelT);
+		this.MaxLeanAngleFB = carData.MaxLeanAngleFB.Evaluate(levelT);
+		this.MaxAccelSide = carData.MaxAccelSide.Evaluate(levelT);
+		this.StickySlowDownMag = carData.StickySlowDownMag.Evaluate(levelT);
+		this.SolidHitVelocity = carData.SolidHitVelocity.Evaluate(levelT);
+		this.HitWallDamage = carData.HitWallDamage.Evaluate(levelT);
+		this.HitWallDamageVelMin = carData.HitWallDamageVelMin.Evaluate(levelT);
+		this.HitWallDamageVelMax = carData.HitWallDamageVelMax.Evaluate(levelT);
+		this.MinKnockZombieOffSpeed = carData.MinKnockZombieOffSpeed.Evaluate(levelT);
+		this.EBrakeStartSpinScale = carData.EBrakeStartSpinScale.Evaluate(levelT);
+		this.EBrakeMaxTurnRate = carData.EBrakeMaxTurnRate.Evaluate(levelT);
+		this.EBrakeSkidControl = carData.EBrakeSkidControl.Evaluate(levelT);
+		this.EBrakeDecelRate = carData.EBrakeDecelRate.Evaluate(levelT);
+		this.EBrakeGasDecelRate = carData.EBrakeGasDecelRate.Evaluate(levelT);
+		this.EngineThrottleSmoothSpeed = carData.EngineThrottleSmoothSpeed.Evaluate(levelT);
+		this.EngineThrottleAccelMag = carData.EngineThrottleAccelMag.Evaluate(levelT);
+		this.EngineThrottleAccelSmoothSpeed = carData.EngineThrottleAccelSmoothSpeed.Evaluate(levelT);
+		this.SkidLoopMinSpeedMag = carData.SkidLoopMinSpeedMag.Evaluate(levelT);
+		this.SkidLoopMaxSpeedMag = carData.SkidLoopMaxSpeedMag.Evaluate(levelT);
 		this.CanSplatFatties = carData.CanSplatFatties;
-		this.ImpactDamageBase = carData.ImpactDamageBase.Evaluate(num);
-		this.ImpactDamageVelocityFactor = carData.ImpactDamageVelocityFactor.Evaluate(num);
+		this.ImpactDamageBase = carData.ImpactDamageBase.Evaluate(levelT);
+		this.ImpactDamageVelocityFactor = carData.ImpactDamageVelocityFactor.Evaluate(levelT);
 		// Health is the car curve plus a bonus sampled at player level mapped to 0..1.
-		float num2 = carData.Health.Evaluate(num);
-		this.Health = num2;
-		float num3 = MathUtil.ClampScale((float)Profile.PlayerLevel, 1f, (float)Profile.MaxPlayerLevel, 0f, 1f);
-		float num4 = GameData.GenericGameData.extraPlayerCarHealth.Evaluate(num3);
-		this.Health += num4;
+		float baseHealth = carData.Health.Evaluate(levelT);
+		this.Health = baseHealth;
+		float playerLevelT = MathUtil.ClampScale(Profile.PlayerLevel, 1f, Profile.MaxPlayerLevel, 0f, 1f);
+		float extraHealth = GameData.GenericGameData.extraPlayerCarHealth.Evaluate(playerLevelT);
+		this.Health += extraHealth;
 		L.Log(string.Concat(new object[]
 		{
 			"CarHealth:",
 			this.Health,
 			" from Base:",
-			num2,
+			baseHealth,
 			" Extra:",
-			num4
+			extraHealth
 		}));
 		// Nothing else sets this field, so the runner slowdown base is at least 0.7.
 		this.CarSpeedMagWithRunners = Mathf.Max(this.CarSpeedMagWithRunners, 0.7f);
@@ -1005,37 +1005,37 @@ public class CarControl : MonoBehaviour
 		UnityEngine.Random.seed = DateTime.Now.Millisecond;
 		this.lastTakeDamageTime = Time.time;
 		List<GameObject> children = GenUtil.getChildren(base.gameObject);
-		int num = 0;
+		int wheelsFound = 0;
 		for (int i = 0; i < children.Count; i++)
 		{
-			GameObject gameObject = children[i];
+			GameObject child = children[i];
 			// Stops at the first destroyed child, so wheels listed after it are not found.
-			if (!gameObject)
+			if (!child)
 			{
 				break;
 			}
-			if (gameObject.name.EndsWith("tire_fl"))
+			if (child.name.EndsWith("tire_fl"))
 			{
-				this.m_wheels[0] = gameObject;
-				num++;
+				this.m_wheels[0] = child;
+				wheelsFound++;
 			}
-			else if (gameObject.name.EndsWith("tire_fr"))
+			else if (child.name.EndsWith("tire_fr"))
 			{
-				this.m_wheels[1] = gameObject;
-				num++;
+				this.m_wheels[1] = child;
+				wheelsFound++;
 			}
-			else if (gameObject.name.EndsWith("tire_rl"))
+			else if (child.name.EndsWith("tire_rl"))
 			{
-				this.m_wheels[2] = gameObject;
-				num++;
+				this.m_wheels[2] = child;
+				wheelsFound++;
 			}
-			else if (gameObject.name.EndsWith("tire_rr"))
+			else if (child.name.EndsWith("tire_rr"))
 			{
-				this.m_wheels[3] = gameObject;
-				num++;
+				this.m_wheels[3] = child;
+				wheelsFound++;
 			}
 		}
-		if (num < 4)
+		if (wheelsFound < 4)
 		{
 			L.LogError("Couldn't find all the wheels!  Check that they're named tire_fl _fr _rl _rr...");
 		}
@@ -1043,95 +1043,95 @@ public class CarControl : MonoBehaviour
 		// height to sit at ground contact.
 		for (int j = 0; j < 2; j++)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(CommonPrefabsScript.get().TireSkidSmokePrefab, this.m_wheels[j + 2].transform.position, Quaternion.identity);
-			Vector3 position = gameObject2.transform.position;
+			GameObject skidSmoke = (GameObject)UnityEngine.Object.Instantiate(CommonPrefabsScript.get().TireSkidSmokePrefab, this.m_wheels[j + 2].transform.position, Quaternion.identity);
+			Vector3 position = skidSmoke.transform.position;
 			position.y -= this.m_wheels[j + 2].GetComponent<Renderer>().bounds.extents.y;
-			gameObject2.transform.position = position;
-			gameObject2.transform.parent = this.m_wheels[j + 2].transform;
-			this.m_skidSmoke[j] = gameObject2.GetComponentInChildren<ParticleSystem>();
+			skidSmoke.transform.position = position;
+			skidSmoke.transform.parent = this.m_wheels[j + 2].transform;
+			this.m_skidSmoke[j] = skidSmoke.GetComponentInChildren<ParticleSystem>();
 		}
 		this.soundThemePlayer = base.gameObject.GetComponent<SoundThemePlayer>();
 		if (this.EngineSoundsPrefab != null)
 		{
-			GameObject gameObject3 = (GameObject)UnityEngine.Object.Instantiate(this.EngineSoundsPrefab, base.gameObject.transform.position, Quaternion.identity);
-			if (gameObject3)
+			GameObject engineSounds = (GameObject)UnityEngine.Object.Instantiate(this.EngineSoundsPrefab, base.gameObject.transform.position, Quaternion.identity);
+			if (engineSounds)
 			{
-				gameObject3.transform.parent = base.gameObject.transform;
-				this.m_engineSFX = gameObject3.GetComponents<MotorSFX>();
-				this.m_engineDSP = gameObject3.GetComponent<MotorDSP>();
+				engineSounds.transform.parent = base.gameObject.transform;
+				this.m_engineSFX = engineSounds.GetComponents<MotorSFX>();
+				this.m_engineDSP = engineSounds.GetComponent<MotorDSP>();
 			}
 		}
 		if (this.SkidLoopSoundPrefab != null)
 		{
-			GameObject gameObject4 = (GameObject)UnityEngine.Object.Instantiate(this.SkidLoopSoundPrefab, base.gameObject.transform.position, Quaternion.identity);
-			if (gameObject4)
+			GameObject skidLoopSounds = (GameObject)UnityEngine.Object.Instantiate(this.SkidLoopSoundPrefab, base.gameObject.transform.position, Quaternion.identity);
+			if (skidLoopSounds)
 			{
-				gameObject4.transform.parent = base.gameObject.transform;
-				this.m_skidLoopSFX = gameObject4.GetComponents<MotorSFX>();
+				skidLoopSounds.transform.parent = base.gameObject.transform;
+				this.m_skidLoopSFX = skidLoopSounds.GetComponents<MotorSFX>();
 			}
 		}
 		if (this.BrakeSkidSoundPrefab != null)
 		{
-			GameObject gameObject5 = (GameObject)UnityEngine.Object.Instantiate(this.BrakeSkidSoundPrefab, base.gameObject.transform.position, Quaternion.identity);
-			if (gameObject5)
+			GameObject brakeSkidSounds = (GameObject)UnityEngine.Object.Instantiate(this.BrakeSkidSoundPrefab, base.gameObject.transform.position, Quaternion.identity);
+			if (brakeSkidSounds)
 			{
-				gameObject5.transform.parent = base.gameObject.transform;
-				this.m_brakeSkidSoundTheme = gameObject5.GetComponent<SoundThemePlayer>();
+				brakeSkidSounds.transform.parent = base.gameObject.transform;
+				this.m_brakeSkidSoundTheme = brakeSkidSounds.GetComponent<SoundThemePlayer>();
 			}
 		}
 		if (this.PeelOutSmallPrefab != null)
 		{
-			GameObject gameObject6 = (GameObject)UnityEngine.Object.Instantiate(this.PeelOutSmallPrefab, base.gameObject.transform.position, Quaternion.identity);
-			if (gameObject6)
+			GameObject peelOutSounds = (GameObject)UnityEngine.Object.Instantiate(this.PeelOutSmallPrefab, base.gameObject.transform.position, Quaternion.identity);
+			if (peelOutSounds)
 			{
-				gameObject6.transform.parent = base.gameObject.transform;
-				this.m_peelOutSoundTheme = gameObject6.GetComponent<SoundThemePlayer>();
+				peelOutSounds.transform.parent = base.gameObject.transform;
+				this.m_peelOutSoundTheme = peelOutSounds.GetComponent<SoundThemePlayer>();
 			}
 		}
 		if (this.HitZombieSoundsPrefab)
 		{
-			GameObject gameObject7 = (GameObject)UnityEngine.Object.Instantiate(this.HitZombieSoundsPrefab, base.gameObject.transform.position, Quaternion.identity);
-			if (gameObject7)
+			GameObject hitZombieSounds = (GameObject)UnityEngine.Object.Instantiate(this.HitZombieSoundsPrefab, base.gameObject.transform.position, Quaternion.identity);
+			if (hitZombieSounds)
 			{
-				gameObject7.transform.parent = base.gameObject.transform;
-				this.m_hitZombieSoundTheme = gameObject7.GetComponent<SoundThemePlayer>();
+				hitZombieSounds.transform.parent = base.gameObject.transform;
+				this.m_hitZombieSoundTheme = hitZombieSounds.GetComponent<SoundThemePlayer>();
 			}
 		}
 		if (this.HitWallTheme)
 		{
-			GameObject gameObject8 = (GameObject)UnityEngine.Object.Instantiate(this.HitWallTheme, base.gameObject.transform.position, Quaternion.identity);
-			if (gameObject8)
+			GameObject hitWallSounds = (GameObject)UnityEngine.Object.Instantiate(this.HitWallTheme, base.gameObject.transform.position, Quaternion.identity);
+			if (hitWallSounds)
 			{
-				gameObject8.transform.parent = base.gameObject.transform;
-				this.m_hitWallSoundTheme = gameObject8.GetComponent<SoundThemePlayer>();
+				hitWallSounds.transform.parent = base.gameObject.transform;
+				this.m_hitWallSoundTheme = hitWallSounds.GetComponent<SoundThemePlayer>();
 			}
 		}
-		GameObject gameObject9 = GenUtil.findChild(base.gameObject, "ZombieAttachPointsLeft");
-		if (gameObject9)
+		GameObject attachPointsRoot = GenUtil.findChild(base.gameObject, "ZombieAttachPointsLeft");
+		if (attachPointsRoot)
 		{
-			List<GameObject> children2 = GenUtil.getChildren(gameObject9);
-			foreach (GameObject attachPoint in children2)
+			List<GameObject> leftAttachPoints = GenUtil.getChildren(attachPointsRoot);
+			foreach (GameObject attachPoint in leftAttachPoints)
 			{
 				this.zombieAttachPointsLeft.Add(new CarControl.ZombieAttachToCarInfo(attachPoint));
 			}
 		}
-		gameObject9 = GenUtil.findChild(base.gameObject, "ZombieAttachPointsRight");
-		if (gameObject9)
+		attachPointsRoot = GenUtil.findChild(base.gameObject, "ZombieAttachPointsRight");
+		if (attachPointsRoot)
 		{
-			List<GameObject> children3 = GenUtil.getChildren(gameObject9);
-			foreach (GameObject attachPoint2 in children3)
+			List<GameObject> rightAttachPoints = GenUtil.getChildren(attachPointsRoot);
+			foreach (GameObject attachPoint2 in rightAttachPoints)
 			{
 				this.zombieAttachPointsRight.Add(new CarControl.ZombieAttachToCarInfo(attachPoint2));
 			}
 		}
-		GameObject gameObject10 = GenUtil.findChild(base.gameObject, "Trigger");
-		BoxCollider component = gameObject10.GetComponent<BoxCollider>();
-		float num2 = CarControl.TRIGGER_SHRINK_AMOUNT;
+		GameObject trigger = GenUtil.findChild(base.gameObject, "Trigger");
+		BoxCollider component = trigger.GetComponent<BoxCollider>();
+		float shrinkAmount = CarControl.TRIGGER_SHRINK_AMOUNT;
 		Vector3 size = component.size;
 		// Each horizontal side shrinks by 0.6 but never below 0.05. For example, 2 becomes 1.4 and
 		// 0.5 becomes 0.05.
-		size.x -= Mathf.Min(num2, size.x - 0.05f);
-		size.z -= Mathf.Min(num2, size.z - 0.05f);
+		size.x -= Mathf.Min(shrinkAmount, size.x - 0.05f);
+		size.z -= Mathf.Min(shrinkAmount, size.z - 0.05f);
 		component.size = size;
 		Vector3 center = component.center;
 		// The box is raised so its bottom sits 0.2 above the local origin.
@@ -1139,7 +1139,7 @@ public class CarControl : MonoBehaviour
 		component.center = center;
 		// The look-ahead trigger is cloned from the already-shrunk trigger. FixedUpdate moves it
 		// ahead of the car each step.
-		this.HeroLookAheadTrigger = (GameObject)UnityEngine.Object.Instantiate(gameObject10);
+		this.HeroLookAheadTrigger = (GameObject)UnityEngine.Object.Instantiate(trigger);
 		this.HeroLookAheadTrigger.transform.parent = base.transform;
 		this.HeroLookAheadTrigger.transform.localRotation = Quaternion.identity;
 		this.HeroLookAheadTrigger.GetComponent<CarTriggerScript>().isHeroCamLookAheadTrigger = true;
@@ -1176,13 +1176,13 @@ public class CarControl : MonoBehaviour
 		{
 			return this.gearScore_PlayerLevel;
 		}
-		float num = this.GetGearScore();
-		float num2 = GenericGameData.CarGearScoreToPlayerLevel(num);
+		float carGearScore = this.GetGearScore();
+		float playerLevel = GenericGameData.CarGearScoreToPlayerLevel(carGearScore);
 		if ((float)Profile.s_gearScoreOverride == 0f)
 		{
-			this.gearScore_PlayerLevel = num2;
+			this.gearScore_PlayerLevel = playerLevel;
 		}
-		return num2;
+		return playerLevel;
 	}
 
 	public float GetGearScore()
@@ -1201,7 +1201,7 @@ public class CarControl : MonoBehaviour
 		{
 			return 0f;
 		}
-		float num = this.carData.ItemScore(this.carLevel);
+		float totalScore = this.carData.ItemScore(this.carLevel);
 		L.Assert(true, "ItemSlots changed!!!!");
 		// Slots 1 to 4 are summed on top of the car's own score. Empty slots add nothing.
 		for (int i = 1; i <= 4; i++)
@@ -1209,10 +1209,10 @@ public class CarControl : MonoBehaviour
 			WeaponBaseScript weaponInSlot = this.m_weaponManager.GetWeaponInSlot((ItemSlot)i);
 			if (weaponInSlot)
 			{
-				num += weaponInSlot.itemData.ItemScore(weaponInSlot.equippedItem.Level);
+				totalScore += weaponInSlot.itemData.ItemScore(weaponInSlot.equippedItem.Level);
 			}
 		}
-		return num;
+		return totalScore;
 	}
 
 	private void UpdateNumAttachedRunners()
@@ -1315,13 +1315,13 @@ public class CarControl : MonoBehaviour
 		{
 			float game_reviveDamageScaleMaxHealth = GameData.GenericGameData.Game_reviveDamageScaleMaxHealth;
 			float game_reviveDamageScaleMinHealth = GameData.GenericGameData.Game_reviveDamageScaleMinHealth;
-			float num = this.m_health / this.Health;
+			float healthFraction = this.m_health / this.Health;
 			// In easy mode damage is scaled by a factor that shrinks with lower health and
 			// compounds with each revive used. For example, min 0.5, max 1, half health and one
 			// revive give 0.75² = 0.5625.
-			float num2 = game_reviveDamageScaleMinHealth + (game_reviveDamageScaleMaxHealth - game_reviveDamageScaleMinHealth) * num;
-			float num3 = Mathf.Pow(num2, (float)(missionManagerScript.GetNumRevivesUsed() + 1));
-			damage *= num3;
+			float healthDamageScale = game_reviveDamageScaleMinHealth + (game_reviveDamageScaleMaxHealth - game_reviveDamageScaleMinHealth) * healthFraction;
+			float damageScale = Mathf.Pow(healthDamageScale, missionManagerScript.GetNumRevivesUsed() + 1);
+			damage *= damageScale;
 		}
 		if (!OnboardingData.AllowDeath)
 		{
@@ -1342,22 +1342,22 @@ public class CarControl : MonoBehaviour
 		{
 			// Only damage that health can absorb is recorded per source, so overkill does not
 			// inflate the totals. The array index is the source enum value.
-			float num4 = Mathf.Min(damage, this.m_health);
-			this.damageFromSource[(int)damageInfo.source] += num4;
+			float absorbedDamage = Mathf.Min(damage, this.m_health);
+			this.damageFromSource[(int)damageInfo.source] += absorbedDamage;
 		}
 		GameManagerScript.get().gameCamera.cameraShake.DoShake(0.2f, MathUtil.ClampScale(damage, 1f, 10f, 0.3f, 1f));
-		bool flag = false;
+		bool killedByThisHit = false;
 		if (!CarControl.s_invincible)
 		{
 			// Death fires only on the step health crosses from above 0 to 0 or below, so later
 			// hits on a dead car do not call Kill_private again.
-			flag = (this.m_health > 0f && this.m_health - damage <= 0f);
+			killedByThisHit = (this.m_health > 0f && this.m_health - damage <= 0f);
 			if (damage > 0f)
 			{
 				this.SetHealth(this.m_health - damage);
 			}
 		}
-		if (flag)
+		if (killedByThisHit)
 		{
 			this.Kill_private(MissionManagerScript.EFinishReason.KILLED);
 		}
@@ -1365,31 +1365,31 @@ public class CarControl : MonoBehaviour
 		{
 			if (momentum != Vector3.zero)
 			{
-				float d = 1f;
+				float knockbackScale = 1f;
 				if (this.m_doingEBrakeMove)
 				{
 					// Knockback scales with 10/mass: half of that while sliding and double
 					// otherwise. For example, mass 10 gives 0.5 vs 2. The result is clamped to
 					// 1.2× MaxSpeedForward.
-					d = 10f / base.rigidbody.mass * 0.5f;
+					knockbackScale = 10f / base.rigidbody.mass * 0.5f;
 				}
 				else
 				{
-					d = 10f / base.rigidbody.mass * 2f;
+					knockbackScale = 10f / base.rigidbody.mass * 2f;
 				}
-				Vector3 vector = base.rigidbody.velocity + momentum * d;
-				float magnitude = vector.magnitude;
-				float num5 = this.MaxSpeedForward * 1.2f;
-				if (magnitude > num5)
+				Vector3 newVelocity = base.rigidbody.velocity + momentum * knockbackScale;
+				float magnitude = newVelocity.magnitude;
+				float speedCap = this.MaxSpeedForward * 1.2f;
+				if (magnitude > speedCap)
 				{
-					vector *= num5 / magnitude;
+					newVelocity *= speedCap / magnitude;
 				}
-				base.rigidbody.velocity = vector;
+				base.rigidbody.velocity = newVelocity;
 			}
 			if (angularMomentum != Vector3.zero)
 			{
-				float d2 = 10f / base.rigidbody.mass;
-				base.rigidbody.angularVelocity += angularMomentum * d2;
+				float spinScale = 10f / base.rigidbody.mass;
+				base.rigidbody.angularVelocity += angularMomentum * spinScale;
 			}
 			// Hit sounds need 0.15 s since the last damaging hit. Every positive hit restarts that
 			// window, so steady damage stays silent until there is a gap.
@@ -1486,13 +1486,13 @@ public class CarControl : MonoBehaviour
 	public void SetVisible(bool visible)
 	{
 		List<GameObject> children = GenUtil.getChildren(base.gameObject);
-		foreach (GameObject gameObject in children)
+		foreach (GameObject child in children)
 		{
-			if (!gameObject)
+			if (!child)
 			{
 				break;
 			}
-			MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
+			MeshRenderer component = child.GetComponent<MeshRenderer>();
 			if (component)
 			{
 				component.enabled = visible;
@@ -1555,34 +1555,34 @@ public class CarControl : MonoBehaviour
 		HUD.Health = this.m_health / this.Health;
 		if (this.CarDamagedEffect)
 		{
-			int num = this.m_carDamagedEffect.Length;
+			int effectCount = this.m_carDamagedEffect.Length;
 			if (GenUtil.GetPerformanceType() != GenUtil.EPerformanceType.FAST)
 			{
-				num = 1;
+				effectCount = 1;
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < effectCount; i++)
 			{
 				// Damage effect thresholds are 50%, 40% and 30% of max health for slots 0, 1 and
 				// 2. Slower devices use only the first. Each effect appears at or below its
 				// threshold and is removed above it or at 0.
-				float num2 = this.Health * MathUtil.ClampScale((float)i, 0f, (float)this.m_carDamagedEffect.Length, 0.5f, 0.2f);
-				if (this.m_health > 0f && this.m_health <= num2 && !this.m_carDamagedEffect[i] && PerfManagerScript.s_enableParticles)
+				float threshold = this.Health * MathUtil.ClampScale(i, 0f, this.m_carDamagedEffect.Length, 0.5f, 0.2f);
+				if (this.m_health > 0f && this.m_health <= threshold && !this.m_carDamagedEffect[i] && PerfManagerScript.s_enableParticles)
 				{
 					this.m_carDamagedEffect[i] = (GameObject)UnityEngine.Object.Instantiate(this.CarDamagedEffect, base.transform.position, Quaternion.identity);
 					if (this.m_carDamagedEffect[i])
 					{
 						this.m_carDamagedEffect[i].transform.parent = base.transform;
-						Vector3 zero = Vector3.zero;
-						float num3;
-						float num4;
-						this.GetCollisionDims(out num3, out num4);
+						Vector3 smokePos = Vector3.zero;
+						float halfWidth;
+						float halfLength;
+						this.GetCollisionDims(out halfWidth, out halfLength);
 						// The smoke sits 0.333 inside the collider's front edge, 0.5 up.
-						zero.z = num4 - 0.333f;
-						zero.y = 0.5f;
-						this.m_carDamagedEffect[i].transform.localPosition = zero;
+						smokePos.z = halfLength - 0.333f;
+						smokePos.y = 0.5f;
+						this.m_carDamagedEffect[i].transform.localPosition = smokePos;
 					}
 				}
-				else if (this.m_health == 0f || this.m_health > num2)
+				else if (this.m_health == 0f || this.m_health > threshold)
 				{
 					if (this.m_carDamagedEffect[i])
 					{
@@ -1612,49 +1612,49 @@ public class CarControl : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		Vector3 zero = Vector3.zero;
-		Vector3 zero2 = Vector3.zero;
+		Vector3 normal = Vector3.zero;
+		Vector3 contactPoint = Vector3.zero;
 		if (collision.contacts.Length > 0)
 		{
-			zero = collision.contacts[0].normal;
-			zero2 = collision.contacts[0].point;
+			normal = collision.contacts[0].normal;
+			contactPoint = collision.contacts[0].point;
 		}
 		else
 		{
 			L.LogError("THIS SHOULDN'T HAPPEN!!!!!");
 		}
-		// num is 1 for a head-on hit on the front and falls toward 0 for side hits. Above 0.6
+		// headOnFactor is 1 for a head-on hit on the front and falls toward 0 for side hits. Above 0.6
 		// (within about 53° of head-on), the front weapon damages the zombie.
-		float num = -Vector3.Dot(base.transform.forward, zero);
+		float headOnFactor = -Vector3.Dot(base.transform.forward, normal);
 		float magnitude = collision.relativeVelocity.magnitude;
 		ZombieBase component = collision.gameObject.GetComponent<ZombieBase>();
-		float num2 = Mathf.Abs(Vector3.Dot(zero, collision.relativeVelocity));
+		float normalImpactSpeed = Mathf.Abs(Vector3.Dot(normal, collision.relativeVelocity));
 		// The normal component of impact speed drives camera shake from 8 up to a strength of 1.25
 		// at 25.
-		if (num2 > 8f)
+		if (normalImpactSpeed > 8f)
 		{
-			GameManagerScript.get().gameCamera.cameraShake.DoShake(0.3f, MathUtil.ClampScale(num2, 8f, 25f, 0f, 1.25f));
+			GameManagerScript.get().gameCamera.cameraShake.DoShake(0.3f, MathUtil.ClampScale(normalImpactSpeed, 8f, 25f, 0f, 1.25f));
 		}
 		if (!component && !CarControl.s_disableCarSound && this.m_hitWallSoundTheme && Time.time - this.m_lastHitWallTime > 0.25f)
 		{
 			this.m_lastHitWallTime = Time.time;
 			// Wall hits play at most once every 0.25 s. Volume runs from 0.5 to full at half of
 			// max forward speed.
-			float num3 = Mathf.Clamp(magnitude / (this.MaxSpeedForward * 0.5f), 0.5f, 1f);
-			this.m_hitWallSoundTheme.PlaySoundEventWithVolume("hitwall", num3);
+			float wallHitVolume = Mathf.Clamp(magnitude / (this.MaxSpeedForward * 0.5f), 0.5f, 1f);
+			this.m_hitWallSoundTheme.PlaySoundEventWithVolume("hitwall", wallHitVolume);
 		}
 		if (component)
 		{
 			if (magnitude > 5f)
 			{
-				SoundThemePlayer component2 = component.GetComponent<SoundThemePlayer>();
-				if (component2 != null)
+				SoundThemePlayer zombieSounds = component.GetComponent<SoundThemePlayer>();
+				if (zombieSounds != null)
 				{
 					float volume = MathUtil.ClampScale(magnitude, 5f, 20f, 0.4f, 1f);
-					component2.PlaySoundEventWithVolume("car_hit_us", volume);
+					zombieSounds.PlaySoundEventWithVolume("car_hit_us", volume);
 				}
 			}
-			if (num > 0.6f && magnitude > this.SolidHitVelocity && this.m_weaponManager.equippedWithFrontWeapon)
+			if (headOnFactor > 0.6f && magnitude > this.SolidHitVelocity && this.m_weaponManager.equippedWithFrontWeapon)
 			{
 				DamageInfo damageInfo = new DamageInfo();
 				damageInfo.other = base.gameObject;
@@ -1663,11 +1663,11 @@ public class CarControl : MonoBehaviour
 			}
 			component.OnSolidHit(this, magnitude > this.SolidHitVelocity);
 		}
-		if (zero != Vector3.zero)
+		if (normal != Vector3.zero)
 		{
 			if (!component || !this.m_weaponManager.equippedWithFrontWeapon)
 			{
-				float num4 = -Vector3.Dot(collision.relativeVelocity, zero);
+				float closingSpeed = -Vector3.Dot(collision.relativeVelocity, normal);
 				Rigidbody rigidbody = collision.rigidbody;
 				// Wall damage applies only against static or kinematic bodies. It uses the normal
 				// impact speed times the head-on factor, scaled from 0 at HitWallDamageVelMin to
@@ -1675,72 +1675,72 @@ public class CarControl : MonoBehaviour
 				// 10 give half damage.
 				if (!rigidbody || rigidbody.isKinematic)
 				{
-					float num5 = Mathf.Abs(num4 * num);
-					if (num5 > this.HitWallDamageVelMin)
+					float headOnSpeed = Mathf.Abs(closingSpeed * headOnFactor);
+					if (headOnSpeed > this.HitWallDamageVelMin)
 					{
-						float amount = this.HitWallDamage * MathUtil.ClampScale(num5, this.HitWallDamageVelMin, this.HitWallDamageVelMax, 0f, 1f);
-						DamageInfo damageInfo2 = new DamageInfo();
-						damageInfo2.source = DamageInfo.ESource.WallCollide;
-						this.TakeDamage(amount, null, Vector3.zero, Vector3.zero, damageInfo2);
+						float amount = this.HitWallDamage * MathUtil.ClampScale(headOnSpeed, this.HitWallDamageVelMin, this.HitWallDamageVelMax, 0f, 1f);
+						DamageInfo wallDamageInfo = new DamageInfo();
+						wallDamageInfo.source = DamageInfo.ESource.WallCollide;
+						this.TakeDamage(amount, null, Vector3.zero, Vector3.zero, wallDamageInfo);
 					}
 				}
-				bool flag = false;
-				bool flag2 = false;
-				bool flag3 = true;
-				float num6 = Mathf.Abs(num4);
+				bool knockOffLeft = false;
+				bool knockOffRight = false;
+				bool countsAsScrape = true;
+				float absClosingSpeed = Mathf.Abs(closingSpeed);
 				// A hard enough impact knocks off zombies on both sides and does not count as
 				// scraping. Below that, above speed 4 (sqr 16), a contact within about 26° of
 				// perpendicular to the facing scrapes only the side selected by the sign, and
 				// those kills count toward the scrape challenge.
-				if (num6 >= this.MinKnockZombieOffSpeed)
+				if (absClosingSpeed >= this.MinKnockZombieOffSpeed)
 				{
-					flag = (flag2 = true);
-					flag3 = false;
+					knockOffLeft = (knockOffRight = true);
+					countsAsScrape = false;
 				}
 				else if (base.rigidbody.velocity.sqrMagnitude > 16f)
 				{
-					float y = Vector3.Cross(base.transform.forward, zero).y;
+					float y = Vector3.Cross(base.transform.forward, normal).y;
 					if (y > 0.9f)
 					{
-						flag = true;
+						knockOffLeft = true;
 					}
 					else if (y < -0.9f)
 					{
-						flag2 = true;
+						knockOffRight = true;
 					}
 				}
-				if (flag)
+				if (knockOffLeft)
 				{
 					foreach (CarControl.ZombieAttachToCarInfo zombieAttachToCarInfo in this.zombieAttachPointsLeft)
 					{
 						if (zombieAttachToCarInfo.zombie != null)
 						{
 							zombieAttachToCarInfo.zombie.transform.parent = null;
-							Vector3 position = zombieAttachToCarInfo.zombie.transform.position;
+							Vector3 leftZombiePos = zombieAttachToCarInfo.zombie.transform.position;
 							// Zombies are unparented and dropped to ground height before
 							// splattering so the effect spawns at ground level.
-							position.y = 0f;
-							zombieAttachToCarInfo.zombie.transform.position = position;
+							leftZombiePos.y = 0f;
+							zombieAttachToCarInfo.zombie.transform.position = leftZombiePos;
 							zombieAttachToCarInfo.zombie.Splatter(null, base.rigidbody.velocity);
-							if (flag3)
+							if (countsAsScrape)
 							{
 								this.numZombiesKilledByScrapingOff++;
 							}
 						}
 					}
 				}
-				if (flag2)
+				if (knockOffRight)
 				{
 					foreach (CarControl.ZombieAttachToCarInfo zombieAttachToCarInfo2 in this.zombieAttachPointsRight)
 					{
 						if (zombieAttachToCarInfo2.zombie != null)
 						{
 							zombieAttachToCarInfo2.zombie.transform.parent = null;
-							Vector3 position2 = zombieAttachToCarInfo2.zombie.transform.position;
-							position2.y = 0f;
-							zombieAttachToCarInfo2.zombie.transform.position = position2;
+							Vector3 rightZombiePos = zombieAttachToCarInfo2.zombie.transform.position;
+							rightZombiePos.y = 0f;
+							zombieAttachToCarInfo2.zombie.transform.position = rightZombiePos;
 							zombieAttachToCarInfo2.zombie.Splatter(null, base.rigidbody.velocity);
-							if (flag3)
+							if (countsAsScrape)
 							{
 								this.numZombiesKilledByScrapingOff++;
 							}
@@ -1749,14 +1749,14 @@ public class CarControl : MonoBehaviour
 				}
 				// Sparks spawn only for near-horizontal normals at speed above 10, and only on
 				// glancing hits where the normal speed is under 70% of the total.
-				if (zero.y < 0.6f && zero.y > -0.6f && magnitude > 10f && num6 / magnitude < 0.7f)
+				if (normal.y < 0.6f && normal.y > -0.6f && magnitude > 10f && absClosingSpeed / magnitude < 0.7f)
 				{
-					Vector3 vector = Vector3.Cross(zero, collision.relativeVelocity);
-					Vector3 vector2 = Vector3.Cross(zero, vector);
-					Quaternion rotation = Quaternion.LookRotation(vector2, vector);
+					Vector3 sparkUp = Vector3.Cross(normal, collision.relativeVelocity);
+					Vector3 sparkForward = Vector3.Cross(normal, sparkUp);
+					Quaternion rotation = Quaternion.LookRotation(sparkForward, sparkUp);
 					if (PerfManagerScript.s_enableParticles)
 					{
-						UnityEngine.Object.Instantiate(CommonPrefabsScript.get().SparksOneShotFX, zero2, rotation);
+						UnityEngine.Object.Instantiate(CommonPrefabsScript.get().SparksOneShotFX, contactPoint, rotation);
 					}
 				}
 			}
@@ -1830,24 +1830,24 @@ public class CarControl : MonoBehaviour
 		if (!CarControl.s_disableCarSound)
 		{
 			this.m_engineThrottleLast = this.m_engineThrottleCurrent;
-			float num = this.EngineThrottleSmoothSpeed;
-			if (num == 1.7f)
+			float throttleSmoothSpeed = this.EngineThrottleSmoothSpeed;
+			if (throttleSmoothSpeed == 1.7f)
 			{
-				num = 0.8f;
+				throttleSmoothSpeed = 0.8f;
 			}
 			// The throttle falls twice as fast as it rises.
 			if (this.m_engineThrottleDest < this.m_engineThrottleCurrent)
 			{
-				num *= 2f;
+				throttleSmoothSpeed *= 2f;
 			}
 			if (!this.IsDoingEBrakeMove && this.m_lastVelocityMag > 8f)
 			{
 				// Above speed 8 and outside a slide, steering lowers the throttle target, up to
 				// 40% at full lock by speed 20. For example, full steer at 20 gives ×0.6.
-				float num2 = MathUtil.ClampScale(Mathf.Abs(this.m_sideInputRaw), 0f, 1f, 1f, 0.6f);
-				this.m_engineThrottleDest *= MathUtil.ClampScale(this.m_lastVelocityMag, 8f, 20f, 1f, num2);
+				float steerThrottleScale = MathUtil.ClampScale(Mathf.Abs(this.m_sideInputRaw), 0f, 1f, 1f, 0.6f);
+				this.m_engineThrottleDest *= MathUtil.ClampScale(this.m_lastVelocityMag, 8f, 20f, 1f, steerThrottleScale);
 			}
-			this.m_engineThrottleCurrent = MathUtil.SmoothTo(this.m_engineThrottleCurrent, this.m_engineThrottleDest, num, Time.deltaTime);
+			this.m_engineThrottleCurrent = MathUtil.SmoothTo(this.m_engineThrottleCurrent, this.m_engineThrottleDest, throttleSmoothSpeed, Time.deltaTime);
 			if (this.m_engineSFX != null)
 			{
 				foreach (MotorSFX motorSFX in this.m_engineSFX)
@@ -1902,12 +1902,12 @@ public class CarControl : MonoBehaviour
 
 	private float PathLength(List<Vector3> path)
 	{
-		float num = 0f;
+		float totalLength = 0f;
 		for (int i = 1; i < path.Count; i++)
 		{
-			num += (path[i] - path[i - 1]).magnitude;
+			totalLength += (path[i] - path[i - 1]).magnitude;
 		}
-		return num;
+		return totalLength;
 	}
 
 	/// <summary>
@@ -1916,13 +1916,13 @@ public class CarControl : MonoBehaviour
 	/// </summary>
 	private bool OptimizePath(ref List<Vector3> path, int candidate, Vector3 replacement)
 	{
-		Vector3 vector = path[candidate];
-		float num = this.PathLength(path);
+		Vector3 originalPoint = path[candidate];
+		float oldLength = this.PathLength(path);
 		path[candidate] = replacement;
-		float num2 = this.PathLength(path);
-		if (num2 > num)
+		float newLength = this.PathLength(path);
+		if (newLength > oldLength)
 		{
-			path[candidate] = vector;
+			path[candidate] = originalPoint;
 			return false;
 		}
 		return true;
@@ -1930,8 +1930,8 @@ public class CarControl : MonoBehaviour
 
 	private bool PathSegmentIntersectsWorld(Vector3 a, Vector3 b)
 	{
-		Vector3 vector = b - a;
-		RaycastHit[] array = Physics.RaycastAll(a, vector, vector.magnitude, 1);
+		Vector3 segment = b - a;
+		RaycastHit[] array = Physics.RaycastAll(a, segment, segment.magnitude, 1);
 		foreach (RaycastHit raycastHit in array)
 		{
 			// Only hits without a rigidbody count as blocking, so moving physics objects never
@@ -1955,24 +1955,24 @@ public class CarControl : MonoBehaviour
 		List<Vector3> list = new List<Vector3>();
 		list.Add(path[0]);
 		int count = path.Count;
-		int num = 0;
-		while (num < count)
+		int keptIndex = 0;
+		while (keptIndex < count)
 		{
-			int i = num + 1;
-			int num2 = i;
+			int i = keptIndex + 1;
+			int lastClearIndex = i;
 			for (; i < count; i++)
 			{
-				if (this.PathSegmentIntersectsWorld(path[num], path[i]))
+				if (this.PathSegmentIntersectsWorld(path[keptIndex], path[i]))
 				{
 					break;
 				}
-				num2 = i;
+				lastClearIndex = i;
 			}
-			if (num2 < count)
+			if (lastClearIndex < count)
 			{
-				list.Add(path[num2]);
+				list.Add(path[lastClearIndex]);
 			}
-			num = num2;
+			keptIndex = lastClearIndex;
 		}
 		list.Add(path[path.Count - 1]);
 		return list;
@@ -1981,14 +1981,14 @@ public class CarControl : MonoBehaviour
 	private bool UpdateEnemyIndicatorPath(bool forceUpdate)
 	{
 		// Both ends sit 1 unit above the ground so the world raycasts clear low geometry.
-		Vector3 vector = base.transform.position + new Vector3(0f, 1f, 0f);
-		Vector3 position = this.m_enemyIndicatorTarget.transform.position;
-		position.y = 1f;
+		Vector3 startPos = base.transform.position + new Vector3(0f, 1f, 0f);
+		Vector3 targetPos = this.m_enemyIndicatorTarget.transform.position;
+		targetPos.y = 1f;
 		if (CarControl.simpleNavigation)
 		{
 			this.m_enemyIndicatorPath = new List<Vector3>();
-			this.m_enemyIndicatorPath.Add(vector);
-			this.m_enemyIndicatorPath.Add(position);
+			this.m_enemyIndicatorPath.Add(startPos);
+			this.m_enemyIndicatorPath.Add(targetPos);
 			this.m_enemyIndicatorPathStart = this.m_enemyIndicatorPath[0];
 			return true;
 		}
@@ -1997,24 +1997,24 @@ public class CarControl : MonoBehaviour
 		{
 			return false;
 		}
-		NavNode nearestNode = component.navigator.NearestNode(vector);
+		NavNode nearestNode = component.navigator.NearestNode(startPos);
 		if (nearestNode == null)
 		{
 			return false;
 		}
-		NavNode nearestNode2 = component.navigator.NearestNode(position);
-		if (nearestNode2 == null)
+		NavNode targetNode = component.navigator.NearestNode(targetPos);
+		if (targetNode == null)
 		{
 			return false;
 		}
-		List<Vector3> pathPoints = this.GetPathPoints(component.navigator.Evaluate(nearestNode, nearestNode2));
-		if (!this.OptimizePath(ref pathPoints, 0, vector))
+		List<Vector3> pathPoints = this.GetPathPoints(component.navigator.Evaluate(nearestNode, targetNode));
+		if (!this.OptimizePath(ref pathPoints, 0, startPos))
 		{
-			pathPoints.Insert(0, vector);
+			pathPoints.Insert(0, startPos);
 		}
-		if (!this.OptimizePath(ref pathPoints, pathPoints.Count - 1, position))
+		if (!this.OptimizePath(ref pathPoints, pathPoints.Count - 1, targetPos))
 		{
-			pathPoints.Add(position);
+			pathPoints.Add(targetPos);
 		}
 		pathPoints = this.AddPathShortcuts(pathPoints);
 		// Without forcing, a blocked direct line is still used when the planned route is within
@@ -2022,16 +2022,16 @@ public class CarControl : MonoBehaviour
 		// start is within Nav_pathChangeThreshold of the current one, which limits replanning.
 		if (!forceUpdate)
 		{
-			if (this.PathSegmentIntersectsWorld(vector, position))
+			if (this.PathSegmentIntersectsWorld(startPos, targetPos))
 			{
-				float num = this.PathLength(pathPoints);
-				float magnitude = (base.transform.position - position).magnitude;
-				float num2 = Mathf.Abs(num - magnitude);
-				if (num2 < GameData.GenericGameData.Nav_straightLineThreshold)
+				float pathLength = this.PathLength(pathPoints);
+				float magnitude = (base.transform.position - targetPos).magnitude;
+				float lengthDifference = Mathf.Abs(pathLength - magnitude);
+				if (lengthDifference < GameData.GenericGameData.Nav_straightLineThreshold)
 				{
 					this.m_enemyIndicatorPath = new List<Vector3>();
-					this.m_enemyIndicatorPath.Add(vector);
-					this.m_enemyIndicatorPath.Add(position);
+					this.m_enemyIndicatorPath.Add(startPos);
+					this.m_enemyIndicatorPath.Add(targetPos);
 					this.m_enemyIndicatorPathStart = this.m_enemyIndicatorPath[0];
 					return true;
 				}
@@ -2059,19 +2059,19 @@ public class CarControl : MonoBehaviour
 			segmentPos = 0f;
 			return 0;
 		}
-		float num = 0f;
+		float distanceSoFar = 0f;
 		for (int i = 1; i < path.Count; i++)
 		{
-			Vector3 vector = path[i] - path[i - 1];
-			float magnitude = vector.magnitude;
-			num += magnitude;
-			if (num >= posInUnits)
+			Vector3 segment = path[i] - path[i - 1];
+			float magnitude = segment.magnitude;
+			distanceSoFar += magnitude;
+			if (distanceSoFar >= posInUnits)
 			{
-				float num2 = posInUnits - (num - magnitude);
-				segmentPos = num2 / magnitude;
-				Vector3 vector2 = vector;
-				vector2.Scale(new Vector3(segmentPos, segmentPos, segmentPos));
-				pathPos = path[i - 1] + vector2;
+				float distanceIntoSegment = posInUnits - (distanceSoFar - magnitude);
+				segmentPos = distanceIntoSegment / magnitude;
+				Vector3 segmentOffset = segment;
+				segmentOffset.Scale(new Vector3(segmentPos, segmentPos, segmentPos));
+				pathPos = path[i - 1] + segmentOffset;
 				return i;
 			}
 		}
@@ -2086,28 +2086,28 @@ public class CarControl : MonoBehaviour
 	/// </summary>
 	private Vector3 FindIntermediatePathGoal(List<Vector3> path, float offset, float range)
 	{
-		Vector3 result;
-		float num;
-		this.FindPathPoint(path, offset, out result, out num);
-		Vector3 result2;
-		float num2;
-		this.FindPathPoint(path, offset + range, out result2, out num2);
-		return result2;
+		Vector3 offsetPoint;
+		float offsetSegmentPos;
+		this.FindPathPoint(path, offset, out offsetPoint, out offsetSegmentPos);
+		Vector3 goalPoint;
+		float goalSegmentPos;
+		this.FindPathPoint(path, offset + range, out goalPoint, out goalSegmentPos);
+		return goalPoint;
 	}
 
 	private void OnDrawGizmos()
 	{
-		Vector3 vector = new Vector3(0f, 2f, 0f);
+		Vector3 gizmoOffset = new Vector3(0f, 2f, 0f);
 		if (this.m_enemyIndicatorPath != null)
 		{
 			for (int i = 0; i < this.m_enemyIndicatorPath.Count; i++)
 			{
 				Vector3 position = this.m_enemyIndicatorPath[i];
 				Gizmos.color = Color.magenta;
-				Gizmos.DrawSphere(position + vector, 2f);
+				Gizmos.DrawSphere(position + gizmoOffset, 2f);
 				if (i < this.m_enemyIndicatorPath.Count - 1)
 				{
-					Gizmos.DrawLine(position + vector, this.m_enemyIndicatorPath[i + 1] + vector);
+					Gizmos.DrawLine(position + gizmoOffset, this.m_enemyIndicatorPath[i + 1] + gizmoOffset);
 				}
 			}
 			Gizmos.color = Color.yellow;
@@ -2119,7 +2119,7 @@ public class CarControl : MonoBehaviour
 	{
 		if (this.m_enemyIndicatorRenderers != null)
 		{
-			float num = 0f;
+			float targetDistance = 0f;
 			if (this.m_enemyIndicatorTarget)
 			{
 				bool forceUpdate = false;
@@ -2128,12 +2128,12 @@ public class CarControl : MonoBehaviour
 					forceUpdate = true;
 				}
 				this.UpdateEnemyIndicatorPath(forceUpdate);
-				Vector3 position = this.m_enemyIndicatorTarget.transform.position;
+				Vector3 goalPos = this.m_enemyIndicatorTarget.transform.position;
 				float game_sumOffset = GameData.GenericGameData.Nav_sumOffset;
 				float game_sumRange = GameData.GenericGameData.Nav_sumRange;
 				if (this.m_enemyIndicatorPath != null)
 				{
-					position = this.FindIntermediatePathGoal(this.m_enemyIndicatorPath, game_sumOffset, game_sumRange);
+					goalPos = this.FindIntermediatePathGoal(this.m_enemyIndicatorPath, game_sumOffset, game_sumRange);
 				}
 				if (!forceUpdate)
 				{
@@ -2141,62 +2141,62 @@ public class CarControl : MonoBehaviour
 					// capped at Nav_sumOffset divided by its distance from the car, so a goal
 					// farther out moves more slowly. For example, offset 10 at distance 20 allows
 					// 0.5 per frame; at distance 0 the cap is 100.
-					Vector3 vector = this.m_enemyIndicatorGoalTween - base.transform.position;
-					vector.y = 0f;
-					float magnitude = vector.magnitude;
-					float num2 = 100f;
+					Vector3 tweenOffset = this.m_enemyIndicatorGoalTween - base.transform.position;
+					tweenOffset.y = 0f;
+					float magnitude = tweenOffset.magnitude;
+					float maxStep = 100f;
 					if (magnitude > 0f)
 					{
-						num2 = game_sumOffset / magnitude;
+						maxStep = game_sumOffset / magnitude;
 					}
-					Vector3 vector2 = position - this.m_enemyIndicatorGoalTween;
-					vector2.Scale(new Vector3(0.1f, 0.1f, 0.1f));
-					if (vector2.magnitude > num2)
+					Vector3 step = goalPos - this.m_enemyIndicatorGoalTween;
+					step.Scale(new Vector3(0.1f, 0.1f, 0.1f));
+					if (step.magnitude > maxStep)
 					{
-						vector2.Normalize();
-						vector2 *= num2;
+						step.Normalize();
+						step *= maxStep;
 					}
-					this.m_enemyIndicatorGoalTween += vector2;
+					this.m_enemyIndicatorGoalTween += step;
 				}
 				else
 				{
-					this.m_enemyIndicatorGoalTween = position;
+					this.m_enemyIndicatorGoalTween = goalPos;
 				}
 				this.m_lastEnemyIndicatorTarget = this.m_enemyIndicatorTarget;
 				float enemyIndicatorY = GameData.GenericGameData.enemyIndicatorY;
 				float enemyIndicatorDistFromCar = GameData.GenericGameData.enemyIndicatorDistFromCar;
-				float num3;
-				float num4;
-				this.GetCollisionDims(out num3, out num4);
-				Vector3 a = base.transform.worldToLocalMatrix.MultiplyPoint3x4(this.m_enemyIndicatorTarget.transform.position);
-				a.y = 0f;
-				Vector3 b = base.transform.worldToLocalMatrix.MultiplyPoint3x4(this.m_enemyIndicatorGoalTween);
-				b.y = 0f;
-				num = a.magnitude;
-				float magnitude2 = b.magnitude;
-				Quaternion quaternion = Quaternion.LookRotation(b);
-				Vector3 vector3 = new Vector3(0f, 0f, GameData.GenericGameData.enemyIndicatorForwardOffset);
-				vector3 += b / magnitude2 * (num4 + enemyIndicatorDistFromCar);
-				vector3.y = enemyIndicatorY;
-				this.m_enemyIndicator.transform.localPosition = vector3;
-				this.m_enemyIndicator.transform.localRotation = quaternion;
+				float halfWidth;
+				float halfLength;
+				this.GetCollisionDims(out halfWidth, out halfLength);
+				Vector3 targetLocal = base.transform.worldToLocalMatrix.MultiplyPoint3x4(this.m_enemyIndicatorTarget.transform.position);
+				targetLocal.y = 0f;
+				Vector3 goalLocal = base.transform.worldToLocalMatrix.MultiplyPoint3x4(this.m_enemyIndicatorGoalTween);
+				goalLocal.y = 0f;
+				targetDistance = targetLocal.magnitude;
+				float goalLocalDistance = goalLocal.magnitude;
+				Quaternion arrowRotation = Quaternion.LookRotation(goalLocal);
+				Vector3 arrowPos = new Vector3(0f, 0f, GameData.GenericGameData.enemyIndicatorForwardOffset);
+				arrowPos += goalLocal / goalLocalDistance * (halfLength + enemyIndicatorDistFromCar);
+				arrowPos.y = enemyIndicatorY;
+				this.m_enemyIndicator.transform.localPosition = arrowPos;
+				this.m_enemyIndicator.transform.localRotation = arrowRotation;
 				GenericGameData genericGameData = GameData.GenericGameData;
 				// The arrow scales with distance to the target, and its animation runs at half the
 				// scale, clamped to 0.25–2.
-				float num5 = MathUtil.ClampScale(num, genericGameData.enemyIndicatorNearDist, genericGameData.enemyIndicatorFarDist, genericGameData.enemyIndicatorNearScale, genericGameData.enemyIndicatorFarScale);
-				this.m_enemyIndicator.transform.localScale = new Vector3(num5, 1f, num5);
+				float arrowScale = MathUtil.ClampScale(targetDistance, genericGameData.enemyIndicatorNearDist, genericGameData.enemyIndicatorFarDist, genericGameData.enemyIndicatorNearScale, genericGameData.enemyIndicatorFarScale);
+				this.m_enemyIndicator.transform.localScale = new Vector3(arrowScale, 1f, arrowScale);
 				foreach (AnimationState animationState in this.m_enemyIndicator.animation)
 				{
-					animationState.speed = Mathf.Clamp(num5 / 2f, 0.25f, 2f);
+					animationState.speed = Mathf.Clamp(arrowScale / 2f, 0.25f, 2f);
 				}
 			}
 			float game_alphaFadeThreshold = GameData.GenericGameData.Nav_alphaFadeThreshold;
 			if (game_alphaFadeThreshold > 0f)
 			{
 				// Alpha fades in between the threshold distance and twice it. For example, with
-				// threshold 5: 5 → 0, 7.5 → 0.5, 10 or more → 1. With no target, num stays 0, so
+				// threshold 5: 5 → 0, 7.5 → 0.5, 10 or more → 1. With no target, targetDistance stays 0, so
 				// the arrow is hidden.
-				this.m_enemyIndicatorAlphaDest = (num - game_alphaFadeThreshold) / game_alphaFadeThreshold;
+				this.m_enemyIndicatorAlphaDest = (targetDistance - game_alphaFadeThreshold) / game_alphaFadeThreshold;
 				this.m_enemyIndicatorAlphaDest = Mathf.Clamp(this.m_enemyIndicatorAlphaDest, 0f, 1f);
 			}
 			else
@@ -2233,14 +2233,14 @@ public class CarControl : MonoBehaviour
 	{
 		if (CarControl.s_showSoundDebug)
 		{
-			int num = MathUtil.ClampScaleInt(this.m_engineThrottleAccel, -1f, 1f, 0, 100);
-			int num2 = (int)(this.m_engineThrottleCurrent * 100f);
-			GUI.Box(new Rect(10f, (float)(Screen.height / 2), (float)(Screen.width - 20), 20f), string.Concat(new object[]
+			int accelPercent = MathUtil.ClampScaleInt(this.m_engineThrottleAccel, -1f, 1f, 0, 100);
+			int throttlePercent = (int)(this.m_engineThrottleCurrent * 100f);
+			GUI.Box(new Rect(10f, Screen.height / 2, Screen.width - 20, 20f), string.Concat(new object[]
 			{
 				"throttle:",
-				num2,
+				throttlePercent,
 				"  accel:",
-				num
+				accelPercent
 			}));
 		}
 	}
@@ -2297,10 +2297,10 @@ public class CarControl : MonoBehaviour
 			}
 			// Moves on a circle of radius 40 over 10 s. Subtracting 40 along x makes the circle
 			// start at the starting position.
-			float f = this.noPhysMovement.timer / 10f * 3.1415927f * 2f;
-			Vector3 vector = this.noPhysMovement.startPos + Vector3.right * 40f * Mathf.Cos(f) + Vector3.forward * 40f * Mathf.Sin(f);
-			vector -= Vector3.right * 40f;
-			base.transform.position = vector;
+			float f = this.noPhysMovement.timer / 10f * Mathf.PI * 2f;
+			Vector3 circlePos = this.noPhysMovement.startPos + Vector3.right * 40f * Mathf.Cos(f) + Vector3.forward * 40f * Mathf.Sin(f);
+			circlePos -= Vector3.right * 40f;
+			base.transform.position = circlePos;
 			return true;
 		}
 		if (this.noPhysMovement != null && this.noPhysMovement.on)
@@ -2331,66 +2331,64 @@ public class CarControl : MonoBehaviour
 			return;
 		}
 		float fixedDeltaTime = Time.fixedDeltaTime;
-		Vector3 vector = base.rigidbody.velocity;
+		Vector3 velocity = base.rigidbody.velocity;
 		if ((float)CarControl.s_disableNonEssentialCode == 0f)
 		{
 			// Upward velocity is replaced with -1 and height is clamped to 0.5, keeping the car on
 			// the ground after impacts. Both are skipped when the non-essential-code option is on.
-			if (vector.y > 0f)
+			if (velocity.y > 0f)
 			{
-				vector.y = -1f;
-				base.rigidbody.velocity = vector;
+				velocity.y = -1f;
+				base.rigidbody.velocity = velocity;
 			}
 			Vector3 position = base.transform.position;
 			if (position.y > 0.5f)
 			{
-				Vector3 position2 = base.transform.position;
-				position2.y = 0.5f;
-				base.transform.position = position2;
+				Vector3 clampedPos = base.transform.position;
+				clampedPos.y = 0.5f;
+				base.transform.position = clampedPos;
 			}
 		}
-		Vector3 vector2 = vector;
-		vector2.y = 0f;
-		float num = vector2.magnitude;
+		Vector3 flatVelocity = velocity;
+		flatVelocity.y = 0f;
+		float flatSpeed = flatVelocity.magnitude;
 		if ((float)CarControl.s_disableNonEssentialCode == 0f)
 		{
 			// Horizontal speed is hard-clamped to 1.2× MaxSpeedForward. For example, a max of 30
 			// caps at 36. TakeDamage clamps knockback to the same limit.
-			float num2 = this.MaxSpeedForward * 1.2f;
-			if (num > num2)
+			float speedCap = this.MaxSpeedForward * 1.2f;
+			if (flatSpeed > speedCap)
 			{
-				vector2 *= num2 / num;
-				num = num2;
-				vector.x = vector2.x;
-				vector.z = vector2.z;
-				base.rigidbody.velocity = vector;
+				flatVelocity *= speedCap / flatSpeed;
+				flatSpeed = speedCap;
+				velocity.x = flatVelocity.x;
+				velocity.z = flatVelocity.z;
+				base.rigidbody.velocity = velocity;
 			}
 			float game_heroCam_LookAheadTime = GameData.GenericGameData.heroCam_LookAheadTime;
 			// The look-ahead trigger sits speed × heroCam_LookAheadTime ahead along the horizontal
 			// velocity, capped at 3 units. It stays on the car when the offset is below 0.01.
-			float num3 = num * game_heroCam_LookAheadTime;
-			Vector3 position3 = Vector3.zero;
-			if (num3 > 0.01f)
+			float lookAheadDistance = flatSpeed * game_heroCam_LookAheadTime;
+			Vector3 lookAheadOffset = Vector3.zero;
+			if (lookAheadDistance > 0.01f)
 			{
-				if (num3 > 3f)
+				if (lookAheadDistance > 3f)
 				{
-					num3 = 3f;
+					lookAheadDistance = 3f;
 				}
-				position3 = vector2 / num * num3;
+				lookAheadOffset = flatVelocity / flatSpeed * lookAheadDistance;
 			}
-			this.HeroLookAheadTrigger.transform.position = base.transform.position + position3;
+			this.HeroLookAheadTrigger.transform.position = base.transform.position + lookAheadOffset;
 		}
 		Vector3 forward = base.transform.forward;
-		float num4 = Vector3.Dot(vector2, forward);
+		float forwardSpeed = Vector3.Dot(flatVelocity, forward);
 		if (DebugStatManager.showDebugStats)
 		{
-			CarControl.s_debugStat_mph.value = num4;
+			CarControl.s_debugStat_mph.value = forwardSpeed;
 			DebugStat debugStat_Position = CarControl.s_debugStat_Position;
 			Vector3 position = base.transform.position;
-			string str = position.x.ToString();
-			string str2 = ",";
 			Vector3 position2 = base.transform.position;
-			debugStat_Position.value = str + str2 + position2.z.ToString();
+			debugStat_Position.value = position.x.ToString() + "," + position2.z.ToString();
 		}
 		// All inputs are cleared every physics step and only refilled when input is enabled.
 		// Disabling input therefore releases throttle, steering, fire and e-brake together.
@@ -2421,12 +2419,12 @@ public class CarControl : MonoBehaviour
 			this.m_inputLimiterMag_Raw += 0.35f * fixedDeltaTime;
 			this.m_inputLimiterMag = Mathf.Clamp01(this.m_inputLimiterMag_Raw);
 			this.m_speedLimiterMag = Mathf.Clamp01(Mathf.MoveTowards(this.m_speedLimiterMag, this.speedLimiterMag, 5f * fixedDeltaTime));
-			float num5 = Mathf.Min(this.m_inputLimiterMag, this.m_speedLimiterMag);
-			if (num5 < 1f)
+			float limiterMag = Mathf.Min(this.m_inputLimiterMag, this.m_speedLimiterMag);
+			if (limiterMag < 1f)
 			{
 				// Limiting only damps steering near a standstill. At speed 0 steering is scaled by
 				// the limiter, and from speed 5 upward it is unscaled.
-				this.m_sideInputRaw *= MathUtil.ClampScale(num, 0f, 5f, num5, 1f);
+				this.m_sideInputRaw *= MathUtil.ClampScale(flatSpeed, 0f, 5f, limiterMag, 1f);
 			}
 		}
 		this.m_forwardInput = this.m_forwardInputRaw;
@@ -2453,27 +2451,27 @@ public class CarControl : MonoBehaviour
 		}
 		else
 		{
-			this.UpdateNormalDriving(fixedDeltaTime, forward, num4);
+			this.UpdateNormalDriving(fixedDeltaTime, forward, forwardSpeed);
 		}
 		Vector3 right = base.transform.right;
-		float num6 = Vector3.Dot(vector2, right);
+		float sideSpeed = Vector3.Dot(flatVelocity, right);
 		// The sideways speed is measured from the velocity captured at the start of the step,
 		// before this step's driving forces.
 		this.m_sideSkateMag.Update(fixedDeltaTime);
-		num6 *= (float)this.m_sideSkateMag;
-		if (num6 != 0f)
+		sideSpeed *= (float)this.m_sideSkateMag;
+		if (sideSpeed != 0f)
 		{
-			float num7 = Mathf.Abs(num6);
+			float absSideSpeed = Mathf.Abs(sideSpeed);
 			// Side friction removes up to SideAccel·dt of sideways speed per step, or all of it if
 			// less remains. For example, SideAccel 30 at dt 0.02 removes 0.6 per step. During a
 			// slide m_sideSkateMag is 0, so no sideways grip applies.
-			if (this.SideAccel * fixedDeltaTime >= num7)
+			if (this.SideAccel * fixedDeltaTime >= absSideSpeed)
 			{
-				base.rigidbody.velocity -= right * num6;
+				base.rigidbody.velocity -= right * sideSpeed;
 			}
 			else
 			{
-				base.rigidbody.velocity -= right * (num6 / num7) * this.SideAccel * fixedDeltaTime;
+				base.rigidbody.velocity -= right * (sideSpeed / absSideSpeed) * this.SideAccel * fixedDeltaTime;
 			}
 		}
 		if (this.m_additionalTimedAccelTimer > 0f)
@@ -2485,21 +2483,21 @@ public class CarControl : MonoBehaviour
 		{
 			this.UpdateWheelSpin(fixedDeltaTime);
 		}
-		this.UpdateLean(fixedDeltaTime, num4);
+		this.UpdateLean(fixedDeltaTime, forwardSpeed);
 		if (!CarControl.s_disableCarSound)
 		{
-			this.UpdateCarSound(num4);
+			this.UpdateCarSound(forwardSpeed);
 		}
 		// m_lastVelocity must be stored after UpdateLean, which uses it as the previous step's
 		// velocity to derive acceleration.
-		this.m_lastVelocity = vector;
-		this.m_lastVelocityMag = Mathf.Abs(num4);
+		this.m_lastVelocity = velocity;
+		this.m_lastVelocityMag = Mathf.Abs(forwardSpeed);
 		this.m_lastRotation = base.rigidbody.rotation;
 		this.m_lastForwardAxis = forward;
 		this.m_lastRotation.GetType();
 		this.m_lastForwardAxis.GetType();
 		this.m_tiltSideInputRawDampenedLast = this.m_tiltSideInputRawDampened;
-		this.currentSpeedNormalized = num4 / this.MaxSpeedForward;
+		this.currentSpeedNormalized = forwardSpeed / this.MaxSpeedForward;
 		if ((float)CarControl.s_disableNonEssentialCode == 0f)
 		{
 			this.UpdateBloodSplattage();
@@ -2514,175 +2512,175 @@ public class CarControl : MonoBehaviour
 
 	private void UpdateNormalDriving(float deltaTime, Vector3 faxis, float fDot)
 	{
-		float num = Mathf.Abs(fDot);
-		float num2 = this.m_sideInputRaw;
+		float absForwardSpeed = Mathf.Abs(fDot);
+		float steerInput = this.m_sideInputRaw;
 		// Steering flips while reversing: when reverse is held and forward speed is under 7, or
 		// when going backwards faster than 7 with no reverse held. This makes the wheel direction
 		// match a real car backing up.
 		if ((this.m_forwardInput < 0f && fDot < 7f) || (this.m_forwardInput >= 0f && fDot < -7f))
 		{
-			num2 = -this.m_sideInputRaw;
+			steerInput = -this.m_sideInputRaw;
 		}
-		float num3 = 0f;
+		float forwardAccel = 0f;
 		Vector3 angularVelocity = base.rigidbody.angularVelocity;
 		if (CarControl.s_useSCopsControls)
 		{
 			angularVelocity = Vector3.zero;
 			if (this.m_driveDirection != Vector3.zero)
 			{
-				float num4 = MathUtil.Heading(faxis);
-				float num5 = MathUtil.Heading(this.m_driveDirection);
-				num5 = MathUtil.SmoothToDegrees(num4, num5, this.SCopsTurnRateSpeed, deltaTime);
-				base.rigidbody.rotation = Quaternion.AngleAxis(num5, Vector3.up);
+				float currentHeading = MathUtil.Heading(faxis);
+				float targetHeading = MathUtil.Heading(this.m_driveDirection);
+				targetHeading = MathUtil.SmoothToDegrees(currentHeading, targetHeading, this.SCopsTurnRateSpeed, deltaTime);
+				base.rigidbody.rotation = Quaternion.AngleAxis(targetHeading, Vector3.up);
 			}
 		}
 		if (CarControl.s_turnControls_Use && !CarControl.s_useSCopsControls)
 		{
-			angularVelocity.y = Mathf.MoveTowards(angularVelocity.y, 0f, this.TurnRateAccelLetGo * 0.017453292f * deltaTime);
-			Quaternion quaternion = base.rigidbody.rotation;
-			float num6 = 12f;
+			angularVelocity.y = Mathf.MoveTowards(angularVelocity.y, 0f, this.TurnRateAccelLetGo * Mathf.Deg2Rad * deltaTime);
+			Quaternion newRotation = base.rigidbody.rotation;
+			float minTurnSpeed = 12f;
 			// Speed is floored at 12 for the target yaw rate, so the new controls still turn the
 			// car when it is stationary. The legacy branch below uses a floor of 0, so it cannot
 			// turn at rest.
-			float num7 = Mathf.Max(num, num6);
-			float num8 = num2 * this.TurnRate * num7;
-			num8 = Mathf.Clamp(num8, -this.MaxTurnRate, this.MaxTurnRate);
-			float num9;
-			if (num2 == 0f)
+			float turnSpeed = Mathf.Max(absForwardSpeed, minTurnSpeed);
+			float targetTurnRate = steerInput * this.TurnRate * turnSpeed;
+			targetTurnRate = Mathf.Clamp(targetTurnRate, -this.MaxTurnRate, this.MaxTurnRate);
+			float turnAccel;
+			if (steerInput == 0f)
 			{
-				num9 = this.TurnRateAccelLetGo;
+				turnAccel = this.TurnRateAccelLetGo;
 			}
 			else
 			{
 				// The acceleration toward the target yaw rate picks TurnRateAccelLetGo when
 				// steering is released, TurnRateAccel when pushing the same way, and
 				// TurnRateAccelChangeDir when the target sign opposes the current rate.
-				num9 = ((num8 == 0f || this.m_currentTurnRate * num8 >= 0f) ? this.TurnRateAccel : this.TurnRateAccelChangeDir);
+				turnAccel = ((targetTurnRate == 0f || this.m_currentTurnRate * targetTurnRate >= 0f) ? this.TurnRateAccel : this.TurnRateAccelChangeDir);
 			}
-			this.m_currentTurnRate = Mathf.MoveTowards(this.m_currentTurnRate, num8, num9 * deltaTime);
+			this.m_currentTurnRate = Mathf.MoveTowards(this.m_currentTurnRate, targetTurnRate, turnAccel * deltaTime);
 			// The yaw is applied by rotating the rigidbody directly (degrees per second times dt).
 			// Physics angular velocity is only decayed toward zero above, so collisions cannot add
 			// lasting spin here.
-			Quaternion quaternion2 = Quaternion.AngleAxis(this.m_currentTurnRate * deltaTime, Vector3.up);
-			quaternion *= quaternion2;
+			Quaternion yawStep = Quaternion.AngleAxis(this.m_currentTurnRate * deltaTime, Vector3.up);
+			newRotation *= yawStep;
 			if (CarControl.s_turnControls_ImmediateJoystUse)
 			{
 				// Adds the change in smoothed tilt since the last step, times the option
 				// magnitude, as an immediate yaw offset. For example, a change of 0.1 at magnitude
 				// 10 rotates the car 1°. Touch input resets the smoothed tilt to 0 every step, so
 				// only tilt produces this.
-				float num10 = this.m_tiltSideInputRawDampened - this.m_tiltSideInputRawDampenedLast;
-				if (Mathf.Abs(num10) > 0f)
+				float tiltDelta = this.m_tiltSideInputRawDampened - this.m_tiltSideInputRawDampenedLast;
+				if (Mathf.Abs(tiltDelta) > 0f)
 				{
-					float num11 = (float)CarControl.s_turnControls_ImmediateJoystMag;
-					Quaternion quaternion3 = Quaternion.AngleAxis(num10 * num11, Vector3.up);
-					quaternion *= quaternion3;
+					float joystMag = (float)CarControl.s_turnControls_ImmediateJoystMag;
+					Quaternion tiltYaw = Quaternion.AngleAxis(tiltDelta * joystMag, Vector3.up);
+					newRotation *= tiltYaw;
 				}
 			}
-			base.rigidbody.rotation = quaternion;
+			base.rigidbody.rotation = newRotation;
 		}
-		else if (num2 == 0f)
+		else if (steerInput == 0f)
 		{
-			angularVelocity.y = Mathf.MoveTowards(angularVelocity.y, 0f, this.TurnRateAccelLetGo * 0.017453292f * deltaTime);
+			angularVelocity.y = Mathf.MoveTowards(angularVelocity.y, 0f, this.TurnRateAccelLetGo * Mathf.Deg2Rad * deltaTime);
 		}
 		else
 		{
-			float num12 = 0f;
-			float num13 = Mathf.Max(num, num12);
-			float num14 = num2 * this.TurnRate * num13;
-			num14 = Mathf.Clamp(num14, -this.MaxTurnRate, this.MaxTurnRate);
-			num14 *= 0.017453292f;
-			float num15 = (num14 == 0f || angularVelocity.y * num14 >= 0f) ? this.TurnRateAccel : this.TurnRateAccelChangeDir;
-			angularVelocity.y = Mathf.MoveTowards(angularVelocity.y, num14, num15 * 0.017453292f * deltaTime);
+			float legacyMinTurnSpeed = 0f;
+			float legacyTurnSpeed = Mathf.Max(absForwardSpeed, legacyMinTurnSpeed);
+			float targetYawRate = steerInput * this.TurnRate * legacyTurnSpeed;
+			targetYawRate = Mathf.Clamp(targetYawRate, -this.MaxTurnRate, this.MaxTurnRate);
+			targetYawRate *= Mathf.Deg2Rad;
+			float yawAccel = (targetYawRate == 0f || angularVelocity.y * targetYawRate >= 0f) ? this.TurnRateAccel : this.TurnRateAccelChangeDir;
+			angularVelocity.y = Mathf.MoveTowards(angularVelocity.y, targetYawRate, yawAccel * Mathf.Deg2Rad * deltaTime);
 		}
 		base.rigidbody.angularVelocity = angularVelocity;
 		// The combined limiter is floored at 0.1. It shrinks the speed cap and forward push, and
 		// its inverse (up to 10x) strengthens braking, so a limited car slows harder.
-		float num16 = Mathf.Max(Mathf.Min(this.m_inputLimiterMag, this.m_speedLimiterMag), 0.1f);
-		float num17 = 1f / num16;
+		float limiterMag = Mathf.Max(Mathf.Min(this.m_inputLimiterMag, this.m_speedLimiterMag), 0.1f);
+		float invLimiterMag = 1f / limiterMag;
 		float maxSpeedForward = this.MaxSpeedForward;
-		int num18 = this.numAttachedZombiesLeft + this.numAttachedZombiesRight;
-		if (num18 > 0)
+		int numAttached = this.numAttachedZombiesLeft + this.numAttachedZombiesRight;
+		if (numAttached > 0)
 		{
 			// Each occupied attach point multiplies the speed cap by
 			// CarSpeedMagWithRunners^(1/points), so a full set gives CarSpeedMagWithRunners
 			// itself. The result is then remapped so that value stays put and 1 maps to 0.65. With
 			// 0.7 and four points, one runner gives 0.7^0.25 ≈ 0.915, which remaps to ≈ 0.664;
 			// four runners give 0.7.
-			float num19 = Mathf.Pow(this.CarSpeedMagWithRunners, 1f / (float)this.numAttachZombiePoints);
-			float num20 = Mathf.Pow(num19, (float)num18);
-			num20 = MathUtil.ClampScale(num20, this.CarSpeedMagWithRunners, 1f, this.CarSpeedMagWithRunners, 0.65f);
-			maxSpeedForward *= num20;
+			float perPointSpeedMag = Mathf.Pow(this.CarSpeedMagWithRunners, 1f / this.numAttachZombiePoints);
+			float runnerSpeedMag = Mathf.Pow(perPointSpeedMag, numAttached);
+			runnerSpeedMag = MathUtil.ClampScale(runnerSpeedMag, this.CarSpeedMagWithRunners, 1f, this.CarSpeedMagWithRunners, 0.65f);
+			maxSpeedForward *= runnerSpeedMag;
 		}
 		maxSpeedForward = Mathf.Min(maxSpeedForward, (fDot <= 0f) ? this.MaxSpeedReverse : this.MaxSpeedForward);
-		maxSpeedForward *= num16;
+		maxSpeedForward *= limiterMag;
 		float magnitude = base.rigidbody.velocity.magnitude;
 		if (magnitude > maxSpeedForward)
 		{
 			// Speed above the cap bleeds off at a fixed 20 units/s² normally and 100 while a
 			// limiter is active, instead of being clamped, so a hit that pushes past the cap
 			// decays over several steps.
-			float d = (num16 != 1f) ? 100f : 20f;
-			base.rigidbody.velocity -= base.rigidbody.velocity / magnitude * d * deltaTime;
+			float overspeedDecel = (limiterMag != 1f) ? 100f : 20f;
+			base.rigidbody.velocity -= base.rigidbody.velocity / magnitude * overspeedDecel * deltaTime;
 		}
 		// 1-(1-v/max)^3 rises quickly at low speed, so acceleration blends from
 		// ForwardAccelLowSpeed at rest to ForwardAccelHighSpeed at top speed. At half speed the
 		// blend is already 1-0.125 = 0.875 of the way. The reverse line below does the same
 		// against -MaxSpeedReverse.
-		float num21 = MathUtil.ClampScale(1f - Mathf.Pow(1f - fDot / this.MaxSpeedForward, 3f), 0f, 1f, this.ForwardAccelLowSpeed, this.ForwardAccelHighSpeed);
-		float num22 = MathUtil.ClampScale(1f - Mathf.Pow(1f - fDot / -this.MaxSpeedReverse, 3f), 0f, 1f, this.ReverseAccelLowSpeed, this.ReverseAccelHighSpeed);
+		float forwardAccelRate = MathUtil.ClampScale(1f - Mathf.Pow(1f - fDot / this.MaxSpeedForward, 3f), 0f, 1f, this.ForwardAccelLowSpeed, this.ForwardAccelHighSpeed);
+		float reverseAccelRate = MathUtil.ClampScale(1f - Mathf.Pow(1f - fDot / -this.MaxSpeedReverse, 3f), 0f, 1f, this.ReverseAccelLowSpeed, this.ReverseAccelHighSpeed);
 		bool eBrakeButtonDown = this.m_eBrakeButtonDown;
 		if (this.m_forwardInput > 0f && !eBrakeButtonDown)
 		{
-			num3 = num21 * num16;
+			forwardAccel = forwardAccelRate * limiterMag;
 		}
 		else if (this.m_forwardInput == 0f || eBrakeButtonDown)
 		{
-			float num23;
+			float decelRate;
 			if (eBrakeButtonDown)
 			{
-				num23 = this.BrakeAccel;
+				decelRate = this.BrakeAccel;
 			}
 			else
 			{
-				num23 = num22;
+				decelRate = reverseAccelRate;
 				if (!this.inputEnabled)
 				{
-					num23 *= 5f;
+					decelRate *= 5f;
 				}
 			}
-			num23 *= num17;
+			decelRate *= invLimiterMag;
 			if (fDot > 0f)
 			{
-				num3 *= MathUtil.EaseTo(MathUtil.ClampScale(fDot, this.MaxSpeedForward, 3f, 1f, 0.3f));
+				forwardAccel *= MathUtil.EaseTo(MathUtil.ClampScale(fDot, this.MaxSpeedForward, 3f, 1f, 0.3f));
 			}
 			else
 			{
-				num3 *= MathUtil.EaseTo(MathUtil.ClampScale(fDot, -this.MaxSpeedReverse, -2f, 1f, 0.3f));
+				forwardAccel *= MathUtil.EaseTo(MathUtil.ClampScale(fDot, -this.MaxSpeedReverse, -2f, 1f, 0.3f));
 			}
-			// Coasting or braking removes only the velocity along the car's facing, at num23 per
+			// Coasting or braking removes only the velocity along the car's facing, at decelRate per
 			// second, and leaves sideways drift to the side-friction step. With input disabled,
 			// the coast rate is five times higher so the car settles quickly.
-			Vector3 vector = base.rigidbody.velocity - faxis * Vector3.Dot(base.rigidbody.velocity, faxis);
-			base.rigidbody.velocity = Vector3.MoveTowards(base.rigidbody.velocity, vector, num23 * deltaTime);
+			Vector3 velocityWithoutForward = base.rigidbody.velocity - faxis * Vector3.Dot(base.rigidbody.velocity, faxis);
+			base.rigidbody.velocity = Vector3.MoveTowards(base.rigidbody.velocity, velocityWithoutForward, decelRate * deltaTime);
 		}
 		else if (fDot > 0f)
 		{
 			// Reverse held while still rolling forward brakes with BrakeAccel, scaled up by the
 			// limiter inverse. Actual reversing only starts once forward speed is at or below 0.
-			num3 = -this.BrakeAccel * num17;
+			forwardAccel = -this.BrakeAccel * invLimiterMag;
 		}
 		else
 		{
-			num3 = -num22 * num16;
+			forwardAccel = -reverseAccelRate * limiterMag;
 		}
-		if (num3 != 0f)
+		if (forwardAccel != 0f)
 		{
 			Vector3 forward = faxis;
 			forward.y = 0f;
 			forward.Normalize();
-			// Multiplying by mass turns num3 into an acceleration, independent of the car's mass.
-			base.rigidbody.AddForce(forward * num3 * base.rigidbody.mass);
+			// Multiplying by mass turns forwardAccel into an acceleration, independent of the car's mass.
+			base.rigidbody.AddForce(forward * forwardAccel * base.rigidbody.mass);
 		}
 		// The engine sound target follows raw throttle input, not actual speed. Update smooths it
 		// and lowers it while cornering fast.
@@ -2697,11 +2695,11 @@ public class CarControl : MonoBehaviour
 
 	private void UpdateWheelSpin(float deltaTime)
 	{
-		float num = Vector3.Dot(base.transform.forward, base.rigidbody.velocity);
+		float spinRate = Vector3.Dot(base.transform.forward, base.rigidbody.velocity);
 		// Forward speed divided by 0.4 gives the wheel spin rate. The front wheels get absolute
 		// angles so the steer angle (up to 50°) can be set alongside spin.
-		num /= 0.4f;
-		this.m_currentTireRotXFront += num * deltaTime * 57.29578f;
+		spinRate /= 0.4f;
+		this.m_currentTireRotXFront += spinRate * deltaTime * Mathf.Rad2Deg;
 		for (int i = 0; i < this.m_wheels.Length; i++)
 		{
 			if (i < 2)
@@ -2710,58 +2708,58 @@ public class CarControl : MonoBehaviour
 			}
 			else
 			{
-				this.m_wheels[i].transform.RotateAroundLocal(Vector3.right, num * deltaTime);
+				this.m_wheels[i].transform.RotateAroundLocal(Vector3.right, spinRate * deltaTime);
 			}
 		}
 	}
 
 	private void UpdateLean(float deltaTime, float fDot)
 	{
-		Vector3 vector = Vector3.zero;
-		Vector3 b = (base.rigidbody.velocity - this.m_lastVelocity) / deltaTime;
-		float num = Vector3.Dot(b, base.transform.forward);
-		float num2 = 0f;
+		Vector3 leanAngles = Vector3.zero;
+		Vector3 accel = (base.rigidbody.velocity - this.m_lastVelocity) / deltaTime;
+		float forwardAccel = Vector3.Dot(accel, base.transform.forward);
+		float accelFBLimit = 0f;
 		if (this.m_doingEBrakeMove)
 		{
-			num2 = this.EBrakeDecelRate;
+			accelFBLimit = this.EBrakeDecelRate;
 		}
 		else
 		{
-			num2 = 20f;
+			accelFBLimit = 20f;
 		}
 		// The acceleration clamp eases toward 20, or toward EBrakeDecelRate while sliding, so lean
 		// does not jump when a slide starts.
-		this.m_maxAccelFB = MathUtil.SmoothTo(this.m_maxAccelFB, num2, 4f, deltaTime);
-		num = Mathf.Clamp(num, -this.m_maxAccelFB, this.m_maxAccelFB);
+		this.m_maxAccelFB = MathUtil.SmoothTo(this.m_maxAccelFB, accelFBLimit, 4f, deltaTime);
+		forwardAccel = Mathf.Clamp(forwardAccel, -this.m_maxAccelFB, this.m_maxAccelFB);
 		if (!this.m_doingEBrakeMove)
 		{
 			// Forward lean from accelerating fades out from speed 6 to 1% at 10, so the nose does
 			// not stay lifted at cruising speed.
-			if (num > 0f && fDot > 0f)
+			if (forwardAccel > 0f && fDot > 0f)
 			{
-				num *= MathUtil.ClampScale(fDot, 6f, 10f, 1f, 0.01f);
+				forwardAccel *= MathUtil.ClampScale(fDot, 6f, 10f, 1f, 0.01f);
 			}
 		}
 		float smoothSpeed = 5f;
-		this.m_calculatedAccelFront = MathUtil.SmoothTo(this.m_calculatedAccelFront, num, smoothSpeed, deltaTime);
-		vector.x = -MathUtil.ClampScale(this.m_calculatedAccelFront, -this.m_maxAccelFB, this.m_maxAccelFB, -this.MaxLeanAngleFB, this.MaxLeanAngleFB);
-		float num3 = Vector3.Dot(b, base.transform.right);
-		float num4 = (!this.m_doingEBrakeMove) ? this.MaxAccelSide : this.EBrakeDecelRate;
-		this.m_maxAccelLR = MathUtil.SmoothTo(this.m_maxAccelLR, num4, 4f, deltaTime);
-		num3 = Mathf.Clamp(num3, -this.m_maxAccelLR, this.m_maxAccelLR);
+		this.m_calculatedAccelFront = MathUtil.SmoothTo(this.m_calculatedAccelFront, forwardAccel, smoothSpeed, deltaTime);
+		leanAngles.x = -MathUtil.ClampScale(this.m_calculatedAccelFront, -this.m_maxAccelFB, this.m_maxAccelFB, -this.MaxLeanAngleFB, this.MaxLeanAngleFB);
+		float lateralAccel = Vector3.Dot(accel, base.transform.right);
+		float accelLRLimit = (!this.m_doingEBrakeMove) ? this.MaxAccelSide : this.EBrakeDecelRate;
+		this.m_maxAccelLR = MathUtil.SmoothTo(this.m_maxAccelLR, accelLRLimit, 4f, deltaTime);
+		lateralAccel = Mathf.Clamp(lateralAccel, -this.m_maxAccelLR, this.m_maxAccelLR);
 		smoothSpeed = 8f;
-		this.m_calculatedAccelSide = MathUtil.SmoothTo(this.m_calculatedAccelSide, num3, smoothSpeed, deltaTime);
-		vector.z = MathUtil.ClampScale(this.m_calculatedAccelSide, -this.m_maxAccelLR, this.m_maxAccelLR, -this.MaxLeanAngleLR, this.MaxLeanAngleLR);
-		this.m_currentCarLeanLR = vector.z / this.MaxLeanAngleLR;
+		this.m_calculatedAccelSide = MathUtil.SmoothTo(this.m_calculatedAccelSide, lateralAccel, smoothSpeed, deltaTime);
+		leanAngles.z = MathUtil.ClampScale(this.m_calculatedAccelSide, -this.m_maxAccelLR, this.m_maxAccelLR, -this.MaxLeanAngleLR, this.MaxLeanAngleLR);
+		this.m_currentCarLeanLR = leanAngles.z / this.MaxLeanAngleLR;
 		CarControl.s_debugStat_Lean.value = this.m_currentCarLeanLR;
 		if (this.m_carBody == null)
 		{
 			this.m_carBody = GenUtil.findChild(base.gameObject, "CarBody");
 		}
-		this.m_carBody.transform.localEulerAngles = vector;
+		this.m_carBody.transform.localEulerAngles = leanAngles;
 		// Cornering skids start when |lean| × speed/max exceeds 0.35 above 30% of max speed. For
 		// example, lean 0.7 at 60% gives 0.42. They stop when either condition fails.
-		float num5 = Mathf.Abs(this.m_currentCarLeanLR) * fDot / this.MaxSpeedForward;
+		float corneringSkidFactor = Mathf.Abs(this.m_currentCarLeanLR) * fDot / this.MaxSpeedForward;
 		// The timer is decremented inside the condition. Smoke stops once when the skid time runs
 		// out.
 		if (this.m_doingSkidTimer > 0f && (this.m_doingSkidTimer -= deltaTime) <= 0f)
@@ -2774,7 +2772,7 @@ public class CarControl : MonoBehaviour
 		}
 		if (!this.IsDoingTireSkid())
 		{
-			if (!this.m_doingEBrakeMove && num5 > 0.35f)
+			if (!this.m_doingEBrakeMove && corneringSkidFactor > 0.35f)
 			{
 				if (fDot / this.MaxSpeedForward > 0.3f)
 				{
@@ -2784,7 +2782,7 @@ public class CarControl : MonoBehaviour
 		}
 		else if (this.m_skidLevel == CarControl.ESkidLevel.CORNERING)
 		{
-			if ((num5 < 0.35f || fDot / this.MaxSpeedForward <= 0.3f) && this.IsDoingTireSkid())
+			if ((corneringSkidFactor < 0.35f || fDot / this.MaxSpeedForward <= 0.3f) && this.IsDoingTireSkid())
 			{
 				this.StopTireSkids();
 			}
@@ -2797,30 +2795,30 @@ public class CarControl : MonoBehaviour
 		{
 			// Skid loop volume is the side acceleration fraction times a speed band between
 			// SkidLoopMinSpeedMag and SkidLoopMaxSpeedMag of max speed.
-			float val = Mathf.Clamp01(Mathf.Abs(this.m_calculatedAccelSide) / this.MaxAccelSide);
-			val *= MathUtil.ClampScale(fDot, this.MaxSpeedForward * this.SkidLoopMinSpeedMag, this.MaxSpeedForward * this.SkidLoopMaxSpeedMag, 0f, 1f);
+			float skidLoopVolume = Mathf.Clamp01(Mathf.Abs(this.m_calculatedAccelSide) / this.MaxAccelSide);
+			skidLoopVolume *= MathUtil.ClampScale(fDot, this.MaxSpeedForward * this.SkidLoopMinSpeedMag, this.MaxSpeedForward * this.SkidLoopMaxSpeedMag, 0f, 1f);
 			foreach (MotorSFX motorSFX in this.m_skidLoopSFX)
 			{
-				motorSFX.Both = val;
+				motorSFX.Both = skidLoopVolume;
 			}
 		}
 		// A new brake skid plays only after the previous one has finished.
 		if (this.m_brakeSkidSoundTheme && (this.m_brakeSkidSound == null || !this.m_brakeSkidSound.isPlaying))
 		{
-			int num = -1;
+			int brakeSkidLevel = -1;
 			if (fDot > 0f && this.m_forwardInputRaw < -0.5f)
 			{
-				float val2 = MathUtil.ClampScale(fDot / this.MaxSpeedForward, 0f, 1f, 0.2f, 1f);
-				num = MathUtil.ClampScaleInt(val2, 0.2f, 1f, 0, 2);
+				float forwardBrakeLevel = MathUtil.ClampScale(fDot / this.MaxSpeedForward, 0f, 1f, 0.2f, 1f);
+				brakeSkidLevel = MathUtil.ClampScaleInt(forwardBrakeLevel, 0.2f, 1f, 0, 2);
 			}
 			else if (fDot < 0f && this.m_forwardInputRaw > 0.5f)
 			{
-				float val3 = MathUtil.ClampScale(-fDot / this.MaxSpeedReverse, 0f, 1f, 0.2f, 0.5f);
-				num = MathUtil.ClampScaleInt(val3, 0.2f, 0.5f, 0, 2);
+				float reverseBrakeLevel = MathUtil.ClampScale(-fDot / this.MaxSpeedReverse, 0f, 1f, 0.2f, 0.5f);
+				brakeSkidLevel = MathUtil.ClampScaleInt(reverseBrakeLevel, 0.2f, 0.5f, 0, 2);
 			}
-			if (num > -1)
+			if (brakeSkidLevel > -1)
 			{
-				this.m_brakeSkidSound = this.m_brakeSkidSoundTheme.PlaySoundEvent((num != 0) ? ((num != 1) ? "high" : "medium") : "low");
+				this.m_brakeSkidSound = this.m_brakeSkidSoundTheme.PlaySoundEvent((brakeSkidLevel != 0) ? ((brakeSkidLevel != 1) ? "high" : "medium") : "low");
 			}
 		}
 		if (this.m_peelOutSoundTheme && (this.m_peelOutSound == null || !this.m_peelOutSound.isPlaying))
@@ -2857,12 +2855,12 @@ public class CarControl : MonoBehaviour
 	public bool TryStartSpin()
 	{
 		// A random ±200°/s spin is spread over 0.4 s and ignores steering input.
-		return this.TryStartSpin((float)((UnityEngine.Random.value < 0.5f) ? 200 : -200), 0.4f, true, Color.black, 1000f);
+		return this.TryStartSpin(((UnityEngine.Random.value < 0.5f) ? 200f : -200f), 0.4f, true, Color.black, 1000f);
 	}
 
 	public bool TryStartSpin(Color color)
 	{
-		return this.TryStartSpin((float)((UnityEngine.Random.value < 0.5f) ? 200 : -200), 0.4f, true, color, 1000f);
+		return this.TryStartSpin(((UnityEngine.Random.value < 0.5f) ? 200f : -200f), 0.4f, true, color, 1000f);
 	}
 
 	public bool TryStartSpin(float rotationRate, float applyTime, bool baseRotDirOnPlayerInput)
@@ -2880,31 +2878,31 @@ public class CarControl : MonoBehaviour
 		bool result = false;
 		Vector3 velocity = base.rigidbody.velocity;
 		velocity.y = 0f;
-		Vector3 a = base.rigidbody.rotation * Vector3.forward;
-		float num = Vector3.Dot(velocity, a);
+		Vector3 facing = base.rigidbody.rotation * Vector3.forward;
+		float forwardSpeed = Vector3.Dot(velocity, facing);
 		// A slide can only start from a non-sliding state and with forward or backward speed above
 		// SlideStartSpeed. Otherwise the call can only recolour an active slide's skid marks.
-		if (!this.m_doingEBrakeMove && Mathf.Abs(num) > this.SlideStartSpeed)
+		if (!this.m_doingEBrakeMove && Mathf.Abs(forwardSpeed) > this.SlideStartSpeed)
 		{
 			this.m_doingEBrakeMove = true;
 			result = true;
 			this.m_eBrakeMoveStartTime = Time.time;
-			float num2 = 0f;
+			float initialYawRate = 0f;
 			if (baseRotDirOnPlayerInput)
 			{
-				float num3 = this.m_sideInputRaw;
+				float steerDir = this.m_sideInputRaw;
 				if (CarControl.s_useSCopsControls)
 				{
-					num3 = MathUtil.RotationDir(MathUtil.Heading(this.m_driveDirectionHistory[1]), MathUtil.Heading(this.m_driveDirectionHistory[0]));
-					num3 = ((num3 <= 0f) ? -1 : 1);
+					steerDir = MathUtil.RotationDir(MathUtil.Heading(this.m_driveDirectionHistory[1]), MathUtil.Heading(this.m_driveDirectionHistory[0]));
+					steerDir = ((steerDir <= 0f) ? -1 : 1);
 				}
 				// The player-input spin kick is TurnRate × forward speed × EBrakeStartSpinScale in
 				// rad/s, signed by steering. With no steering input the slide starts with zero
 				// yaw.
-				float num4 = 1f * this.TurnRate * num;
-				num4 *= 0.017453292f;
-				num4 *= this.EBrakeStartSpinScale;
-				num2 = num4 * num3;
+				float spinKick = 1f * this.TurnRate * forwardSpeed;
+				spinKick *= Mathf.Deg2Rad;
+				spinKick *= this.EBrakeStartSpinScale;
+				initialYawRate = spinKick * steerDir;
 				this.m_eBrakeAdditionalRotation_ApplyTime = 0f;
 				this.m_eBrakeAdditionalRotation_ApplyTimer = 0f;
 			}
@@ -2914,10 +2912,10 @@ public class CarControl : MonoBehaviour
 				// window is floored at 0.001 s so the per-step slice never divides by zero.
 				if (applyTime <= 0f)
 				{
-					num2 = rotationRate * 0.017453292f;
+					initialYawRate = rotationRate * Mathf.Deg2Rad;
 				}
 				this.m_eBrakeAdditionalRotation = rotationRate;
-				this.m_eBrakeAdditionalRotation *= 0.017453292f;
+				this.m_eBrakeAdditionalRotation *= Mathf.Deg2Rad;
 				if (applyTime < 0.001f)
 				{
 					applyTime = 0.001f;
@@ -2926,7 +2924,7 @@ public class CarControl : MonoBehaviour
 				this.m_eBrakeAdditionalRotation_ApplyTimer = applyTime;
 			}
 			Vector3 angularVelocity = base.rigidbody.angularVelocity;
-			angularVelocity.y = num2;
+			angularVelocity.y = initialYawRate;
 			base.rigidbody.angularVelocity = angularVelocity;
 			this.m_eBrakeOriginalSpeed = base.rigidbody.velocity.magnitude;
 			this.m_eBrakeReleaseSpeed = releaseSpeed;
@@ -2953,42 +2951,42 @@ public class CarControl : MonoBehaviour
 	{
 		this.m_engineThrottleDest = 0f;
 		float magnitude = base.rigidbody.velocity.magnitude;
-		// num is the time the slide would need to stop at EBrakeDecelRate. The yaw below decays
+		// stopTime is the time the slide would need to stop at EBrakeDecelRate. The yaw below decays
 		// over that same span, so spin and speed die out together.
-		float num = magnitude / this.EBrakeDecelRate;
+		float stopTime = magnitude / this.EBrakeDecelRate;
 		Vector3 forward = base.transform.forward;
-		float num2;
+		float decelScale;
 		if (this.m_speedLimiterMag >= 1f)
 		{
-			num2 = 1f;
+			decelScale = 1f;
 		}
 		else
 		{
 			// Under a speed limiter the slide decelerates harder: (1/lim - 1)·2 + 1. For example,
 			// a limiter of 0.5 gives 3× EBrakeDecelRate. The limiter is floored at 0.001 to avoid
 			// dividing by zero.
-			num2 = 1f / Mathf.Max(this.m_speedLimiterMag, 0.001f);
-			num2 = (num2 - 1f) * 2f + 1f;
+			decelScale = 1f / Mathf.Max(this.m_speedLimiterMag, 0.001f);
+			decelScale = (decelScale - 1f) * 2f + 1f;
 		}
 		if (magnitude > 0.5f && this.m_forwardInput > 0f)
 		{
 			// Gas during a slide only brakes the part of the motion pointing backward relative to
-			// the car's facing (num3 is 1 when sliding straight backwards, 0 when sideways or
+			// the car's facing (backwardFraction is 1 when sliding straight backwards, 0 when sideways or
 			// forward).
-			float num3 = -Vector3.Dot(base.rigidbody.velocity, forward) / magnitude;
-			if (num3 > 0f)
+			float backwardFraction = -Vector3.Dot(base.rigidbody.velocity, forward) / magnitude;
+			if (backwardFraction > 0f)
 			{
-				base.rigidbody.velocity = Vector3.MoveTowards(base.rigidbody.velocity, Vector3.zero, this.EBrakeGasDecelRate * num3 * Time.fixedDeltaTime);
+				base.rigidbody.velocity = Vector3.MoveTowards(base.rigidbody.velocity, Vector3.zero, this.EBrakeGasDecelRate * backwardFraction * Time.fixedDeltaTime);
 			}
 		}
-		float num4 = this.EBrakeDecelRate * num2;
-		base.rigidbody.velocity = Vector3.MoveTowards(base.rigidbody.velocity, Vector3.zero, num4 * Time.fixedDeltaTime);
+		float decelRate = this.EBrakeDecelRate * decelScale;
+		base.rigidbody.velocity = Vector3.MoveTowards(base.rigidbody.velocity, Vector3.zero, decelRate * Time.fixedDeltaTime);
 		Vector3 angularVelocity = base.rigidbody.angularVelocity;
-		float num5 = MathUtil.ClampScale(magnitude, 10f, 20f, 0f, 1f);
-		num5 *= MathUtil.ClampScale(Mathf.Abs(angularVelocity.y), 0f, 1.5f, 0f, 1f);
-		// Chance per step to fling off one attached zombie is 8 × num5 × dt. num5 reaches 1 at 20
+		float flingFactor = MathUtil.ClampScale(magnitude, 10f, 20f, 0f, 1f);
+		flingFactor *= MathUtil.ClampScale(Mathf.Abs(angularVelocity.y), 0f, 1.5f, 0f, 1f);
+		// Chance per step to fling off one attached zombie is 8 × flingFactor × dt. flingFactor reaches 1 at 20
 		// units/s and 1.5 rad/s of yaw, which is about 16% per step at dt 0.02.
-		if (num5 > 0f && UnityEngine.Random.value <= 8f * num5 * Time.fixedDeltaTime)
+		if (flingFactor > 0f && UnityEngine.Random.value <= 8f * flingFactor * Time.fixedDeltaTime)
 		{
 			List<ZombieBase> list = new List<ZombieBase>();
 			foreach (CarControl.ZombieAttachToCarInfo zombieAttachToCarInfo in this.zombieAttachPointsLeft)
@@ -3020,32 +3018,32 @@ public class CarControl : MonoBehaviour
 			// A queued spin is added in slices of dt/applyTime per step until the timer runs out,
 			// so the total added is about the requested rate. For example, 200°/s over 0.4 s at dt
 			// 0.02 is 20 slices of 10°/s.
-			float num6 = this.m_eBrakeAdditionalRotation * Mathf.Clamp01(Time.fixedDeltaTime / this.m_eBrakeAdditionalRotation_ApplyTime);
-			angularVelocity.y += num6;
+			float rotationSlice = this.m_eBrakeAdditionalRotation * Mathf.Clamp01(Time.fixedDeltaTime / this.m_eBrakeAdditionalRotation_ApplyTime);
+			angularVelocity.y += rotationSlice;
 		}
-		float num7 = magnitude / this.m_eBrakeOriginalSpeed;
-		float num8 = this.m_sideInputRaw;
+		float speedFraction = magnitude / this.m_eBrakeOriginalSpeed;
+		float steerInput = this.m_sideInputRaw;
 		if (this.m_driveDirection != Vector3.zero)
 		{
-			float num9 = Vector3.Dot(this.m_driveDirection, forward);
+			float driveForwardDot = Vector3.Dot(this.m_driveDirection, forward);
 			float y = Vector3.Cross(this.m_driveDirection, forward).y;
 			// With a drive direction, steering strength is the sine of the angle to it, or full
 			// strength when the target is behind the car. The sign is chosen from which side the
 			// target lies on.
-			num8 = ((num9 <= 0f) ? 1f : Mathf.Abs(y));
+			steerInput = ((driveForwardDot <= 0f) ? 1f : Mathf.Abs(y));
 			if (y > 0f)
 			{
-				num8 = -num8;
+				steerInput = -steerInput;
 			}
 		}
 		// Steering influence fades as the car loses speed relative to the speed the slide started
 		// at.
-		angularVelocity.y += num8 * this.EBrakeSkidControl * num7 * Time.fixedDeltaTime;
-		float num10 = this.EBrakeMaxTurnRate * 0.017453292f;
-		angularVelocity.y = Mathf.Clamp(angularVelocity.y, -num10, num10);
-		if (num > 0f)
+		angularVelocity.y += steerInput * this.EBrakeSkidControl * speedFraction * Time.fixedDeltaTime;
+		float maxYawRate = this.EBrakeMaxTurnRate * Mathf.Deg2Rad;
+		angularVelocity.y = Mathf.Clamp(angularVelocity.y, -maxYawRate, maxYawRate);
+		if (stopTime > 0f)
 		{
-			angularVelocity.y = Mathf.MoveTowardsAngle(angularVelocity.y, 0f, Mathf.Abs(angularVelocity.y) / num * Time.fixedDeltaTime);
+			angularVelocity.y = Mathf.MoveTowardsAngle(angularVelocity.y, 0f, Mathf.Abs(angularVelocity.y) / stopTime * Time.fixedDeltaTime);
 		}
 		else
 		{
@@ -3068,12 +3066,12 @@ public class CarControl : MonoBehaviour
 			this.StopTireSkids();
 			if (magnitude > 0.5f)
 			{
-				// d is 1 - cos(angle between velocity and facing). Over the next 0.5 s the car
-				// gains 0.75 × speed × d along its facing. For example, exiting fully sideways at
+				// slipFactor is 1 - cos(angle between velocity and facing). Over the next 0.5 s the car
+				// gains 0.75 × speed × slipFactor along its facing. For example, exiting fully sideways at
 				// 10 units/s adds 7.5 forward at 15 units/s².
-				float d = 1f - Vector3.Dot(base.rigidbody.velocity / magnitude, forward);
+				float slipFactor = 1f - Vector3.Dot(base.rigidbody.velocity / magnitude, forward);
 				this.m_additionalTimedAccelTimer = 0.5f;
-				this.m_additionalTimedAccel = forward * magnitude * 0.75f * d / this.m_additionalTimedAccelTimer;
+				this.m_additionalTimedAccel = forward * magnitude * 0.75f * slipFactor / this.m_additionalTimedAccelTimer;
 			}
 			this.killsByCurrentPowerSlide = 0;
 		}
@@ -3081,8 +3079,8 @@ public class CarControl : MonoBehaviour
 		{
 			// The camera orbit speed is restored once per slide, when the slide ends or speed
 			// drops below 2 + EBrakeDecelRate.
-			float num11 = 2f + this.EBrakeDecelRate * 1f;
-			if (!this.m_doingEBrakeMove || magnitude < num11)
+			float cameraResetSpeed = 2f + this.EBrakeDecelRate * 1f;
+			if (!this.m_doingEBrakeMove || magnitude < cameraResetSpeed)
 			{
 				this.m_eBrakeDidResetCamera = true;
 				followCamera.SetOrbitSpeedNormal(1f);
@@ -3092,11 +3090,11 @@ public class CarControl : MonoBehaviour
 		{
 			if (this.m_eBrakeSFX == null && this.m_doingEBrakeMove && this.EBrakeSoundPrefab)
 			{
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.EBrakeSoundPrefab, base.transform.position, Quaternion.identity);
-				if (gameObject)
+				GameObject eBrakeSounds = (GameObject)UnityEngine.Object.Instantiate(this.EBrakeSoundPrefab, base.transform.position, Quaternion.identity);
+				if (eBrakeSounds)
 				{
-					gameObject.transform.parent = base.transform;
-					this.m_eBrakeSFX = gameObject.GetComponents<MotorSFX>();
+					eBrakeSounds.transform.parent = base.transform;
+					this.m_eBrakeSFX = eBrakeSounds.GetComponents<MotorSFX>();
 				}
 			}
 			if (this.m_eBrakeSFX != null)
@@ -3104,10 +3102,10 @@ public class CarControl : MonoBehaviour
 				if (this.m_doingEBrakeMove)
 				{
 					float both = 0f;
-					float num12 = this.MaxSpeedForward * 0.75f;
+					float fullVolumeSpeed = this.MaxSpeedForward * 0.75f;
 					// E-brake sound volume is 1 at or above 0.75× max speed and fades to 0 at
 					// speed 2.
-					both = MathUtil.ClampScale(magnitude, num12, 2f, 1f, 0f);
+					both = MathUtil.ClampScale(magnitude, fullVolumeSpeed, 2f, 1f, 0f);
 					foreach (MotorSFX motorSFX in this.m_eBrakeSFX)
 					{
 						motorSFX.Both = both;
@@ -3149,8 +3147,8 @@ public class CarControl : MonoBehaviour
 			Vector3 velocity = base.rigidbody.velocity;
 			velocity.y = 0f;
 			Vector3 forward = base.transform.forward;
-			float num = Vector3.Dot(velocity, forward);
-			if (num > this.SlideStartSpeed || (this.m_doingEBrakeMove && velocity.magnitude > this.SlideStartSpeed))
+			float forwardSpeed = Vector3.Dot(velocity, forward);
+			if (forwardSpeed > this.SlideStartSpeed || (this.m_doingEBrakeMove && velocity.magnitude > this.SlideStartSpeed))
 			{
 				// The reverse button acts as the e-brake while rolling forward faster than
 				// SlideStartSpeed, or while an ongoing slide is still that fast. Otherwise it
@@ -3187,8 +3185,8 @@ public class CarControl : MonoBehaviour
 			Vector3 velocity = base.rigidbody.velocity;
 			velocity.y = 0f;
 			Vector3 forward = base.transform.forward;
-			float num = Vector3.Dot(velocity, forward);
-			if (num > this.SlideStartSpeed || (this.m_doingEBrakeMove && velocity.magnitude > this.SlideStartSpeed))
+			float forwardSpeed = Vector3.Dot(velocity, forward);
+			if (forwardSpeed > this.SlideStartSpeed || (this.m_doingEBrakeMove && velocity.magnitude > this.SlideStartSpeed))
 			{
 				this.m_eBrakeButtonDown = true;
 			}
@@ -3209,40 +3207,40 @@ public class CarControl : MonoBehaviour
 		// Tilt angles are in degrees and divided by 90 to match accelerometer g units. For
 		// example, a phone's 33° gives 0.367 g for full steer. The mapping flips sign so tilting
 		// forward along y steers negative.
-		float num2 = (GenUtil.GetGenericSystemType() != GenUtil.EGenericType.TABLET_DEVICE) ? CarControl.s_tiltOuterAngle_phone : CarControl.s_tiltOuterAngle_pad;
-		num2 /= 90f;
-		float num3 = MathUtil.ClampScale(Input.acceleration.y, num2, -num2, -1f, 1f);
+		float fullSteerTilt = (GenUtil.GetGenericSystemType() != GenUtil.EGenericType.TABLET_DEVICE) ? CarControl.s_tiltOuterAngle_phone : CarControl.s_tiltOuterAngle_pad;
+		fullSteerTilt /= 90f;
+		float tiltSteer = MathUtil.ClampScale(Input.acceleration.y, fullSteerTilt, -fullSteerTilt, -1f, 1f);
 		// Dead-zone curve |x|^amount keeps the sign. With the default 1.5, an input of 0.5 gives
 		// about 0.354. An amount of 2 takes the cheaper x·|x| path.
 		if ((float)CarControl.s_tiltDeadZoneAmount > 1f)
 		{
-			float num4 = Mathf.Abs(num3);
+			float absTiltSteer = Mathf.Abs(tiltSteer);
 			if ((float)CarControl.s_tiltDeadZoneAmount == 2f)
 			{
-				num3 *= num4;
+				tiltSteer *= absTiltSteer;
 			}
 			else
 			{
-				num3 = Mathf.Pow(num4, (float)CarControl.s_tiltDeadZoneAmount) * Mathf.Sign(num3);
+				tiltSteer = Mathf.Pow(absTiltSteer, (float)CarControl.s_tiltDeadZoneAmount) * Mathf.Sign(tiltSteer);
 			}
 		}
 		// Landscape right inverts steering. With no landscape orientation known, the sign of
 		// gravity along x decides.
 		if (this.m_deviceOrientation == DeviceOrientation.LandscapeRight)
 		{
-			num3 = -num3;
+			tiltSteer = -tiltSteer;
 		}
 		else if (this.m_deviceOrientation != DeviceOrientation.LandscapeLeft && Input.acceleration.x > 0f)
 		{
-			num3 = -num3;
+			tiltSteer = -tiltSteer;
 		}
-		this.m_tiltSideInputRawDampened = MathUtil.SmoothTo(this.m_tiltSideInputRawDampened, num3, (float)CarControl.s_tiltSmoothSpeed, Time.fixedDeltaTime, (float)CarControl.s_tiltExtraMovementEpsilon);
-		this.m_sideInputRaw = num3;
+		this.m_tiltSideInputRawDampened = MathUtil.SmoothTo(this.m_tiltSideInputRawDampened, tiltSteer, (float)CarControl.s_tiltSmoothSpeed, Time.fixedDeltaTime, (float)CarControl.s_tiltExtraMovementEpsilon);
+		this.m_sideInputRaw = tiltSteer;
 	}
 
 	private void UpdateInput()
 	{
-		bool flag = GenUtil.GetGenericSystemType() != GenUtil.EGenericType.DESKTOP_COMPUTER;
+		bool notDesktop = GenUtil.GetGenericSystemType() != GenUtil.EGenericType.DESKTOP_COMPUTER;
 		// An input delegate replaces every other source, including the drive direction.
 		if (this.updateInputDelegate != null)
 		{
@@ -3254,7 +3252,7 @@ public class CarControl : MonoBehaviour
 			this.m_redLightningButtonDown = inputControl.redLightningButtonDown;
 			this.m_driveDirection = inputControl.driveDirection;
 		}
-		else if (!flag)
+		else if (!notDesktop)
 		{
 			if (!this.UpdateInputDev())
 			{
@@ -3293,29 +3291,29 @@ public class CarControl : MonoBehaviour
 
 	private void UpdateInputSCops()
 	{
-		bool flag = GenUtil.GetGenericSystemType() == GenUtil.EGenericType.DESKTOP_COMPUTER;
+		bool isDesktop = GenUtil.GetGenericSystemType() == GenUtil.EGenericType.DESKTOP_COMPUTER;
 		Vector3 position = base.transform.position;
 		Plane plane = new Plane(Vector3.up, base.transform.position);
-		Vector2 vector = Vector2.zero;
+		Vector2 screenPos = Vector2.zero;
 		// A finger already tracked keeps driving. On release, an average finger speed over the
 		// history above 20 × DPI pixels per second (20 inches per second) is treated as a flick
 		// and triggers the e-brake.
 		if (this.m_moveFingerID != -1)
 		{
-			if (flag)
+			if (isDesktop)
 			{
-				int num = -1;
+				int touchIndex = -1;
 				for (int i = 0; i < Input.touches.Length; i++)
 				{
 					if (Input.touches[i].fingerId == this.m_moveFingerID)
 					{
-						num = i;
+						touchIndex = i;
 						break;
 					}
 				}
-				if (num != -1)
+				if (touchIndex != -1)
 				{
-					vector = Input.touches[num].position;
+					screenPos = Input.touches[touchIndex].position;
 				}
 				else
 				{
@@ -3324,7 +3322,7 @@ public class CarControl : MonoBehaviour
 			}
 			else if (Input.GetMouseButton(0))
 			{
-				vector = Input.mousePosition;
+				screenPos = Input.mousePosition;
 			}
 			else
 			{
@@ -3332,15 +3330,15 @@ public class CarControl : MonoBehaviour
 			}
 			if (this.m_moveFingerID == -1)
 			{
-				float num2 = 0f;
+				float avgFingerSpeed = 0f;
 				for (int j = 0; j < this.m_fingerPosHistory.Length - 1; j++)
 				{
-					num2 += (this.m_fingerPosHistory[j] - this.m_fingerPosHistory[j + 1]).magnitude / Time.fixedDeltaTime;
+					avgFingerSpeed += (this.m_fingerPosHistory[j] - this.m_fingerPosHistory[j + 1]).magnitude / Time.fixedDeltaTime;
 				}
-				num2 /= (float)(this.m_fingerPosHistory.Length - 1);
-				float num3 = 20f;
-				num3 *= GenUtil.GetScreenDPI();
-				if (num2 > num3)
+				avgFingerSpeed /= this.m_fingerPosHistory.Length - 1;
+				float flickThreshold = 20f;
+				flickThreshold *= GenUtil.GetScreenDPI();
+				if (avgFingerSpeed > flickThreshold)
 				{
 					this.m_eBrakeButtonDown = true;
 				}
@@ -3350,48 +3348,48 @@ public class CarControl : MonoBehaviour
 		{
 			// A new touch is accepted only if it lands within 4 units of the car on its ground
 			// plane. The closest such touch wins.
-			float num4 = 4f;
-			if (flag)
+			float maxTouchDistance = 4f;
+			if (isDesktop)
 			{
-				float num5 = 100000f;
-				int num6 = -1;
+				float closestDistance = 100000f;
+				int closestTouch = -1;
 				for (int k = 0; k < Input.touches.Length; k++)
 				{
-					Ray ray = UnityEngine.Camera.main.ScreenPointToRay(Input.touches[k].position);
-					float d;
-					plane.Raycast(ray, out d);
-					Vector3 vector2 = ray.origin + ray.direction * d;
-					float magnitude = (vector2 - position).magnitude;
-					if (magnitude < num4 && magnitude < num5)
+					Ray touchRay = UnityEngine.Camera.main.ScreenPointToRay(Input.touches[k].position);
+					float touchRayDistance;
+					plane.Raycast(touchRay, out touchRayDistance);
+					Vector3 touchWorldPos = touchRay.origin + touchRay.direction * touchRayDistance;
+					float magnitude = (touchWorldPos - position).magnitude;
+					if (magnitude < maxTouchDistance && magnitude < closestDistance)
 					{
-						num5 = magnitude;
-						num6 = k;
+						closestDistance = magnitude;
+						closestTouch = k;
 					}
 				}
-				if (num6 != -1)
+				if (closestTouch != -1)
 				{
-					this.m_moveFingerID = Input.touches[num6].fingerId;
-					vector = Input.touches[num6].position;
+					this.m_moveFingerID = Input.touches[closestTouch].fingerId;
+					screenPos = Input.touches[closestTouch].position;
 				}
 			}
 			else if (Input.GetMouseButton(0))
 			{
 				Vector2 mousePosition = Input.mousePosition;
-				Ray ray2 = UnityEngine.Camera.main.ScreenPointToRay(mousePosition);
-				float d2;
-				plane.Raycast(ray2, out d2);
-				Vector3 v = ray2.origin + ray2.direction * d2;
-				float magnitude2 = (v - position).magnitude;
-				if (magnitude2 < num4)
+				Ray mouseRay = UnityEngine.Camera.main.ScreenPointToRay(mousePosition);
+				float mouseRayDistance;
+				plane.Raycast(mouseRay, out mouseRayDistance);
+				Vector3 mouseWorldPos = mouseRay.origin + mouseRay.direction * mouseRayDistance;
+				float mouseDistance = (mouseWorldPos - position).magnitude;
+				if (mouseDistance < maxTouchDistance)
 				{
 					this.m_moveFingerID = 0;
-					vector = mousePosition;
+					screenPos = mousePosition;
 				}
 			}
 		}
 		// A zero screen position means no input this step. The history and drive direction keep
 		// their last values.
-		if (vector == Vector2.zero)
+		if (screenPos == Vector2.zero)
 		{
 			return;
 		}
@@ -3399,14 +3397,14 @@ public class CarControl : MonoBehaviour
 		{
 			this.m_fingerPosHistory[l] = this.m_fingerPosHistory[l - 1];
 		}
-		this.m_fingerPosHistory[0] = vector;
-		Ray ray3 = UnityEngine.Camera.main.ScreenPointToRay(vector);
-		float d3;
-		plane.Raycast(ray3, out d3);
-		Vector3 v2 = ray3.origin + ray3.direction * d3;
+		this.m_fingerPosHistory[0] = screenPos;
+		Ray screenRay = UnityEngine.Camera.main.ScreenPointToRay(screenPos);
+		float screenRayDistance;
+		plane.Raycast(screenRay, out screenRayDistance);
+		Vector3 touchedPoint = screenRay.origin + screenRay.direction * screenRayDistance;
 		// The drive direction points from the touched point to the car, that is, away from the
 		// finger.
-		this.m_driveDirection = base.transform.position - v2;
+		this.m_driveDirection = base.transform.position - touchedPoint;
 		this.m_driveDirectionHistory[1] = this.m_driveDirectionHistory[0];
 		this.m_driveDirectionHistory[0] = this.m_driveDirection;
 	}
@@ -3439,9 +3437,9 @@ public class CarControl : MonoBehaviour
 				if (zombieAttachToCarInfo.zombie != null)
 				{
 					zombieAttachToCarInfo.zombie.transform.parent = null;
-					Vector3 position = zombieAttachToCarInfo.zombie.transform.position;
-					position.y = 0f;
-					zombieAttachToCarInfo.zombie.transform.position = position;
+					Vector3 leftZombiePos = zombieAttachToCarInfo.zombie.transform.position;
+					leftZombiePos.y = 0f;
+					zombieAttachToCarInfo.zombie.transform.position = leftZombiePos;
 					zombieAttachToCarInfo.zombie.Splatter(null, base.rigidbody.velocity);
 				}
 			}
@@ -3453,9 +3451,9 @@ public class CarControl : MonoBehaviour
 				if (zombieAttachToCarInfo2.zombie != null)
 				{
 					zombieAttachToCarInfo2.zombie.transform.parent = null;
-					Vector3 position2 = zombieAttachToCarInfo2.zombie.transform.position;
-					position2.y = 0f;
-					zombieAttachToCarInfo2.zombie.transform.position = position2;
+					Vector3 rightZombiePos = zombieAttachToCarInfo2.zombie.transform.position;
+					rightZombiePos.y = 0f;
+					zombieAttachToCarInfo2.zombie.transform.position = rightZombiePos;
 					zombieAttachToCarInfo2.zombie.Splatter(null, base.rigidbody.velocity);
 				}
 			}
@@ -3476,13 +3474,13 @@ public class CarControl : MonoBehaviour
 	{
 		// Collectable zombies are handled before the speed check. Below 5 units/s a zombie is only
 		// knocked down.
-		bool flag = base.rigidbody.velocity.sqrMagnitude > CarControl.MIN_SPLAT_SPEED * CarControl.MIN_SPLAT_SPEED;
+		bool fastEnoughToSplat = base.rigidbody.velocity.sqrMagnitude > CarControl.MIN_SPLAT_SPEED * CarControl.MIN_SPLAT_SPEED;
 		if (zombie.IsCollectedRatherThanKilled)
 		{
 			zombie.OnCollectedByPlayer(this);
 			return;
 		}
-		if (!flag)
+		if (!fastEnoughToSplat)
 		{
 			if (zombie.CanDoKnockDown())
 			{
@@ -3512,8 +3510,8 @@ public class CarControl : MonoBehaviour
 		{
 			float magnitude = base.rigidbody.velocity.magnitude;
 			// The sound level is chosen from speed as a fraction of max, reaching "high" by 70%.
-			int num = MathUtil.ClampScaleInt(magnitude / this.MaxSpeedForward, 0f, 0.7f, 0, 2);
-			this.m_hitZombieSoundTheme.PlaySoundEvent((num != 0) ? ((num != 1) ? "high" : "medium") : "low");
+			int soundLevel = MathUtil.ClampScaleInt(magnitude / this.MaxSpeedForward, 0f, 0.7f, 0, 2);
+			this.m_hitZombieSoundTheme.PlaySoundEvent((soundLevel != 0) ? ((soundLevel != 1) ? "high" : "medium") : "low");
 		}
 	}
 
@@ -3552,14 +3550,14 @@ public class CarControl : MonoBehaviour
 			WeaponBaseScript component = di.other.GetComponent<WeaponBaseScript>();
 			if (component)
 			{
-				int num = -1;
+				int slotIndex = -1;
 				L.Assert(true, "ItemSlots changed!  RUN FOR YOUR LIVES!!!!");
 				// The weapon slot index is counted from the Front slot. Out-of-range slots are
 				// only logged.
-				num = (int)(component.itemData.itemSlot - ItemSlot.Front);
-				if (num >= 0 && num < ItemData.NumSlots)
+				slotIndex = (int)(component.itemData.itemSlot - ItemSlot.Front);
+				if (slotIndex >= 0 && slotIndex < ItemData.NumSlots)
 				{
-					this.killsByWeapon[(int)ch.GetCharacterType(), num]++;
+					this.killsByWeapon[(int)ch.GetCharacterType(), slotIndex]++;
 				}
 				else
 				{
@@ -3605,18 +3603,18 @@ public class CarControl : MonoBehaviour
 		}
 		if (ch.GetCharacterType() == Character.ECharacterType.Runner)
 		{
-			bool flag = false;
+			bool foundOnLeft = false;
 			// Attached runners are found by reference in either list.
 			foreach (CarControl.ZombieAttachToCarInfo zombieAttachToCarInfo in this.zombieAttachPointsLeft)
 			{
 				if (zombieAttachToCarInfo.zombie == ch)
 				{
 					Profile.Increment(Profile.Counter.DefeatedAttached);
-					flag = true;
+					foundOnLeft = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!foundOnLeft)
 			{
 				foreach (CarControl.ZombieAttachToCarInfo zombieAttachToCarInfo2 in this.zombieAttachPointsRight)
 				{
@@ -3639,16 +3637,16 @@ public class CarControl : MonoBehaviour
 	{
 		// A null target keeps the previous target and only hides the arrow. The path is cleared
 		// when the target changes or none was ever set.
-		bool flag = false;
+		bool targetChanged = false;
 		if (target)
 		{
 			if (this.m_enemyIndicatorTarget != target)
 			{
-				flag = true;
+				targetChanged = true;
 			}
 			this.m_enemyIndicatorTarget = target;
 		}
-		if (flag || this.m_enemyIndicatorTarget == null)
+		if (targetChanged || this.m_enemyIndicatorTarget == null)
 		{
 			this.m_enemyIndicatorPath = null;
 		}
@@ -3680,12 +3678,12 @@ public class CarControl : MonoBehaviour
 	public void OnSmashSmashable(SmashableScript smashable)
 	{
 		// Smashing costs 30% of speed, or 15% during a slide.
-		float num = 0.3f;
+		float speedLoss = 0.3f;
 		if (this.m_doingEBrakeMove)
 		{
-			num *= 0.5f;
+			speedLoss *= 0.5f;
 		}
-		base.rigidbody.velocity *= 1f - num;
+		base.rigidbody.velocity *= 1f - speedLoss;
 	}
 
 	public List<GameObject> addWeapon(Inventory.Card weapon)
@@ -3711,7 +3709,7 @@ public class CarControl : MonoBehaviour
 
 	private static void s_OnWeaponsCheat(float f, DebugOption debugOption)
 	{
-		debugOption.Max = (float)(GameData.Items.Length - 1);
+		debugOption.Max = GameData.Items.Length - 1;
 		if (GameManagerScript.get().carControl)
 		{
 			GameManagerScript.get().carControl.CheatEquip((int)f);
@@ -3720,7 +3718,7 @@ public class CarControl : MonoBehaviour
 
 	private static void s_OnWeaponsCheatFront(float f, DebugOption debugOption)
 	{
-		debugOption.Max = (float)(GameData.Items.Length - 1);
+		debugOption.Max = GameData.Items.Length - 1;
 		if (GameManagerScript.get().carControl)
 		{
 			GameManagerScript.get().carControl.OnWeaponSlotCheat((int)f, debugOption, ItemSlot.Front);
@@ -3729,7 +3727,7 @@ public class CarControl : MonoBehaviour
 
 	private static void s_OnWeaponsCheatHood(float f, DebugOption debugOption)
 	{
-		debugOption.Max = (float)(GameData.Items.Length - 1);
+		debugOption.Max = GameData.Items.Length - 1;
 		if (GameManagerScript.get().carControl)
 		{
 			GameManagerScript.get().carControl.OnWeaponSlotCheat((int)f, debugOption, ItemSlot.Hood);
@@ -3738,7 +3736,7 @@ public class CarControl : MonoBehaviour
 
 	private static void s_OnWeaponsCheatSide(float f, DebugOption debugOption)
 	{
-		debugOption.Max = (float)(GameData.Items.Length - 1);
+		debugOption.Max = GameData.Items.Length - 1;
 		if (GameManagerScript.get().carControl)
 		{
 			GameManagerScript.get().carControl.OnWeaponSlotCheat((int)f, debugOption, ItemSlot.Side);
@@ -3747,7 +3745,7 @@ public class CarControl : MonoBehaviour
 
 	private static void s_OnWeaponsCheatTop(float f, DebugOption debugOption)
 	{
-		debugOption.Max = (float)(GameData.Items.Length - 1);
+		debugOption.Max = GameData.Items.Length - 1;
 		if (GameManagerScript.get().carControl)
 		{
 			GameManagerScript.get().carControl.OnWeaponSlotCheat((int)f, debugOption, ItemSlot.Top);
@@ -3756,27 +3754,27 @@ public class CarControl : MonoBehaviour
 
 	private void OnWeaponSlotCheat(int idx, DebugOption debugOption, ItemSlot itemSlot)
 	{
-		bool flag = false;
-		int num = idx;
+		bool found = false;
+		int itemIndex = idx;
 		// Scans from idx and wraps around to the first item that fits the slot. If none fits,
 		// nothing is equipped.
 		for (int i = 0; i < GameData.Items.Length; i++)
 		{
-			if (GameData.Items[num].itemSlot == itemSlot)
+			if (GameData.Items[itemIndex].itemSlot == itemSlot)
 			{
-				flag = true;
+				found = true;
 				break;
 			}
-			num++;
-			if (num >= GameData.Items.Length)
+			itemIndex++;
+			if (itemIndex >= GameData.Items.Length)
 			{
-				num = 0;
+				itemIndex = 0;
 			}
 		}
-		if (flag)
+		if (found)
 		{
-			this.CheatEquip(num, itemSlot);
-			debugOption.Set((float)num, false);
+			this.CheatEquip(itemIndex, itemSlot);
+			debugOption.Set(itemIndex, false);
 		}
 	}
 
@@ -3813,12 +3811,12 @@ public class CarControl : MonoBehaviour
 
 	public MathUtil.PosRot getAttachPosRot(string attachPointName)
 	{
-		GameObject gameObject = GenUtil.findChild(base.gameObject, attachPointName);
+		GameObject attachPoint = GenUtil.findChild(base.gameObject, attachPointName);
 		MathUtil.PosRot result = default(MathUtil.PosRot);
-		if (gameObject)
+		if (attachPoint)
 		{
-			result.pos = gameObject.transform.position;
-			result.rot = gameObject.transform.rotation;
+			result.pos = attachPoint.transform.position;
+			result.rot = attachPoint.transform.rotation;
 		}
 		else
 		{
@@ -3860,7 +3858,7 @@ public class CarControl : MonoBehaviour
 		{
 			return false;
 		}
-		float num = 1E+06f;
+		float closestSqrDistance = 1E+06f;
 		CarControl.ZombieAttachToCarInfo zombieAttachToCarInfo = null;
 		List<CarControl.ZombieAttachToCarInfo> list = (whichSide != -1) ? this.zombieAttachPointsRight : this.zombieAttachPointsLeft;
 		Vector3 position = zombie.transform.position;
@@ -3868,10 +3866,10 @@ public class CarControl : MonoBehaviour
 		{
 			if (!zombieAttachToCarInfo2.zombie)
 			{
-				float sqrMagnitude2 = (zombieAttachToCarInfo2.attachPoint.transform.position - position).sqrMagnitude;
-				if (sqrMagnitude2 < num)
+				float pointSqrDistance = (zombieAttachToCarInfo2.attachPoint.transform.position - position).sqrMagnitude;
+				if (pointSqrDistance < closestSqrDistance)
 				{
-					num = sqrMagnitude2;
+					closestSqrDistance = pointSqrDistance;
 					zombieAttachToCarInfo = zombieAttachToCarInfo2;
 				}
 			}
@@ -3883,14 +3881,14 @@ public class CarControl : MonoBehaviour
 			zombieAttachToCarInfo.zombie = zombie;
 			posRot.pos = zombieAttachToCarInfo.attachPoint.transform.localPosition;
 			posRot.rot = zombieAttachToCarInfo.attachPoint.transform.localRotation;
-			float num2 = -1.9f;
-			float num3 = 0.45f;
+			float heightOffset = -1.9f;
+			float sideOffset = 0.45f;
 			if (whichSide == -1)
 			{
-				num3 = -num3;
+				sideOffset = -sideOffset;
 			}
-			posRot.pos.y = posRot.pos.y + num2;
-			posRot.pos.x = posRot.pos.x + num3;
+			posRot.pos.y = posRot.pos.y + heightOffset;
+			posRot.pos.x = posRot.pos.x + sideOffset;
 			return true;
 		}
 		return false;
@@ -3939,9 +3937,9 @@ public class CarControl : MonoBehaviour
 		{
 			Vector3 position = this.m_wheels[i].transform.position;
 			position.y = base.gameObject.transform.position.y + 0.05f;
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(CommonPrefabsScript.get().TireSkidPrefab, position, base.transform.rotation);
-			gameObject.transform.parent = base.gameObject.transform;
-			this.m_skidFX[i] = gameObject.GetComponent<TrailFX>();
+			GameObject skidTrail = (GameObject)UnityEngine.Object.Instantiate(CommonPrefabsScript.get().TireSkidPrefab, position, base.transform.rotation);
+			skidTrail.transform.parent = base.gameObject.transform;
+			this.m_skidFX[i] = skidTrail.GetComponent<TrailFX>();
 			if (time > 0f)
 			{
 				this.m_skidFX[i].EmitTime = time;
@@ -4096,8 +4094,8 @@ public class CarControl : MonoBehaviour
 		else
 		{
 			// After the delay, blood drops 0.2 per second. For example, 0.5 clears in 2.5 s.
-			float num = 0.2f * Time.deltaTime;
-			this.m_bloodLevel = Mathf.Clamp(this.m_bloodLevel - num, 0f, 1f);
+			float decayAmount = 0.2f * Time.deltaTime;
+			this.m_bloodLevel = Mathf.Clamp(this.m_bloodLevel - decayAmount, 0f, 1f);
 		}
 		// Material values are written only when the level changes.
 		if (this.m_bloodLevel != this.m_bloodLevelLast)
@@ -4158,8 +4156,8 @@ public class CarControl : MonoBehaviour
 		{
 			return;
 		}
-		Shader shader = Shader.Find("Mobile/Diffuse");
-		Shader shader2 = Shader.Find("DotGlow");
+		Shader diffuseShader = Shader.Find("Mobile/Diffuse");
+		Shader glowShader = Shader.Find("DotGlow");
 		MeshRenderer[] componentsInChildren = behavior.GetComponentsInChildren<MeshRenderer>();
 		foreach (MeshRenderer meshRenderer in componentsInChildren)
 		{
@@ -4167,9 +4165,9 @@ public class CarControl : MonoBehaviour
 			{
 				Material material = meshRenderer.materials[j];
 				// Blood, glow, particle and already-simple materials keep their shaders.
-				if (!material.name.StartsWith("Blood") && material.shader != shader2 && material.shader != shader && !material.shader.name.StartsWith("Mobile/Particles"))
+				if (!material.name.StartsWith("Blood") && material.shader != glowShader && material.shader != diffuseShader && !material.shader.name.StartsWith("Mobile/Particles"))
 				{
-					meshRenderer.materials[j].shader = shader;
+					meshRenderer.materials[j].shader = diffuseShader;
 				}
 			}
 		}
