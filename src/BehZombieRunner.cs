@@ -101,7 +101,7 @@ public class BehZombieRunner : BehBase {
 						// We do some of our internal state and then start the jump
 						state = EState.JUMP_ON_TARGET;
 						
-						if ((bool)m_character.soundThemePlayer) {
+						if (m_character.soundThemePlayer) {
 							m_character.soundThemePlayer.PlaySoundEvent("leap");
 						}
 						
@@ -121,7 +121,7 @@ public class BehZombieRunner : BehBase {
 
 					state = EState.JUMP_AND_MISS;
 					
-					if ((bool)m_character.soundThemePlayer) {
+					if (m_character.soundThemePlayer) {
 						m_character.soundThemePlayer.PlaySoundEvent("leap");
 					}
 				}

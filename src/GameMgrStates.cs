@@ -277,7 +277,7 @@ public class GameMgrStatePlay : GameMgrStateBase
 
 		// With the debug option on, one random challenge shows 3 s into play; the timer then
 		// stops, so once per entry.
-		if ((bool)s_showChallenges  &&  m_randomChallengeInfoTimer < 3 )
+		if (s_showChallenges  &&  m_randomChallengeInfoTimer < 3 )
 		{
 			if ( (m_randomChallengeInfoTimer+=Time.deltaTime) >= 3 )
 			{

@@ -72,10 +72,10 @@ public class LoadoutData : MonoBehaviour
 
     public string BannerOverrideEntry(string collectibleName)
     {
-        int num = Array.FindIndex(bannerOverrides, (BannerOverride bo) => bo.collectibleName == collectibleName);
-        if (num >= 0 && num < bannerOverrides.Length)
+        int overrideIndex = Array.FindIndex(bannerOverrides, (BannerOverride bo) => bo.collectibleName == collectibleName);
+        if (overrideIndex >= 0 && overrideIndex < bannerOverrides.Length)
         {
-            BannerOverride bannerOverride = bannerOverrides[num];
+            BannerOverride bannerOverride = bannerOverrides[overrideIndex];
             // Gear score takes priority over rarity. When showRarity is set but no collectible
             // data is found, the method returns an empty string rather than the override text.
             if (bannerOverride.showGearScore)

@@ -201,18 +201,18 @@ public class MissionWinScreen : MonoBehaviour
 		cardShowWait = 0.1f;
 		treasureShowWait = 0.1f;
 		currencyShowWait = 0.1f;
-		bool flag = false;
+		bool skippedTicker = false;
 		if (originalCurrencyTicker.Easing)
 		{
 			originalCurrencyTicker.JumpTo(1f);
-			flag = true;
+			skippedTicker = true;
 		}
 		if (lootCurrencyTicker.Easing)
 		{
 			lootCurrencyTicker.JumpTo(1f);
-			flag = true;
+			skippedTicker = true;
 		}
-		if (flag)
+		if (skippedTicker)
 		{
 			done = true;
 			OnContinue();
@@ -384,12 +384,12 @@ public class MissionWinScreen : MonoBehaviour
 				GameObject gameObject = UnityEngine.Object.Instantiate(showCardPrefab) as GameObject;
 				gameObject.transform.parent = card.transform;
 				gameObject.transform.localPosition = Vector3.zero;
-				GameObject gameObject2 = GameData.ItemCardData.RarityGlow(collectibleData.rarity);
-				if (gameObject2 != null)
+				GameObject glowPrefab = GameData.ItemCardData.RarityGlow(collectibleData.rarity);
+				if (glowPrefab != null)
 				{
-					GameObject gameObject3 = UnityEngine.Object.Instantiate(gameObject2) as GameObject;
-					gameObject3.transform.parent = card.transform;
-					gameObject3.transform.localPosition = Vector3.zero;
+					GameObject glow = UnityEngine.Object.Instantiate(glowPrefab) as GameObject;
+					glow.transform.parent = card.transform;
+					glow.transform.localPosition = Vector3.zero;
 				}
 			});
 			cardIndex++;

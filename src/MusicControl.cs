@@ -29,7 +29,7 @@ public class MusicControl : MonoBehaviour
 
 	public static GameObject GetMusicGameObject()
 	{
-		if ((bool)Instance)
+		if (Instance)
 		{
 			return Instance.gameObject;
 		}

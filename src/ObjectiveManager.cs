@@ -183,22 +183,22 @@ public class ObjectiveManager : MonoBehaviour
 	/// </summary>
 	public float GetPercentDone()
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float doneWeight = 0f;
+		float totalWeight = 0f;
 		for (int i = 0; i < orderedObjectives.Count; i++)
 		{
 			float percentDone_Weight = orderedObjectives[i].GetPercentDone_Weight();
 			if (i < currentObjectiveIndex)
 			{
-				num += percentDone_Weight;
+				doneWeight += percentDone_Weight;
 			}
 			else if (i == currentObjectiveIndex)
 			{
-				num += percentDone_Weight * Mathf.Clamp01(orderedObjectives[i].GetPercentDone());
+				doneWeight += percentDone_Weight * Mathf.Clamp01(orderedObjectives[i].GetPercentDone());
 			}
-			num2 += percentDone_Weight;
+			totalWeight += percentDone_Weight;
 		}
-		return num / num2 * 100f;
+		return doneWeight / totalWeight * 100f;
 	}
 
 	/// <summary>
@@ -211,7 +211,7 @@ public class ObjectiveManager : MonoBehaviour
 			return;
 		}
 		currentObjective = orderedObjectives[currentObjectiveIndex];
-		if ((bool)currentObjective)
+		if (currentObjective)
 		{
 			SetObjectiveActive(currentObjective, true);
 			L.Log("Current Objective is " + currentObjective.name);
@@ -263,31 +263,31 @@ public class ObjectiveManager : MonoBehaviour
 			{
 				continue;
 			}
-			List<GameObject> list2 = new List<GameObject>();
+			List<GameObject> candidates = new List<GameObject>();
 			for (int k = 0; k < component.gameObject.transform.GetChildCount(); k++)
 			{
 				GameObject gameObject = component.gameObject.transform.GetChild(k).gameObject;
-				if ((bool)gameObject.GetComponent<Objective>())
+				if (gameObject.GetComponent<Objective>())
 				{
-					list2.Add(gameObject);
+					candidates.Add(gameObject);
 				}
 			}
-			List<GameObject> list3 = new List<GameObject>();
+			List<GameObject> picked = new List<GameObject>();
 			// Picks without replacement, at most numToPick, and stops early when the candidates
 			// run out.
-			for (int l = 0; l < component.numToPick && list2.Count > 0; l++)
+			for (int l = 0; l < component.numToPick && candidates.Count > 0; l++)
 			{
-				int index = UnityEngine.Random.Range(0, list2.Count);
-				list3.Add(list2[index]);
-				list2.RemoveAt(index);
+				int index = UnityEngine.Random.Range(0, candidates.Count);
+				picked.Add(candidates[index]);
+				candidates.RemoveAt(index);
 			}
-			for (int m = 0; m < list3.Count; m++)
+			for (int m = 0; m < picked.Count; m++)
 			{
 				// Picked objectives move up to the group's parent. Unpicked ones are destroyed
 				// together with the group object.
-				list3[m].transform.parent = component.gameObject.transform.parent;
-				list3[m].name = component.gameObject.name + "_" + string.Format("{0:D3}", m);
-				list.Add(list3[m]);
+				picked[m].transform.parent = component.gameObject.transform.parent;
+				picked[m].name = component.gameObject.name + "_" + string.Format("{0:D3}", m);
+				list.Add(picked[m]);
 			}
 			// Removed from the list because Destroy only takes effect later in the frame, and the
 			// group must not become an objective itself.
@@ -297,16 +297,16 @@ public class ObjectiveManager : MonoBehaviour
 		}
 		for (int n = 0; n != list.Count; n++)
 		{
-			GameObject gameObject2 = list[n];
-			Objective objective = gameObject2.GetComponent<Objective>();
+			GameObject objectiveObject = list[n];
+			Objective objective = objectiveObject.GetComponent<Objective>();
 			if (objective == null)
 			{
-				objective = gameObject2.AddComponent<Objective>();
+				objective = objectiveObject.AddComponent<Objective>();
 			}
 			orderedObjectives.Add(objective);
 			// Every objective starts inactive. SetupCurrentObjective turns on just the current
 			// one.
-			gameObject2.SetActiveRecursively(false);
+			objectiveObject.SetActiveRecursively(false);
 		}
 	}
 
@@ -355,7 +355,7 @@ public class ObjectiveManager : MonoBehaviour
 
 	public void OnRevive()
 	{
-		if ((bool)GetCurrent())
+		if (GetCurrent())
 		{
 			GetCurrent().OnRevive();
 		}
@@ -394,28 +394,28 @@ public class ObjectiveManager : MonoBehaviour
 		List<GameObject> children = GenUtil.getChildren(objective.gameObject);
 		foreach (GameObject item in children)
 		{
-			bool flag = true;
+			bool applyToChild = true;
 			if (!active)
 			{
 				ObjectiveGOBInfo component = item.GetComponent<ObjectiveGOBInfo>();
-				if ((bool)component && component.persisteAfterObjectiveDeactivate)
+				if (component && component.persisteAfterObjectiveDeactivate)
 				{
-					flag = false;
+					applyToChild = false;
 				}
-				if (flag && objective.persistentObjects != null)
+				if (applyToChild && objective.persistentObjects != null)
 				{
 					GameObject[] persistentObjects = objective.persistentObjects;
 					foreach (GameObject x in persistentObjects)
 					{
 						if (x == item)
 						{
-							flag = false;
+							applyToChild = false;
 							break;
 						}
 					}
 				}
 			}
-			if (flag)
+			if (applyToChild)
 			{
 				item.active = active;
 			}
@@ -441,28 +441,28 @@ public class ObjectiveManager : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int rowIndex = 0;
 		UnityEngine.Object[] array = Resources.FindObjectsOfTypeAll(typeof(PinataScript));
 		foreach (UnityEngine.Object @object in array)
 		{
 			PinataScript pinataScript = @object as PinataScript;
 			if (!pinataScript.debugDropped && pinataScript.lootTableArray.Length > 0)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(pinataScript.gameObject, position + carControl.transform.right * (5f + (float)num * 5f), Quaternion.identity) as GameObject;
+				GameObject gameObject = UnityEngine.Object.Instantiate(pinataScript.gameObject, position + carControl.transform.right * (5f + rowIndex * 5f), Quaternion.identity) as GameObject;
 				gameObject.GetComponent<PinataScript>().debugDropped = true;
-				num++;
+				rowIndex++;
 			}
 		}
-		num = 0;
+		rowIndex = 0;
 		foreach (Objective orderedObjective in s_this.orderedObjectives)
 		{
 			Objective_Loot objective_Loot = orderedObjective as Objective_Loot;
 			if (objective_Loot != null)
 			{
-				PinataScript pinataScript2 = objective_Loot.TriggerPinata(position + carControl.transform.forward * (5f + (float)num * 5f), null);
+				PinataScript pinataScript2 = objective_Loot.TriggerPinata(position + carControl.transform.forward * (5f + rowIndex * 5f), null);
 				pinataScript2.autoSmash = false;
 				pinataScript2.debugDropped = true;
-				num++;
+				rowIndex++;
 			}
 		}
 	}

@@ -183,7 +183,7 @@ public class ScreenManager_V2 : MonoBehaviour
 		case "Idle":
 		case "Data Update":
 		{
-			bool? flag = null;
+			bool? combinedLock = null;
 			foreach (ScreenInfo value in screenInfo.Values)
 			{
 				if (!(value.FrontEndScreen != null) || !value.FrontEndScreen.gameObject.active)
@@ -191,23 +191,23 @@ public class ScreenManager_V2 : MonoBehaviour
 					continue;
 				}
 				bool? lockInput = value.FrontEndScreen.LockInput;
-				if (!flag.HasValue)
+				if (!combinedLock.HasValue)
 				{
-					flag = lockInput;
+					combinedLock = lockInput;
 				}
 				else if (lockInput == false)
 				{
-					flag = false;
+					combinedLock = false;
 				}
 				else if (lockInput == true)
 				{
-					flag = true;
+					combinedLock = true;
 					break;
 				}
 			}
-			if (flag.HasValue)
+			if (combinedLock.HasValue)
 			{
-				if (flag.Value)
+				if (combinedLock.Value)
 				{
 					BriteviaCore.LockInput();
 				}
@@ -279,12 +279,12 @@ public class ScreenManager_V2 : MonoBehaviour
 			return;
 		}
 		screenStack.RemoveAt(screenStack.Count - 1);
-		string text = screenStack[screenStack.Count - 1];
-		if (!string.IsNullOrEmpty(dailyRewardScreen) && currentScreen != dailyRewardScreen && text == firstScreen && GameData.DailyRewardData.UpdateData())
+		string previousScreen = screenStack[screenStack.Count - 1];
+		if (!string.IsNullOrEmpty(dailyRewardScreen) && currentScreen != dailyRewardScreen && previousScreen == firstScreen && GameData.DailyRewardData.UpdateData())
 		{
-			text = dailyRewardScreen;
+			previousScreen = dailyRewardScreen;
 		}
-		ShowScreen(text);
+		ShowScreen(previousScreen);
 	}
 
 	public void ReplaceWithScreen(string newScreen)
@@ -490,20 +490,20 @@ public class ScreenManager_V2 : MonoBehaviour
 
 	private void ApplyQualitySettings()
 	{
-		string text = "Available quality settings: ";
+		string qualityList = "Available quality settings: ";
 		string[] names = QualitySettings.names;
-		foreach (string text2 in names)
+		foreach (string qualityName in names)
 		{
-			text = text + text2 + " ";
+			qualityList = qualityList + qualityName + " ";
 		}
-		Debug.Log(text);
-		int num = 1;
+		Debug.Log(qualityList);
+		int qualityLevel = 1;
 		if (SystemInfo.processorCount <= 2)
 		{
-			num = 0;
+			qualityLevel = 0;
 		}
-		QualitySettings.SetQualityLevel(num, true);
-		Debug.Log(GenUtil.GetSystemType().ToString() + " detected; setting render quality to " + QualitySettings.names[num]);
+		QualitySettings.SetQualityLevel(qualityLevel, true);
+		Debug.Log(GenUtil.GetSystemType().ToString() + " detected; setting render quality to " + QualitySettings.names[qualityLevel]);
 		Debug.Log("Master texture limit: " + QualitySettings.masterTextureLimit);
 	}
 
@@ -720,7 +720,7 @@ public class ScreenManager_V2 : MonoBehaviour
 
 	private void State_Update_TransitionOut()
 	{
-		bool flag = true;
+		bool allHidden = true;
 		foreach (string pendingHideScreen in pendingHideScreens)
 		{
 			ScreenInfo screenInfo = this.screenInfo[pendingHideScreen];
@@ -751,10 +751,10 @@ public class ScreenManager_V2 : MonoBehaviour
 			}
 			else
 			{
-				flag = false;
+				allHidden = false;
 			}
 		}
-		if (flag)
+		if (allHidden)
 		{
 			menu.SetState("Transition In");
 			Debug.Log("State_Update_TransitionOut() - AJavaTools.StopIndeterminateProgress(); --- SPINNER STOP");
@@ -794,7 +794,7 @@ public class ScreenManager_V2 : MonoBehaviour
 			menu.SetState("Idle");
 			return;
 		}
-		bool flag = true;
+		bool allReady = true;
 		foreach (string pendingShowScreen in pendingShowScreens)
 		{
 			ScreenInfo screenInfo = this.screenInfo[pendingShowScreen];
@@ -808,10 +808,10 @@ public class ScreenManager_V2 : MonoBehaviour
 			}
 			else
 			{
-				flag = false;
+				allReady = false;
 			}
 		}
-		if (flag)
+		if (allReady)
 		{
 			GuiCamera.camera.clearFlags = CameraClearFlags.Nothing;
 			pendingShowScreens.Clear();

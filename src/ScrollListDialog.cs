@@ -9,11 +9,11 @@ public class ScrollListDialog : Dialog
 
     private void AddTextLine(GameObject listLine, string lineOfText)
     {
-        GameObject obj2 = Instantiate(listLine) as GameObject;
-        BriteviaText component = obj2.GetComponent<BriteviaText>();
+        GameObject lineObject = Instantiate(listLine) as GameObject;
+        BriteviaText component = lineObject.GetComponent<BriteviaText>();
         component.Text = lineOfText;
-        this.list.AddObject(obj2);
-        obj2.transform.localPosition = Vector3.zero;
+        this.list.AddObject(lineObject);
+        lineObject.transform.localPosition = Vector3.zero;
     }
 
     private static bool IsLineEndEmbeddedAsCharacters(string s, int i)

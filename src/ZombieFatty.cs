@@ -39,23 +39,23 @@ public class ZombieFatty : ZombieWalker
         delayAttackTimer = 0.5f;
         // Below or at the player's gear level the hit does no damage. Example: Damage 8 gives 2,
         // or 0.8 on the front against a front weapon.
-        float y = level_ - CarControl.get().GetGearScore_PlayerLevel();
-        float num = Damage * 0.25f;
-        if (y <= 0f)
+        float levelAbovePlayer = level_ - CarControl.get().GetGearScore_PlayerLevel();
+        float hitDamage = Damage * 0.25f;
+        if (levelAbovePlayer <= 0f)
         {
-            num = 0f;
+            hitDamage = 0f;
         }
-        if (num > 0f && lastOnSideOfCar == Character.ESideOfCar.FRONT && car.equippedWithFrontWeapon)
+        if (hitDamage > 0f && lastOnSideOfCar == Character.ESideOfCar.FRONT && car.equippedWithFrontWeapon)
         {
-            num = Damage * 0.1f;
+            hitDamage = Damage * 0.1f;
         }
         DamageInfo damage = new DamageInfo();
         damage.hitSoundType = (!goingFast) ? DamageInfo.EHitSoundType.LOW : DamageInfo.EHitSoundType.HIGH;
         damage.source = DamageInfo.ESource.Fatty_Melee;
-        // A slow hit plays the subtle sound and deals 0 damage, but it still limits input when num
+        // A slow hit plays the subtle sound and deals 0 damage, but it still limits input when hitDamage
         // is above 0.
-        car.TakeDamage((!goingFast) ? 0f : num, base.gameObject, Vector3.zero, Vector3.up * (float)UnityEngine.Random.Range(-10, 10), damage);
-        if (num > 0f)
+        car.TakeDamage((!goingFast) ? 0f : hitDamage, base.gameObject, Vector3.zero, Vector3.up * (float)UnityEngine.Random.Range(-10, 10), damage);
+        if (hitDamage > 0f)
         {
             car.SetInputLimiterMag((!goingFast) ? 0.5f : 0.1f);
         }
