@@ -1379,7 +1379,7 @@ public class CarControl : MonoBehaviour
 				}
 				Vector3 newVelocity = base.rigidbody.velocity + momentum * knockbackScale;
 				float magnitude = newVelocity.magnitude;
-				float speedCap = this.MaxSpeedForward * 1.2f;
+				float speedCap = this.MaxSpeedForward * MAX_SPEED_FORWARD_MAG;
 				if (magnitude > speedCap)
 				{
 					newVelocity *= speedCap / magnitude;
@@ -1931,7 +1931,7 @@ public class CarControl : MonoBehaviour
 	private bool PathSegmentIntersectsWorld(Vector3 a, Vector3 b)
 	{
 		Vector3 segment = b - a;
-		RaycastHit[] array = Physics.RaycastAll(a, segment, segment.magnitude, 1);
+		RaycastHit[] array = Physics.RaycastAll(a, segment, segment.magnitude, RaycastLayerMask);
 		foreach (RaycastHit raycastHit in array)
 		{
 			// Only hits without a rigidbody count as blocking, so moving physics objects never
@@ -1981,9 +1981,9 @@ public class CarControl : MonoBehaviour
 	private bool UpdateEnemyIndicatorPath(bool forceUpdate)
 	{
 		// Both ends sit 1 unit above the ground so the world raycasts clear low geometry.
-		Vector3 startPos = base.transform.position + new Vector3(0f, 1f, 0f);
+		Vector3 startPos = base.transform.position + new Vector3(0f, DefaultPathHeight, 0f);
 		Vector3 targetPos = this.m_enemyIndicatorTarget.transform.position;
-		targetPos.y = 1f;
+		targetPos.y = DefaultPathHeight;
 		if (CarControl.simpleNavigation)
 		{
 			this.m_enemyIndicatorPath = new List<Vector3>();
@@ -2356,7 +2356,7 @@ public class CarControl : MonoBehaviour
 		{
 			// Horizontal speed is hard-clamped to 1.2× MaxSpeedForward. For example, a max of 30
 			// caps at 36. TakeDamage clamps knockback to the same limit.
-			float speedCap = this.MaxSpeedForward * 1.2f;
+			float speedCap = this.MaxSpeedForward * MAX_SPEED_FORWARD_MAG;
 			if (flatSpeed > speedCap)
 			{
 				flatVelocity *= speedCap / flatSpeed;
@@ -4067,8 +4067,8 @@ public class CarControl : MonoBehaviour
 	public void IncrementBloodSplattage()
 	{
 		// Each splat adds 0.1 up to 0.5 and delays decay by 0.5 s.
-		this.m_bloodLevel = Mathf.Clamp(this.m_bloodLevel + 0.1f, 0f, 0.5f);
-		this.m_bloodDecayDelayTimer = 0.5f;
+		this.m_bloodLevel = Mathf.Clamp(this.m_bloodLevel + m_bloodSplatAddRate, 0f, m_maxBloodLevel);
+		this.m_bloodDecayDelayTimer = m_bloodDecayDelayTime;
 	}
 
 	private void UpdateBloodSplattage()
@@ -4094,7 +4094,7 @@ public class CarControl : MonoBehaviour
 		else
 		{
 			// After the delay, blood drops 0.2 per second. For example, 0.5 clears in 2.5 s.
-			float decayAmount = 0.2f * Time.deltaTime;
+			float decayAmount = m_bloodSplatDecayRate * Time.deltaTime;
 			this.m_bloodLevel = Mathf.Clamp(this.m_bloodLevel - decayAmount, 0f, 1f);
 		}
 		// Material values are written only when the level changes.
