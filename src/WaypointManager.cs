@@ -233,6 +233,9 @@ public class WaypointManager : MonoBehaviour {
 		if (next != null) {
 			next.GetTargetData(playerPosition, out nextData);
 		} else {
+			Objective objective = ObjectiveManager.get().GetCurrent();
+			if (objective == null || objective.goal == null)
+				return Vector3.zero;
 			GetTargetDataFromObjectiveGoal(out nextData);
 		}
 
