@@ -16,7 +16,6 @@ public partial class AnimatedColor : MonoBehaviour {
 	/// Colours are not set in Start, so the rim stays untouched until the first visible frame.
 	/// </summary>
 	public virtual void Start ( )  {
-		Destroy(this);
 	}
 	
 	public virtual void Update ( )  {
