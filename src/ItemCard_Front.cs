@@ -84,18 +84,10 @@ public class ItemCard_Front : MonoBehaviour
         UpdateGearScore(card, showComparison);
         
         // Treasures show no score, extra info or level.
-        if (GameData.Find<TreasureData>(data.name))
-        {
-            DisableParent(scoreParent);
-            DisableParent(moreParent);
-            DisableParent(levelParent);
-        }
-        else
-        {
-            EnableParent(scoreParent);
-            EnableParent(moreParent);
-            EnableParent(levelParent);
-        }
+        bool notTreasure = !GameData.Find<TreasureData>(data.name);
+        SetParentEnabled(scoreParent, notTreasure);
+        SetParentEnabled(moreParent, notTreasure);
+        SetParentEnabled(levelParent, notTreasure);
         if (statBlock != null)
         {
             statBlock.SetCardData(card, showComparison);
@@ -230,20 +222,12 @@ public class ItemCard_Front : MonoBehaviour
             packNumberText.Text = string.Format("{0} / {1}", card.CardData.collectorsNumber, GameData.ItemCardData.TotalNumber(card));
         }
     }
-    private void EnableParent(BriteviaWidget parent)
+    private void SetParentEnabled(BriteviaWidget parent, bool enabled)
     {
         if (parent != null)
         {
-            parent.Enabled = true;
-            parent.SetVisible(true);
-        }
-    }
-    private void DisableParent(BriteviaWidget parent)
-    {
-        if (parent != null)
-        {
-            parent.SetVisible(false);
-            parent.Enabled = false;
+            parent.SetVisible(enabled);
+            parent.Enabled = enabled;
         }
     }
     /// <summary>
