@@ -135,10 +135,9 @@ public class BroadPhaseCuller : MonoBehaviour
 			return;
 		}
 
-		// The culler's own cell, found as FindCell does; it may lie outside the grid.
-		Vector3 modpos = gameObject.transform.position - worldOffset;
-		int myx = (int) (modpos.x / regionArea);
-		int myz = (int) (modpos.z / regionArea);
+		// The culler's own cell index; it may lie outside the grid.
+		int myx, myz;
+		CellIndex(gameObject.transform.position, out myx, out myz);
 
 		// go through the grid and show / hide as appropriate.
 		for(int x = 0; x < width; x++)
@@ -174,13 +173,19 @@ public class BroadPhaseCuller : MonoBehaviour
 
 	private Cell FindCell(Vector3 pos)
 	{
+		int cx, cz;
+		CellIndex(pos, out cx, out cz);
+
+		return GetCell(cx, cz);
+	}
+
+	private void CellIndex(Vector3 pos, out int cx, out int cz)
+	{
 		Vector3 modpos = pos - worldOffset;
 
 		// The int cast truncates toward zero.
-		int cx = (int) (modpos.x / regionArea);
-		int cz = (int) (modpos.z / regionArea);
-
-		return GetCell(cx, cz);
+		cx = (int) (modpos.x / regionArea);
+		cz = (int) (modpos.z / regionArea);
 	}
 
 	private Cell GetCell(int x, int z)
