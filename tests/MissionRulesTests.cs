@@ -33,6 +33,19 @@ public class MissionRulesTests : MissionTest
 		}
 	}
 
+	/// <summary>
+	/// Finishes off 1-5's objectives until its hunt is the current one.
+	/// </summary>
+	static Objective_Hunt FinishOffUntilTheHunt()
+	{
+		for (int i = 0; i < 20 && !(ObjectiveManager.get().GetCurrent() is Objective_Hunt); i++)
+		{
+			FinishOffAtGoal(ObjectiveManager.get().GetCurrent());
+			Host.RunFrames(30);
+		}
+		return (Objective_Hunt)ObjectiveManager.get().GetCurrent();
+	}
+
 	static DamageInfo Bite()
 	{
 		return new DamageInfo(null, null, Vector3.zero, DamageInfo.ESource.Walker_Melee);
@@ -72,12 +85,7 @@ public class MissionRulesTests : MissionTest
 	public void ARammedGooberSplattersAndCountsForTheHunt()
 	{
 		PlayPastOnboarding("Mission_1_5_data");
-		for (int i = 0; i < 20 && !(ObjectiveManager.get().GetCurrent() is Objective_Hunt); i++)
-		{
-			FinishOffAtGoal(ObjectiveManager.get().GetCurrent());
-			Host.RunFrames(30);
-		}
-		Objective_Hunt hunt = (Objective_Hunt)ObjectiveManager.get().GetCurrent();
+		Objective_Hunt hunt = FinishOffUntilTheHunt();
 		// The hunted Goober, kept just ahead of the car (it flees what it sees), rammed.
 		ZombieGoober goober = hunt.goal.GetComponent<ZombieGoober>();
 		Hold("forward_touch");
@@ -98,12 +106,7 @@ public class MissionRulesTests : MissionTest
 		Objective_Hunt hunt = ObjectiveManager.get().Objectives.OfType<Objective_Hunt>().Single();
 		hunt.minSpawnDistance = 1e5f;
 		hunt.maxSpawnDistance = 2e5f;
-		for (int i = 0; i < 20 && ObjectiveManager.get().GetCurrent() != hunt; i++)
-		{
-			FinishOffAtGoal(ObjectiveManager.get().GetCurrent());
-			Host.RunFrames(30);
-		}
-		Assert.Same(hunt, ObjectiveManager.get().GetCurrent());
+		Assert.Same(hunt, FinishOffUntilTheHunt());
 		Assert.Null(hunt.goal);
 		Assert.Empty(Host.Exceptions);
 	}
