@@ -592,6 +592,7 @@ anims.LoadFramePrefabs();
 		MeshFilter 							spawnedObjectMeshFilter;
 		FlipBookAnim.BlendsFrom				doingBlend;
 		bool 								firstUpdate = true;
+		FlipBookAnim.AnimFrame				shownKeyFrame;
 
 
 
@@ -708,7 +709,7 @@ anims.LoadFramePrefabs();
 
 			FlipBookAnim.AnimFrame		prevKeyFrame ;
 			{
-				 prevKeyFrame = this.currentAnimFrame;
+				 prevKeyFrame = this.shownKeyFrame;
 			}
 
 			int	drawFrame;
@@ -783,10 +784,11 @@ anims.LoadFramePrefabs();
 				}
 			}
 			
-			// If the anim has changed,  we do the update.
+			// If the frame to show has changed,  we do the update.
 			if( firstUpdate || keyFrame != prevKeyFrame )
 			{
 				firstUpdate = false;
+				this.shownKeyFrame = keyFrame;
 				this.spawnedObjectMeshFilter.sharedMesh = keyFrame.mesh;
 			}
 		}

@@ -344,7 +344,7 @@ public class ViewFrame : MonoBehaviour
 
         // Get momentum from ongoing drag
 
-        if (cursorInertia.magnitude > 0.5f && orbitCenter != Vector3.zero)
+        if (cursorInertia.magnitude > 0.5f && orbitOffset != Vector3.zero)
         {
             // Move along path from center by returning to the original position
             // and moving around the origin.  Very much like a universe revolving.
@@ -392,9 +392,9 @@ public class ViewFrame : MonoBehaviour
         // Fix this.
         if (screenPos.z < 0.0f)
         {
-            // Invert the coordinates
-            screenPos.x = -screenPos.x;
-            screenPos.y = -screenPos.y;
+            // Invert the coordinates about the viewport centre
+            screenPos.x = 1.0f - screenPos.x;
+            screenPos.y = 1.0f - screenPos.y;
         }
 
         // Centres the point on the viewport middle, so the box test and scaling work about the

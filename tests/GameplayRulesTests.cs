@@ -19,27 +19,31 @@ public class GameplayRulesTests : GameTest
 	public void ViewFrameFramesACarOffToTheLeftAsTheMirrorOfOneOffToTheRight()
 	{
 		// Off-screen corners are pinned to the border by their larger size, whatever the side, so
-		// the camera closes in and slides toward either car alike.
-		Vector3[] ends = new Vector3[2];
-		for (int i = 0; i < 2; i++)
+		// the camera closes in and slides toward either car alike; so too for a car partly behind
+		// the camera, whose hidden corners are turned back about the view's centre.
+		foreach (float depth in new[] { 10.0f, 0.5f })
 		{
-			Host.Reset();
-			Camera camera = new GameObject("Cam").AddComponent<Camera>();
-			GameObject car = new GameObject("Car");
-			car.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { -Vector3.one, Vector3.one } };
-			car.transform.position = new Vector3(i == 0 ? -20.0f : 20.0f, 0.0f, 10.0f);
-			ViewFrame frame = new GameObject("View").AddComponent<ViewFrame>();
-			frame.TargetCamera = camera;
-			frame.TargetObject = car;
-			ViewFrame.Reset(false);
-			ViewFrame.Active = true;
-			Host.RunFrames(10);
-			ViewFrame.Active = false;
-			ends[i] = camera.transform.position;
+			Vector3[] ends = new Vector3[2];
+			for (int i = 0; i < 2; i++)
+			{
+				Host.Reset();
+				Camera camera = new GameObject("Cam").AddComponent<Camera>();
+				GameObject car = new GameObject("Car");
+				car.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { -Vector3.one, Vector3.one } };
+				car.transform.position = new Vector3(i == 0 ? -20.0f : 20.0f, 0.0f, depth);
+				ViewFrame frame = new GameObject("View").AddComponent<ViewFrame>();
+				frame.TargetCamera = camera;
+				frame.TargetObject = car;
+				ViewFrame.Reset(false);
+				ViewFrame.Active = true;
+				Host.RunFrames(10);
+				ViewFrame.Active = false;
+				ends[i] = camera.transform.position;
+			}
+			Assert.True(ends[0].z > 1.0f && ends[0].x < -1.0f, ends[0].ToString());
+			Assert.Equal(-ends[1].x, ends[0].x, 3);
+			Assert.Equal(ends[1].z, ends[0].z, 3);
 		}
-		Assert.True(ends[0].z > 1.0f && ends[0].x < -1.0f, ends[0].ToString());
-		Assert.Equal(-ends[1].x, ends[0].x, 3);
-		Assert.Equal(ends[1].z, ends[0].z, 3);
 	}
 
 	[Fact]
@@ -97,7 +101,7 @@ public class GameplayRulesTests : GameTest
 	}
 
 	[Fact]
-	public void BlendFrameIsPickedByTheBlendAnimsOwnFrameNumbers()
+	public void BlendFrameIsPickedByTheBlendAnimsOwnFrameNumbersAndTheAnimsFrameReturnsAfterIt()
 	{
 		FlipBookAnimManager.FlipBookAnim.AnimFrame[] blend = new FlipBookAnimManager.FlipBookAnim.AnimFrame[4];
 		int[] numbers = { 0, 5, 10, 0 };
@@ -122,6 +126,11 @@ public class GameplayRulesTests : GameTest
 		player.time = 0.2f;
 		player.Update();
 		Assert.Same(blend[1].mesh, player.spawnedObject.GetComponent<MeshFilter>().sharedMesh);
+
+		// Past the blend time the anim's own frame shows again, though its key frame is unchanged.
+		player.time = 0.6f;
+		player.Update();
+		Assert.Same(blend[3].mesh, player.spawnedObject.GetComponent<MeshFilter>().sharedMesh);
 	}
 
 	[Fact]
