@@ -791,7 +791,7 @@ public class FrontEndBars_V2 : FrontEndScreen
 
     void State_Init_HiddenEnter()
     {
-        topTweener.Go(BriteviaTweener.Position.End);
+        topTweener.Go(BriteviaTweener.Position.Start);
     }
 
     void State_Update_HiddenEnter()
@@ -804,7 +804,7 @@ public class FrontEndBars_V2 : FrontEndScreen
 
     void State_Init_HiddenExit()
     {
-        topTweener.Go(BriteviaTweener.Position.Start);
+        topTweener.Go(BriteviaTweener.Position.End);
     }
 
     void State_Update_HiddenExit()
