@@ -115,7 +115,8 @@ public class PostalObjectiveManager : ProceduralObjectiveManager
 			}
 
 			// setup trigger on point
-			TriggerCallScript.CreateTrigger(dropPoints[i].gameObject, gameObject, "OnDropOffTrigger", DestTriggerRadius);
+			// It stays armed: passing a point before its turn must not use up its delivery.
+			TriggerCallScript.CreateTrigger(dropPoints[i].gameObject, gameObject, "OnDropOffTrigger", DestTriggerRadius).triggerOnce = false;
 		}
 
 		Init();
@@ -146,8 +147,9 @@ public class PostalObjectiveManager : ProceduralObjectiveManager
 
 	public void OnDropOffTrigger(TriggerCallScript.Params prms)
 	{
-		// go to next mission...
-		ObjectiveManager.SetNext();
+		// go to next mission, from the current objective's drop point only...
+		if (prms.triggerObject.transform.parent.name == "Objective" + GetCurrentObjectiveIndex())
+			ObjectiveManager.SetNext();
 	}
 
 	void OnTimerDone()
