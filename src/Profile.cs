@@ -1006,7 +1006,8 @@ public class Profile
         if (collectibles.Count == collectibleCount)
             return;
 
-        // Survivors are rewritten from index 0, and keys past the new length are deleted.
+        // Survivors are rewritten from index 0, keys past the new length are deleted, and the count
+        // becomes the new length.
         for (int n = 0; n < collectibleCount; ++n)
         {
             if (n < collectibles.Count)
@@ -1018,6 +1019,7 @@ public class Profile
                 PlayerPrefs.DeleteKey("Collectible_" + n);
             }
         }
+        PlayerPrefs.SetInt("CollectibleCount", collectibles.Count);
     }
 
     public static int CollectibleCount
